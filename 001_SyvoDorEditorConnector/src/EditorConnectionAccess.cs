@@ -107,3 +107,8 @@ public sealed record EditorExportStatus(
     int? Width = null,
     int? Height = null,
     string? FailureCode = null);
+
+/// <summary>
+/// The stored grant, `&lt;id&gt;.access.json` beside the project: only the token's hash is kept.
+/// </summary>
+public sealed record EditorConnectionGrant(Guid ProjectId, string TokenHash, EditorPermissions Permissions, DateTimeOffset ExpiresUtc);

@@ -5,14 +5,14 @@ using SyvoDor.Editor.Media;
 namespace SyvoDor.Editor.Connector;
 
 /// <summary>
-/// Bindings default to a strong anchor with no source frame and zero offset.
+/// Bindings default to a hard anchor with no source frame and zero offset.
 /// </summary>
 public sealed record ImportCueBinding(
     string Key,
     string CueKey,
     string OccurrenceKey,
     CueAnchor Anchor,
-    CueStrength Strength = CueStrength.Strong,
+    CueStrength Strength = CueStrength.Hard,
     long? SourceFrame = null,
     long OffsetFrames = 0,
     string Reason = "");

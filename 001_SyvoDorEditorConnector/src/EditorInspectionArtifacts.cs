@@ -50,7 +50,7 @@ public sealed class EditorInspectionArtifacts
             // blob. WriteThrough plus Flush(true) pushes the bytes to disk before the metadata
             // that vouches for them is written.
             await using (var output = new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 65536, FileOptions.WriteThrough)) { await input.CopyToAsync(output, cancellationToken); output.Flush(true); }
-            var mime = media.Kind switch { InspectionKind.Image => "image/png", InspectionKind.VideoExcerpt => "video/mp4", InspectionKind.AudioExcerpt => "audio/wav", _ => throw Invalid() };
+            var mime = media.Kind switch { InspectionKind.Frame => "image/png", InspectionKind.Video => "video/mp4", InspectionKind.Audio => "audio/wav", _ => throw Invalid() };
             var artifact = new EditorInspectionArtifact(id, _projectId, project.Revision, media.SourceId, media.SourceSha256, media.Kind, media.SourceInFrame, media.SourceOutFrameExclusive, media.FrameRate, mime, input.Length, hash, DateTimeOffset.UtcNow.AddHours(24));
             // The metadata is written last, so a readable .json means its blob was already fully
             // written; the finally block removes either file if any step fails.
@@ -74,7 +74,7 @@ public sealed class EditorInspectionArtifacts
         // disk may have been altered or the project may have changed since publishing.
         if (artifact.ArtifactId != artifactId || artifact.ProjectId != _projectId || artifact.ExpiresUtc <= DateTimeOffset.UtcNow || source is null || source.Kind == SourceKind.Image || source.Sha256 != artifact.SourceSha256 ||
             artifact.ByteLength <= 0 || artifact.ByteLength > MaximumArtifactBytes || artifact.SourceInFrame < 0 || artifact.SourceOutFrameExclusive <= artifact.SourceInFrame || artifact.SourceOutFrameExclusive > source.DurationFrames ||
-            !Enum.IsDefined(artifact.Kind) || artifact.MimeType != artifact.Kind switch { InspectionKind.Image => "image/png", InspectionKind.VideoExcerpt => "video/mp4", _ => "audio/wav" }) throw Invalid();
+            !Enum.IsDefined(artifact.Kind) || artifact.MimeType != artifact.Kind switch { InspectionKind.Frame => "image/png", InspectionKind.Video => "video/mp4", _ => "audio/wav" }) throw Invalid();
         await using var original = new FileStream(source.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read);
         // The whole source file is hashed on every read, so a source edited after publishing makes
         // its excerpts unreadable.

@@ -329,7 +329,7 @@ public sealed partial class EditorPlanImporter
                     throw Legacy("JSON/XML source-clock opacity curves disagree.");
             }
             String sourceKey = await sourceIdAsync(conformedMedia, shot.GetProperty("source_path").GetString());
-            ClipAppearance appearance = new(FitMode.Contain, 1.0, 0.0, 0.0, 0.0, 1.0, 0, 0, 0)
+            ClipAppearance appearance = new(FitMode.Fit, 1.0, 0.0, 0.0, 0.0, 1.0, 0, 0, 0)
             {
                 OpacityKeyframes = keyframes.ToArray()
             };
@@ -347,7 +347,7 @@ public sealed partial class EditorPlanImporter
                 "Shot " + number,
                 appearance,
                 new ClipAudio(false, 1.0, 0, 0),
-                new ImportReview(ReviewDecision.Pending, shot.GetProperty("note").GetString() ?? "", true, false, false),
+                new ImportReview(ReviewDecision.Unreviewed, shot.GetProperty("note").GetString() ?? "", true, false, false),
                 null));
         }
         XElement[] audioTracks = sequence.Element("media")?.Element("audio")?.Elements("track")
@@ -416,11 +416,11 @@ public sealed partial class EditorPlanImporter
             title.GetString(), settings,
             sources.ToArray(),
             [
-                new ImportTrack("video-1", "Video 1", TrackKind.Picture,
+                new ImportTrack("video-1", "Video 1", TrackKind.Video,
                     Locked(pictureTracks[0]), false, false, true),
-                new ImportTrack("video-2", "Video 2", TrackKind.Picture,
+                new ImportTrack("video-2", "Video 2", TrackKind.Video,
                     Locked(pictureTracks[1]), false, false, true),
-                new ImportTrack("music", "Master music", TrackKind.Audio,
+                new ImportTrack("music", "Master music", TrackKind.Music,
                     Locked(audioTracks[0]) || Locked(audioTracks[1]), false, false, true),
                 new ImportTrack("camera", "Source audio", TrackKind.SourceAudio, false, false, false, true)
             ],

@@ -1,5 +1,6 @@
 using System.Globalization; using System.Text; using SyvoDor.Editor.Core; namespace SyvoDor.Editor.Media; public enum ExportPreset{HighQuality,Review}
 public enum InspectionKind{Frame,Video,Audio}
+internal sealed record CompiledGraph(string[] Arguments,int Width,int Height,bool HasAudio);
 internal static class RenderGraph{
  internal const string Version="ffmpeg-sdr-cfr-6-partial-audio-grid-tail";
  internal static string FormatDecimal(decimal value)=>value.ToString("0.################",CultureInfo.InvariantCulture);
@@ -21,7 +22,7 @@ internal static class RenderGraph{
    if(source.Kind==SourceKind.Image)args.AddRange(new[]{"-loop","1","-framerate",fpsExpression});args.AddRange(new[]{"-i",source.LocalPath});}
   var filters=new List<string>{$"color=c=black:s={width}x{height}:r={fpsExpression},trim=end_frame={window.FrameCount},settb=expr={resetExpression}[base0]"};int baseIndex=0,segment=0;var audioLabels=new List<string>();
   bool anySolo=project.Tracks.Any(t=>t.Solo&&!t.Muted);var sourceAudioBus=project.Tracks.FirstOrDefault(t=>t.Kind==TrackKind.SourceAudio);
-  bool ClipNeedsAudio(EditorClip clip){var track=tracks[clip.TrackId];var bus=track.Kind!=TrackKind.Video?track:sourceAudioBus??track;return !track.Muted&&!bus.Muted&&(!anySolo||track.Solo||bus.Solo)&&sources[clip.SourceId].HasAudio&&(track.Kind==TrackKind.Audio||(clip.Audio??new ClipAudio(false,1,0,0)).Enabled&&track.Kind is TrackKind.Video or TrackKind.SourceAudio);}
+  bool ClipNeedsAudio(EditorClip clip){var track=tracks[clip.TrackId];var bus=track.Kind!=TrackKind.Video?track:sourceAudioBus??track;return !track.Muted&&!bus.Muted&&(!anySolo||track.Solo||bus.Solo)&&sources[clip.SourceId].HasAudio&&(track.Kind==TrackKind.Music||(clip.Audio??new ClipAudio(false,1,0,0)).Enabled&&track.Kind is TrackKind.Video or TrackKind.SourceAudio);}
   // Audio is checked over all project clips, not only those in the window, so a window without
   // sound still gets a silent track.
   bool ensure=ensureAudio||project.Clips.Any(ClipNeedsAudio);

@@ -27,13 +27,13 @@ public static class CueTrimPlanner
 
             var target = project.Clips.SingleOrDefault(c => c.Id == request.ClipId) ?? throw new EditorException("CLIP_MISSING", "The clip to extend is no longer on the timeline.");
             var binding = project.CueBindings.SingleOrDefault(b => b.Id == request.BoundaryBindingId) ?? throw new EditorException("CUE_BINDING_MISSING", "Choose the hard entrance binding that must remain fixed.");
-            if (binding.Strength != CueStrength.Hard || binding.Anchor != AnchorKind.ClipStart)
+            if (binding.Strength != CueStrength.Hard || binding.Anchor != CueAnchor.ClipStart)
             {
                 return Unavailable("UNSUPPORTED_DONOR_BOUNDARY", "This planner funds extensions before a hard clip-start entrance. Other anchor types remain enforced but require an explicit plan.");
             }
 
             var boundary = project.Clips.Single(c => c.Id == binding.ClipId);
-            if (project.Tracks.Single(t => t.Id == target.TrackId).Kind != TrackKind.Picture || boundary.TrackId != target.TrackId || boundary.TimelineStartFrame <= target.TimelineStartFrame)
+            if (project.Tracks.Single(t => t.Id == target.TrackId).Kind != TrackKind.Video || boundary.TrackId != target.TrackId || boundary.TimelineStartFrame <= target.TimelineStartFrame)
             {
                 return Unavailable("UNSUPPORTED_DONOR_SPAN", "The extension and later fixed entrance must be on the same picture track.");
             }

@@ -337,3 +337,34 @@ sealed class EditorDocument
 
 public sealed record ProposalStatus(EditProposal Proposal, string Status, ApprovalReceipt? Approval, string? RejectionReason = null);
 internal sealed record HistoryEntry(Guid OperationId, ProjectSnapshot Before, ProjectSnapshot After, string Actor);
+
+/// <summary>
+/// The stored, mutable form of ProposalStatus; the engine moves Status from Pending through
+/// Approved to Applied, or to Rejected.
+/// </summary>
+sealed class ProposalRecord
+{
+    public required EditProposal Proposal { get; set; }
+    public string Status { get; set; } = "Pending";
+    public ApprovalReceipt? Approval { get; set; }
+    public string? RejectionReason { get; set; }
+}
+
+/// <summary>
+/// The retry record of a proposal request id: which proposal it created, from which payload.
+/// </summary>
+sealed record ProposalRequestRecord(Guid ProposalId, string PayloadHash);
+
+/// <summary>
+/// The Kind strings the engine writes to the change feed and operation log.
+/// </summary>
+public enum EditorOperationKind
+{
+    Manual,
+    ApprovedProposal,
+    Undo,
+    Redo,
+    Checkpoint,
+    RestoreCheckpoint,
+    Recovery
+}

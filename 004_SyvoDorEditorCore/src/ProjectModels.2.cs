@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using SyvoDor.Domain.Timeline;
 
 namespace SyvoDor.Editor.Core;
 

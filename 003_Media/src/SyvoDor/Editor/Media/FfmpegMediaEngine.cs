@@ -202,7 +202,7 @@ public sealed class FfmpegMediaEngine : IDisposable
             throw new MediaEngineException("INVALID_OUTPUT", "Choose a new local MP4 filename.");
         // The comparison ignores case, so a target that differs from a source path only in letter
         // case is still refused.
-        if (pinned.Sources.Any(s => s.Kind != SourceKind.Generated &&
+        if (pinned.Sources.Any(s => s.Kind != SourceKind.Title &&
                                     string.Equals(Path.GetFullPath(s.LocalPath), target, StringComparison.OrdinalIgnoreCase)))
             throw new MediaEngineException("ORIGINAL_PROTECTED",
                 "Exports cannot replace original media. Choose a new MP4 filename.");
@@ -223,7 +223,7 @@ public sealed class FfmpegMediaEngine : IDisposable
             progress?.Report(new(pinned.Revision, 0, "Verifying original media"));
             var probes = new Dictionary<Guid, MediaProbe>();
             var used = renderClips.Select(c => c.SourceId).ToHashSet();
-            foreach (var source in pinned.Sources.Where(s => used.Contains(s.Id) && s.Kind != SourceKind.Generated))
+            foreach (var source in pinned.Sources.Where(s => used.Contains(s.Id) && s.Kind != SourceKind.Title))
             {
                 var path = MediaProbeReader.LocalFile(source.LocalPath);
                 // Each used source stays open with FileShare.Read until the finally block, so
@@ -436,7 +436,7 @@ public sealed class FfmpegMediaEngine : IDisposable
             var track = project.Tracks.SingleOrDefault(t => t.Id == clip.TrackId);
             // Missing appearance or audio settings fall back to these neutral values for
             // validation only; the clip itself is left unchanged.
-            var appearance = clip.Appearance ?? new ClipAppearance(FitMode.Contain, 1, 0, 0, 0, 1, 0, 0, 0);
+            var appearance = clip.Appearance ?? new ClipAppearance(FitMode.Fit, 1, 0, 0, 0, 1, 0, 0, 0);
             var audio = clip.Audio ?? new ClipAudio(false, 1, 0, 0);
             if (source is null || track is null || clip.TimelineStartFrame < 0 ||
                 clip.TimelineDurationFrames <= 0 || clip.SourceInFrame < 0 ||
@@ -467,16 +467,16 @@ public sealed class FfmpegMediaEngine : IDisposable
                     "Do not combine a source curve with automatic fades.");
             // Picture layers accept anything except audio sources. Audio tracks accept only audio
             // or video sources, and their sound is used.
-            if (track.Kind == TrackKind.Picture && source.Kind == SourceKind.Audio ||
-                track.Kind != TrackKind.Picture && source.Kind is not (SourceKind.Audio or SourceKind.Video))
+            if (track.Kind == TrackKind.Video && source.Kind == SourceKind.Audio ||
+                track.Kind != TrackKind.Video && source.Kind is not (SourceKind.Audio or SourceKind.Video))
                 throw new MediaEngineException("INVALID_TRACK_CONTENT",
                     "Place picture on a video layer and sound on an audio track.");
-            if (source.Kind != SourceKind.Generated &&
+            if (source.Kind != SourceKind.Title &&
                 (source.Sha256.Length != 64 || source.Sha256.Any(static c => !Uri.IsHexDigit(c))))
                 throw new MediaEngineException("SOURCE_FINGERPRINT_REQUIRED",
                     "Register and fingerprint every original before rendering.");
         }
-        foreach (var track in project.Tracks.Where(t => t.Kind == TrackKind.Picture))
+        foreach (var track in project.Tracks.Where(t => t.Kind == TrackKind.Video))
         {
             var ordered = project.Clips.Where(c => c.TrackId == track.Id).OrderBy(c => c.TimelineStartFrame)
                 .ToArray();
@@ -536,7 +536,7 @@ public sealed class FfmpegMediaEngine : IDisposable
         var rate = settings.FrameRate.Reduced();
         // Frame inspections are exactly one frame, and clips are at most fifteen seconds of the
         // sequence rate. Images allow frames only and audio sources allow audio only.
-        if (!Enum.IsDefined(request.Kind) || source.Kind == SourceKind.Generated ||
+        if (!Enum.IsDefined(request.Kind) || source.Kind == SourceKind.Title ||
             source.Id == Guid.Empty || source.Sha256.Length != 64 ||
             source.Sha256.Any(static c => !Uri.IsHexDigit(c)) ||
             rate.Value is < 1 or > 120 || request.MaxDimension is < 128 or > 1280 ||

@@ -1,0 +1,20 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace SyvoDor.Editor.Connector;
+
+/// <summary>
+/// Serves a connected agent's requests for one project.
+/// </summary>
+public sealed partial class EditorAgentSession
+{
+    /// <summary>
+    /// The JSON shape agents, artifacts and the app share: camelCase names and enums as strings,
+    /// like the project store's.
+    /// </summary>
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
+    {
+        Converters = { new JsonStringEnumConverter() },
+        MaxDepth = 64,
+    };
+}
