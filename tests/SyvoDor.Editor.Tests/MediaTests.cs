@@ -1,0 +1,116 @@
+using System.Security.Cryptography;
+using SyvoDor.Editor.Core;
+using SyvoDor.Editor.Media;
+using Xunit;
+
+namespace SyvoDor.Editor.Tests;
+
+/// <summary>
+/// The media engine's jobs with the real ffmpeg on media the fixture makes.
+/// </summary>
+public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>, IDisposable
+{
+    private readonly string _work = Directory.CreateTempSubdirectory("syvodor-render-").FullName;
+
+    public void Dispose() => Directory.Delete(_work, true);
+
+    private async Task<(FfmpegMediaEngine Engine, ProjectSnapshot Project, SourceReference Source)> ProjectAsync()
+    {
+        var engine = media.Engine(Path.Combine(_work, "cache"));
+        var source = await engine.RegisterSourceAsync(media.Video, MediaFixture.Settings);
+        var project = ProjectSnapshot.Create("Render", MediaFixture.Settings);
+        var clip = new EditorClip(Guid.NewGuid(), source.Id, project.Tracks[0].Id, 0, 50, 0, 50, "Whole", Audio: new ClipAudio(true));
+        return (engine, project with { Sources = [source], Clips = [clip] }, source);
+    }
+
+    [Fact]
+    public async Task ProbesAndRegistersASource()
+    {
+        using var engine = media.Engine(Path.Combine(_work, "cache"));
+        var probe = await engine.ProbeAsync(media.Video);
+        Assert.True(probe.HasVideo && probe.HasAudio);
+        Assert.Equal((320, 240, new Rational(25, 1)), (probe.Width, probe.Height, probe.FrameRate));
+        Assert.Equal(Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(media.Video))), probe.Sha256);
+
+        var source = await engine.RegisterSourceAsync(media.Video, MediaFixture.Settings);
+        Assert.Equal((SourceKind.Video, 50L, true), (source.Kind, source.DurationFrames, source.HasAudio));
+        var still = await engine.RegisterSourceAsync(media.Still, MediaFixture.Settings);
+        Assert.Equal((SourceKind.Image, 1L), (still.Kind, still.DurationFrames));
+        Assert.Equal("SOURCE_PATH_INVALID", (await Assert.ThrowsAsync<MediaEngineException>(() => engine.ProbeAsync("clip.mp4"))).Code);
+    }
+
+    [Fact]
+    public async Task RendersAPreviewOnceAndServesItFromTheCache()
+    {
+        var (engine, project, _) = await ProjectAsync();
+        using var _ = engine;
+        var progress = new List<RenderProgress>();
+        var preview = await engine.RenderPreviewAsync(project, new SyncProgress(progress.Add));
+        Assert.True(File.Exists(preview.Path) && File.Exists(preview.ProvenancePath));
+        Assert.Equal((50L, 320, 240, true, false), (preview.FrameCount, preview.Width, preview.Height, preview.HasAudio, preview.FromCache));
+        Assert.Equal(1, progress[^1].Fraction);
+        Assert.True((await engine.RenderPreviewAsync(project)).FromCache);
+    }
+
+    [Fact]
+    public async Task ExportsToANewFileAndNeverOverAnOriginal()
+    {
+        var (engine, project, source) = await ProjectAsync();
+        using var _ = engine;
+        var target = Path.Combine(_work, "out.mp4");
+        var export = await engine.ExportAsync(project, target, ExportPreset.Review);
+        Assert.Equal(target, export.Path);
+        Assert.Equal(50, (await engine.ProbeAsync(target)).DurationSeconds * 25, 0);
+        Assert.Equal("OUTPUT_EXISTS", (await Assert.ThrowsAsync<MediaEngineException>(() => engine.ExportAsync(project, target))).Code);
+        Assert.Equal("ORIGINAL_PROTECTED", (await Assert.ThrowsAsync<MediaEngineException>(() =>
+            engine.ExportAsync(project with { Sources = [source with { LocalPath = Path.Combine(_work, "orig.mp4") }] }, Path.Combine(_work, "orig.mp4")))).Code);
+    }
+
+    [Fact]
+    public async Task RefusesToRenderASourceWhoseContentChanged()
+    {
+        var (engine, project, source) = await ProjectAsync();
+        using var _ = engine;
+        var copy = Path.Combine(_work, "copy.mp4");
+        File.Copy(media.Video, copy);
+        File.AppendAllText(copy, "changed");
+        var changed = project with { Sources = [source with { LocalPath = copy }] };
+        Assert.Equal("SOURCE_CHANGED", (await Assert.ThrowsAsync<MediaEngineException>(() => engine.RenderPreviewAsync(changed))).Code);
+    }
+
+    [Fact]
+    public async Task ComparesTwoRevisionsOverTheAffectedPassage()
+    {
+        var (engine, before, _) = await ProjectAsync();
+        using var _ = engine;
+        var after = before with { Revision = 1, Clips = [before.Clips[0] with { SourceInFrame = 10, TimelineDurationFrames = 40 }] };
+        var comparison = await engine.RenderComparisonAsync(before, after, new ProjectFrameRange(20, 30), contextFrames: 5);
+        Assert.Equal(new ProjectFrameRange(15, 35), comparison.Window);
+        Assert.Equal((20L, 20L), (comparison.Before.FrameCount, comparison.After.FrameCount));
+        Assert.Equal("INVALID_PASSAGE", (await Assert.ThrowsAsync<MediaEngineException>(() =>
+            engine.RenderComparisonAsync(before, after, new ProjectFrameRange(20, 30), contextFrames: 500))).Code);
+    }
+
+    [Fact]
+    public async Task InspectsAFrameAVideoExcerptAndAnAudioExcerpt()
+    {
+        var (engine, _, source) = await ProjectAsync();
+        using var __ = engine;
+        var frame = await engine.InspectSourceAsync(source, MediaFixture.Settings, new InspectionRequest(InspectionKind.Frame, 10, 11, 160));
+        Assert.EndsWith(".png", frame.Path);
+        var video = await engine.InspectSourceAsync(source, MediaFixture.Settings, new InspectionRequest(InspectionKind.Video, 0, 25, 160));
+        Assert.Equal(25, (await engine.ProbeAsync(video.Path)).DurationSeconds * 25, 0);
+        var audio = await engine.InspectSourceAsync(source, MediaFixture.Settings, new InspectionRequest(InspectionKind.Audio, 0, 25));
+        var probe = await engine.ProbeAsync(audio.Path);
+        Assert.True(probe.HasAudio && !probe.HasVideo);
+        Assert.Equal(audio.OutputSha256, probe.Sha256);
+        Assert.Equal("INVALID_INSPECTION", (await Assert.ThrowsAsync<MediaEngineException>(() =>
+            engine.InspectSourceAsync(source, MediaFixture.Settings, new InspectionRequest(InspectionKind.Frame, 0, 2)))).Code);
+    }
+
+    /// <summary>Reports on the calling thread, so the list is complete when the render returns.</summary>
+    private sealed class SyncProgress(Action<RenderProgress> report) : IProgress<RenderProgress>
+    {
+        public void Report(RenderProgress value) => report(value);
+    }
+}
