@@ -108,6 +108,22 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
             engine.InspectSourceAsync(source, MediaFixture.Settings, new InspectionRequest(InspectionKind.Frame, 0, 2)))).Code);
     }
 
+    [Fact]
+    public async Task ReadsAWaveformOnceAndFromTheCacheAfter()
+    {
+        var (engine, _, source) = await ProjectAsync();
+        using var __ = engine;
+        var waveform = await engine.ReadWaveformAsync(source, MediaFixture.Settings, 100);
+        // Two seconds at 48 kHz; the tone keeps every peak well above silence.
+        Assert.InRange(waveform.TotalSamples, 95_000, 97_000);
+        Assert.Equal(100, waveform.Peaks.Length);
+        Assert.All(waveform.Peaks, peak => Assert.InRange(peak, 0.05f, 1f));
+        Assert.Single(Directory.GetFiles(Path.Combine(_work, "cache"), "waveform-*.json"));
+        Assert.Equal(waveform.Peaks, (await engine.ReadWaveformAsync(source, MediaFixture.Settings, 100)).Peaks);
+        Assert.Equal("INVALID_WAVEFORM", (await Assert.ThrowsAsync<MediaEngineException>(() =>
+            engine.ReadWaveformAsync(source with { Kind = SourceKind.Image }, MediaFixture.Settings, 100))).Code);
+    }
+
     /// <summary>Reports on the calling thread, so the list is complete when the render returns.</summary>
     private sealed class SyncProgress(Action<RenderProgress> report) : IProgress<RenderProgress>
     {

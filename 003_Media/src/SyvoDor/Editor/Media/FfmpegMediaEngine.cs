@@ -521,6 +521,80 @@ public sealed class FfmpegMediaEngine : IDisposable
         }
     }
 
+    /// <summary>
+    /// Reads a source's sound as at most <paramref name="peaks"/> absolute peaks of its mono mix at the
+    /// sequence sample rate. Peaks are cached under the source fingerprint and WaveformVersion, and
+    /// one waveform is decoded at a time.
+    /// </summary>
+    public async Task<SourceWaveform> ReadWaveformAsync(
+        SourceReference source, SequenceSettings settings, int peaks, CancellationToken cancellationToken = default)
+    {
+        if (peaks is < 1 or > 65536 || source.Kind is SourceKind.Image or SourceKind.Title ||
+            settings.AudioSampleRate is < 8000 or > 192000)
+            throw new MediaEngineException("INVALID_WAVEFORM", "Choose an audio or video source and 1–65,536 peaks.");
+        var path = MediaProbeReader.LocalFile(source.LocalPath);
+        var key = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(
+            $"{WaveformVersion}\n{source.Sha256}\n{settings.AudioSampleRate}\n{peaks}")));
+        var cached = Path.Combine(_options.CacheDirectory, "waveform-" + key + ".json");
+        await _waveforms.WaitAsync(cancellationToken).ConfigureAwait(false);
+        string? samples = null;
+        try
+        {
+            if (File.Exists(cached))
+            {
+                try
+                {
+                    if (JsonSerializer.Deserialize<SourceWaveform>(
+                            await File.ReadAllTextAsync(cached, cancellationToken).ConfigureAwait(false), Json) is { } saved)
+                        return saved;
+                }
+                catch (JsonException) { }
+            }
+            // The file must still be the registered original, as for rendering and inspection.
+            if (!source.Sha256.Equals(await MediaProbeReader.FingerprintAsync(path, cancellationToken)
+                    .ConfigureAwait(false), StringComparison.OrdinalIgnoreCase))
+                throw new MediaEngineException("SOURCE_CHANGED",
+                    "This source no longer matches the registered fingerprint. Relink and validate it before reading its sound.");
+            Directory.CreateDirectory(_options.CacheDirectory);
+            samples = Path.Combine(_options.CacheDirectory, $".waveform-{Guid.NewGuid():N}.pcm");
+            await MediaProcess.RunAsync(_options.FfmpegPath,
+                ["-nostdin", "-hide_banner", "-v", "error", "-threads", "1", "-i", path, "-map", "0:a:0", "-vn",
+                 "-ac", "1", "-ar", settings.AudioSampleRate.ToString(CultureInfo.InvariantCulture),
+                 "-f", "s16le", "-c:a", "pcm_s16le", samples],
+                cancellationToken, timeout: TimeSpan.FromMinutes(10)).ConfigureAwait(false);
+            var total = new FileInfo(samples).Length / 2;
+            // Each peak covers an equal run of samples; 480,000 samples in 2,048 peaks gives 235
+            // samples a peak, so the last peak covers what remains.
+            var perPeak = Math.Max(1, (total + peaks - 1) / peaks);
+            var values = new float[total == 0 ? 0 : (int)((total + perPeak - 1) / perPeak)];
+            await using (var input = new FileStream(samples, FileMode.Open, FileAccess.Read, FileShare.Read, 65536, FileOptions.SequentialScan))
+            {
+                var buffer = new byte[65536];
+                long index = 0;
+                int read;
+                while ((read = await input.ReadAsync(buffer, cancellationToken).ConfigureAwait(false)) > 1)
+                {
+                    for (var i = 0; i + 1 < read; i += 2, index++)
+                    {
+                        var level = Math.Abs(BitConverter.ToInt16(buffer, i) / 32768f);
+                        ref var peak = ref values[index / perPeak];
+                        if (level > peak) peak = level;
+                    }
+                    // An odd read leaves half a sample, which goes back for the next read.
+                    if (read % 2 == 1) input.Seek(-1, SeekOrigin.Current);
+                }
+            }
+            var waveform = new SourceWaveform(settings.AudioSampleRate, total, perPeak, values);
+            await File.WriteAllTextAsync(cached, JsonSerializer.Serialize(waveform, Json), cancellationToken).ConfigureAwait(false);
+            return waveform;
+        }
+        finally
+        {
+            if (samples is not null) File.Delete(samples);
+            _waveforms.Release();
+        }
+    }
+
     public void Dispose()
     {
         _renders.Dispose();

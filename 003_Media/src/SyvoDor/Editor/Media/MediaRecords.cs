@@ -54,3 +54,9 @@ public sealed record InspectedMedia(
     long SourceOutFrameExclusive,
     Rational FrameRate,
     string OutputSha256);
+
+/// <summary>
+/// Absolute sample peaks from 0 to 1; peak i covers samples [i × SamplesPerPeak, (i + 1) ×
+/// SamplesPerPeak) of TotalSamples at SampleRate.
+/// </summary>
+public sealed record SourceWaveform(int SampleRate, long TotalSamples, long SamplesPerPeak, float[] Peaks);
