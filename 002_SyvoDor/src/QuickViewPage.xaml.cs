@@ -98,7 +98,7 @@ public sealed partial class QuickViewPage : Page
         CancellationTokenSource cancellation =
             CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
         _photoInfoRequest = cancellation;
-        PhotoInformation.Present(item, null, "Loading photo info…");
+        PhotoInformation.Present(item, null, "Loading photo info…", Photo.IsOpen);
         // The task is kept so the self-check can await the read it has just started.
         _photoInfoTask = ReadPhotoInfoAsync(item, cancellation);
     }
@@ -115,7 +115,7 @@ public sealed partial class QuickViewPage : Page
             // cannot overwrite the details of the current one.
             if (IsCurrentInfoRequest(item, cancellation))
             {
-                PhotoInformation.Present(item, details: details);
+                PhotoInformation.Present(item, null, "", Photo.IsOpen, details);
             }
         }
         catch (OperationCanceledException)
@@ -129,7 +129,8 @@ public sealed partial class QuickViewPage : Page
                 PhotoInformation.Present(
                     item,
                     null,
-                    "File details are unavailable. Check that the file’s drive is connected.");
+                    "File details are unavailable. Check that the file’s drive is connected.",
+                    Photo.IsOpen);
             }
         }
         finally

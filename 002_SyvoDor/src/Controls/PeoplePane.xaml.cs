@@ -678,7 +678,7 @@ public sealed partial class PeoplePane : UserControl, IDisposable
             if (PeopleContextGeometry.Map(context.Width, context.Height, context.Box, 1, 1) is null)
                 throw new InvalidOperationException("This face has no valid saved context coordinates.");
             // Only fully qualified local file paths are opened.
-            if (!Path.IsPathFullyQualified(context.ImagePath) || !new Uri(context.ImagePath).IsFile)
+            if (!System.IO.Path.IsPathFullyQualified(context.ImagePath) || !new Uri(context.ImagePath).IsFile)
                 throw new InvalidOperationException("The saved context image is unavailable.");
             var file = await Windows.Storage.StorageFile.GetFileFromPathAsync(context.ImagePath).AsTask(token);
             token.ThrowIfCancellationRequested();

@@ -720,6 +720,18 @@ public sealed partial class PlatformLayoutEditor : UserControl
         if (_pointer == args.Pointer.PointerId) { CanvasMoved(sender, args); ReleasePointer(); args.Handled = true; }
     }
     private void CanvasCanceled(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs args) => ReleasePointer();
+    /// <summary>
+    /// Ends any drag, keeping the layout where the drag left it. The state is cleared before the
+    /// capture is released, because releasing raises PointerCaptureLost, which calls back here and
+    /// must then find nothing left to do.
+    /// </summary>
+    private void ReleasePointer()
+    {
+        if (_pointer is null) return;
+        _pointer = null;
+        _dragStart = null;
+        ArtboardCanvas.ReleasePointerCaptures();
+    }
     private void CanvasWheel(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs args)
     {
         if (!CanEdit || _composition is not { } start) return;

@@ -72,7 +72,7 @@ public sealed partial class ScreenshotWorkspace : UserControl
 
         var cancellation = new CancellationTokenSource();
         _infoRequest = cancellation;
-        PhotoInformation.Present(media, description: "Loading photo info…", editable: Photo.IsOpen);
+        PhotoInformation.Present(media, null, notice: "Loading photo info…", viewing: Photo.IsOpen);
         // Exposed so callers can await the latest details read. It completes without throwing,
         // because failures are caught inside.
         InfoReady = ReadPhotoInfoAsync(media, cancellation);
@@ -86,14 +86,14 @@ public sealed partial class ScreenshotWorkspace : UserControl
         {
             var details = await PhotoFileDetailsReader.ReadAsync(media, cancellation.Token);
             if (IsCurrentInfoRequest(cancellation, media))
-                PhotoInformation.Present(media, editable: Photo.IsOpen, details: details);
+                PhotoInformation.Present(media, null, notice: "", viewing: Photo.IsOpen, file: details);
         }
         catch (OperationCanceledException) { }
         catch (Exception ex)
         {
             InternalDiagnostics.Record("photo-info.screenshot", ex);
             if (IsCurrentInfoRequest(cancellation, media))
-                PhotoInformation.Present(media, description: "The original file is unavailable. Showing saved information.", editable: Photo.IsOpen);
+                PhotoInformation.Present(media, null, notice: "The original file is unavailable. Showing saved information.", viewing: Photo.IsOpen);
         }
         finally
         {

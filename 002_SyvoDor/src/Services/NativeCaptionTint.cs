@@ -51,7 +51,7 @@ internal sealed class NativeCaptionTint : IDisposable
 
         // Takes the first merged dictionary whose Light theme defines the caption colour; throws
         // if none does. The dark theme is keyed "Default".
-        var dictionary = Application.Current.Resources.MergedDictionaries.First(
+        var dictionary = (ResourceDictionary)Application.Current.Resources.MergedDictionaries.First(
             static item => item.ThemeDictionaries.TryGetValue("Light", out var theme)
                 && theme is ResourceDictionary resources
                 && resources.ContainsKey("MomentsNativeCaptionColor"))

@@ -200,12 +200,12 @@ internal static class PhotoDrawingRenderer
         CanvasStrokeStyle stroke,
         CanvasStrokeStyle outline)
     {
-        DrawingArrowHead? reversedHead = DrawingPaths.ArrowHead(mark, reversed: false);
+        DrawingArrowHead? reversedHead = DrawingPaths.ArrowHead(mark, start: false);
         // The head helper returns null for arrows it cannot draw, and then nothing is drawn at
         // all.
         if (reversedHead is null) return; // also guards a zero-length arrow
 
-        DrawingArrowHead? forwardHead = DrawingPaths.ArrowHead(mark, reversed: true);
+        DrawingArrowHead? forwardHead = DrawingPaths.ArrowHead(mark, start: true);
         DrawingPoint[] shaft = DrawingPaths.ArrowShaft(mark);
         // Shaft ends that meet an arrowhead get flat caps; a start without a head
         // keeps a round cap.

@@ -169,7 +169,7 @@ internal static class PhotoDrawingService
             throw new NotSupportedException("Use Save a Copy for this format. Only PNG and JPEG can be replaced.");
         // Replacing through a link would swap the link itself, not the file it points to, so
         // linked files must use Save a Copy.
-        if ((File.GetAttributes(path) & FileAttributes.ReparsePoint) != 0)
+        if ((File.GetAttributes(path) & System.IO.FileAttributes.ReparsePoint) != 0)
             throw new IOException("Use Save a Copy for linked files.");
 
         // Any accepted extension other than ".png" is ".jpg" or ".jpeg".

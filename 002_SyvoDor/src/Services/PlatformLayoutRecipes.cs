@@ -74,6 +74,45 @@ public sealed partial class PlatformLayoutRecipes
         }
     }
 
+    /// <summary>
+    /// The recipe saved for this source and preset, or null when there is none, it belongs to
+    /// another version of the file (size or modified time differ), or it is unreadable or invalid;
+    /// a stored recipe is only ever a suggestion, so any doubt means none.
+    /// </summary>
+    public async Task<PlatformLayoutRecipe?> LoadAsync(
+        string sourcePath, string presetId, ulong sourceSize, long sourceModifiedUtcTicks,
+        CancellationToken cancellationToken = default)
+    {
+        var file = FileFor(sourcePath, presetId);
+        ValidateStamp(sourceSize, sourceModifiedUtcTicks);
+        // The same gate as SaveAsync, so a read never holds the file open while a save moves the
+        // new one over it.
+        await Access.WaitAsync(cancellationToken).ConfigureAwait(false);
+        try
+        {
+            var info = new FileInfo(file);
+            if (!info.Exists || info.Length == 0 || info.Length > MaxRecipeBytes) return null;
+            await using var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read, 4096,
+                FileOptions.Asynchronous);
+            var recipe = await JsonSerializer.DeserializeAsync<PlatformLayoutRecipe>(stream, JsonOptions, cancellationToken)
+                .ConfigureAwait(false);
+            if (recipe?.Composition is null || recipe.SchemaVersion != CurrentSchemaVersion || recipe.PresetId != presetId
+                || recipe.SourceSize != sourceSize || recipe.SourceModifiedUtcTicks != sourceModifiedUtcTicks) return null;
+            recipe.Composition.Validate();
+            recipe.CustomGuide?.Validate();
+            return recipe;
+        }
+        catch (Exception exception) when (exception is JsonException or ArgumentException or IOException
+            or UnauthorizedAccessException)
+        {
+            return null;
+        }
+        finally
+        {
+            Access.Release();
+        }
+    }
+
     public async Task<PlatformLayoutRecipe?> LoadAsync(
         string sourcePath, string presetId, ulong sourceSize, long sourceModifiedUtcTicks,
         int sourceWidth, int sourceHeight, CancellationToken cancellationToken = default)

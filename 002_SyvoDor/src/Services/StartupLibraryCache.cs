@@ -60,8 +60,9 @@ public sealed class StartupLibraryCache
             {
                 return null;
             }
-            return new StartupLibrarySnapshot(document.Overview, [.. document.Items.Select(ToMediaItem)], document.Total,
-                document.Sort, document.SavedUtc);
+            return new StartupLibrarySnapshot(document.Version, document.LibraryId, document.SavedUtc,
+                document.HideScreenshots, document.Sort, document.Total, document.Overview,
+                [.. document.Items.Select(ToMediaItem)]);
         }
         catch (Exception exception) when (exception is ArgumentException or InvalidOperationException
             or JsonException or OverflowException or IOException or UnauthorizedAccessException)

@@ -1,0 +1,26 @@
+using System.Text.Json;
+using SyvoDor.Editor.Connector;
+
+// The agent's client: the app's launch command gives `--project <id> --root <project directory>`
+// and puts the token in SYVODOR_EDITOR_TOKEN, so the token never shows in a command line.
+if (args is not ["--project", var id, "--root", var root] || !Guid.TryParse(id, out var projectId))
+{
+    Console.Error.WriteLine("usage: SyvoDor.Editor.Cli --project <guid> --root <directory>  (token in SYVODOR_EDITOR_TOKEN)");
+    return 2;
+}
+var session = new EditorAgentSession(root, projectId, Environment.GetEnvironmentVariable("SYVODOR_EDITOR_TOKEN") ?? "");
+// One JSON request a line in, one JSON reply a line out, in order, until standard input ends.
+while (Console.ReadLine() is { } line)
+{
+    if (string.IsNullOrWhiteSpace(line)) continue;
+    EditorAgentReply reply;
+    try
+    {
+        reply = JsonSerializer.Deserialize<EditorAgentRequest>(line, EditorAgentSession.Json) is { Command: not null } request
+            ? await session.ServeAsync(request)
+            : new(Code: "FIELD_REQUIRED", Message: "A request needs protocol and command.");
+    }
+    catch (JsonException) { reply = new(Code: "INVALID_REQUEST", Message: "Send one JSON request object a line."); }
+    Console.WriteLine(JsonSerializer.Serialize(reply, EditorAgentSession.Json));
+}
+return 0;

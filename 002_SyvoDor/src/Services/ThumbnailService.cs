@@ -1,0 +1,60 @@
+using SyvoDor.Models;
+using Windows.Storage;
+using Windows.Storage.FileProperties;
+
+namespace SyvoDor.Services;
+
+/// <summary>
+/// Encoded thumbnails from the Windows shell thumbnail cache, which also covers videos.
+/// </summary>
+public sealed class ThumbnailService
+{
+    /// <summary>One instance for the app, so every view shares its in-flight work.</summary>
+    public static ThumbnailService Shared { get; } = new();
+
+    /// <summary>A shell thumbnail larger than this is not read into memory.</summary>
+    private const ulong MaxThumbnailBytes = 64UL * 1024 * 1024;
+    private readonly SharedThumbnailPreparation<byte[]> _preparation = new();
+
+    private ThumbnailService() { }
+
+    /// <summary>
+    /// Image bytes for the item at about size pixels on the long side, or an empty array when no
+    /// copy of the file gives one. Requests for the same item and size share one read; cancelling
+    /// ends only this caller's wait. foreground marks a thumbnail the user is looking at.
+    /// </summary>
+    public Task<byte[]> LoadAsync(MediaItem item, uint size, CancellationToken token, bool foreground = true)
+    {
+        ArgumentNullException.ThrowIfNull(item);
+        ArgumentOutOfRangeException.ThrowIfZero(size);
+        return _preparation.GetAsync($"{size}|{item.Key}|{item.Path}", foreground, _ => ReadAsync(item, size), token);
+    }
+
+    /// <summary>
+    /// The primary path first, then the other known copies, each at most once; a copy that is
+    /// missing or unreadable just moves on to the next.
+    /// </summary>
+    private static async Task<byte[]> ReadAsync(MediaItem item, uint size)
+    {
+        foreach (var path in item.Paths.Prepend(item.Path).Where(path => !string.IsNullOrWhiteSpace(path))
+                     .Distinct(StringComparer.OrdinalIgnoreCase))
+        {
+            try
+            {
+                var file = await StorageFile.GetFileFromPathAsync(path);
+                using var thumbnail = await file.GetThumbnailAsync(ThumbnailMode.SingleItem, size,
+                    ThumbnailOptions.ResizeThumbnail);
+                if (thumbnail is null || thumbnail.Size is 0 or > MaxThumbnailBytes) continue;
+                var bytes = new byte[thumbnail.Size];
+                using var stream = thumbnail.AsStreamForRead();
+                await stream.ReadExactlyAsync(bytes);
+                return bytes;
+            }
+            catch (Exception)
+            {
+                // Try the next copy.
+            }
+        }
+        return [];
+    }
+}

@@ -1,0 +1,99 @@
+using System.Text.Json;
+using SyvoDor.Models;
+using Xunit;
+
+namespace SyvoDor.Tests;
+
+/// <summary>Reanalysis plans, pending library work, the failed-media review and photo adjustments.</summary>
+public sealed class ProcessingAndAdjustmentTests
+{
+    private static readonly string Source = Guid.NewGuid().ToString();
+    private static readonly AiProcessingOptions Options = new(25, "vision-small", false, true);
+
+    [Fact]
+    public void Reanalysis_runs_read_from_json_and_label_without_writing_the_label_back()
+    {
+        var runs = JsonSerializer.Deserialize<ReanalysisRuns>(
+            """{"Runs":[{"RunId":"r1","Model":"vision","Count":1234,"EstimatedUsd":"0.10","Status":"Planned","CreatedAtUtc":"2025-01-02T03:04:05Z"}]}""")!;
+        var plan = Assert.Single(runs.Runs);
+        Assert.Equal($"2025-01-02 03:04:05Z · {1234:N0} photos · vision · Planned", plan.Label);
+        Assert.Equal("0.10", plan.EstimatedUsd);
+        Assert.DoesNotContain("Label", JsonSerializer.Serialize(plan));
+        Assert.Empty(new ReanalysisRuns().Runs);
+    }
+
+    [Fact]
+    public void Pending_work_runs_in_order_and_only_what_the_mode_allows()
+    {
+        var work = new SourcePendingWork { SourceId = Source, MetadataPending = true, EnrichmentPending = true, TranscriptionPending = true };
+        Assert.False(work.ShouldRun(StartupProcessingMode.Off));
+        Assert.Equal(["sync", Source, "--no-input"], work.Arguments(StartupProcessingMode.FileMetadata, Options));
+        work.MetadataPending = false;
+        // Enrichment and transcription wait for Full; saved results are flushed in any mode.
+        Assert.False(work.ShouldRun(StartupProcessingMode.FileMetadata));
+        Assert.Equal(["byok", Source, "--limit", "25", "--model", "vision-small", "--include-videos", "--transcribe-audio"],
+            work.Arguments(StartupProcessingMode.Full, Options));
+        Assert.Equal(["byok", Source, "--limit", "25", "--model", "vision-small"],
+            work.Arguments(StartupProcessingMode.Full, Options with { ExcludeVideos = true }));
+        work.EnrichmentPending = false;
+        Assert.Equal(["transcribe-videos", Source, "--limit", "25"], work.Arguments(StartupProcessingMode.Full, Options));
+        Assert.Equal(["flush-byok", Source], work.Arguments(StartupProcessingMode.Full, Options with { TranscribeAudio = false }));
+        Assert.Throws<InvalidOperationException>(() => new SourcePendingWork { SourceId = Source }.Arguments(StartupProcessingMode.Full, Options));
+        Assert.Equal(["flush-byok", Source], new SourcePendingWork { SourceId = Source, SavedResultsPending = true }
+            .Arguments(StartupProcessingMode.FileMetadata, Options));
+    }
+
+    [Fact]
+    public void Processing_options_and_source_ids_cannot_become_command_line_options()
+    {
+        var work = new SourcePendingWork { SourceId = Source, EnrichmentPending = true };
+        foreach (var options in new[] { Options with { Limit = 0 }, Options with { Model = " " }, Options with { Model = "--all" }, Options with { Model = "a b" } })
+            Assert.ThrowsAny<ArgumentException>(() => work.Arguments(StartupProcessingMode.Full, options));
+        Assert.Throws<ArgumentException>(() => StartupProcessing.Arguments(StartupProcessingMode.FileMetadata, "--help"));
+        Assert.Throws<ArgumentOutOfRangeException>(() => StartupProcessing.Arguments(StartupProcessingMode.Off, Source));
+    }
+
+    [Fact]
+    public void Failed_media_review_labels_states_and_previews_the_item()
+    {
+        var item = new FailedMediaReviewItem
+        {
+            Id = "7", SourceId = "s", File = "clip.mov", MediaType = "VIDEO", State = "HAD_ERRORS",
+            Reason = "Corrupt frame", AssetId = "a", ContentHash = "h"
+        };
+        Assert.Equal("Video · Saved with quality issues", item.Detail);
+        Assert.Equal("clip.mov, Video · Saved with quality issues, Corrupt frame", item.AccessibleName);
+        Assert.Equal("Photo · Queued", new FailedMediaReviewItem { State = "Queued" }.Detail);
+        item.PreparePreview();
+        Assert.Equal(("review:7", "h", "clip.mov", "s", "a"), (item.Preview.Key, item.Preview.Hash, item.Preview.Name, item.Preview.Source, item.Preview.AssetId));
+        Assert.Empty(item.Preview.Paths);
+        // The preview is a snapshot: it follows a new thumbnail only when prepared again.
+        item.ThumbnailPath = "/thumbs/7.png";
+        Assert.Empty(item.Preview.Paths);
+        item.PreparePreview();
+        Assert.Equal(["/thumbs/7.png"], item.Preview.Paths);
+    }
+
+    [Fact]
+    public void Adjustments_change_colour_channels_only_within_their_ranges()
+    {
+        byte[] pixels = [10, 128, 200, 77, 128, 128, 128, 255];
+        var unchanged = PhotoAdjustments.Original.Apply(pixels);
+        Assert.Equal(pixels, unchanged);
+        Assert.NotSame(pixels, unchanged);
+        // Exposure +1 doubles linear light: grey 128 (0.216 linear) becomes 0.432 linear, sRGB 175.6
+        // rounded to 176; alpha is never touched.
+        var brighter = new PhotoAdjustments(Exposure: 1).Apply(pixels);
+        Assert.Equal([176, 176, 176, 255], brighter[4..]);
+        Assert.Equal(77, brighter[3]);
+        var grey = new PhotoAdjustments(Saturation: -1).Apply(pixels);
+        Assert.True(grey[0] == grey[1] && grey[1] == grey[2]);
+        Assert.Equal([255, 255, 255, 255], new PhotoAdjustments(Brightness: 1, Contrast: 1).Apply(pixels)[4..]);
+        Assert.Throws<ArgumentException>(() => new PhotoAdjustments(Exposure: 2.5).Apply(pixels));
+        Assert.Throws<ArgumentException>(() => new PhotoAdjustments(Tint: double.NaN).Validate());
+        Assert.Throws<ArgumentException>(() => new PhotoAdjustments(Warmth: .5).Apply([1, 2, 3]));
+        using var cancel = new CancellationTokenSource();
+        cancel.Cancel();
+        Assert.Throws<OperationCanceledException>(() => new PhotoAdjustments(Warmth: .5).Apply(pixels, cancel.Token));
+    }
+}
