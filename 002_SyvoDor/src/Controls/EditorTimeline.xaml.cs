@@ -511,10 +511,10 @@ public sealed partial class EditorTimeline : UserControl
             var row = new Grid { Height = LaneHeight, Width = TrackHeaderColumn.Width.Value - 1, Padding = new(10, 7, 6, 5), RowSpacing = 4 };
             row.RowDefinitions.Add(new() { Height = GridLength.Auto }); row.RowDefinitions.Add(new() { Height = GridLength.Auto });
             var label = new TextBlock { Text = track.Name, FontSize = 12, FontWeight = FontWeights.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis };
-            ToolTipService.SetToolTip(label, track.Kind == TrackKind.ReferenceAudio ? "Camera/source audio is controlled separately from master music." : track.Name); row.Children.Add(label);
+            ToolTipService.SetToolTip(label, track.Kind == TrackKind.SourceAudio ? "Camera/source audio is controlled separately from master music." : track.Name); row.Children.Add(label);
             var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 3 };
             buttons.Children.Add(TrackToggle(track, TrackHeaderColumn.Width.Value < 150 ? "L" : track.Locked ? "Locked" : "Lock", track.Locked, "Lock", value => track with { Locked = value }));
-            if (track.Kind is TrackKind.MasterAudio or TrackKind.ReferenceAudio)
+            if (track.Kind is TrackKind.Music or TrackKind.SourceAudio)
             {
                 buttons.Children.Add(TrackToggle(track, "M", track.Muted, "Mute", value => track with { Muted = value }));
                 buttons.Children.Add(TrackToggle(track, "S", track.Solo, "Solo", value => track with { Solo = value }));
@@ -575,7 +575,7 @@ public sealed partial class EditorTimeline : UserControl
         AudioGhostLayer.Children.Clear();
         if (Snapshot is null) return;
         // Linked audio ghosts are drawn only in the first reference audio lane.
-        var audioRow = Array.FindIndex(_tracks, track => track.Kind == TrackKind.ReferenceAudio);
+        var audioRow = Array.FindIndex(_tracks, track => track.Kind == TrackKind.SourceAudio);
         if (audioRow < 0) return;
         var audioTrack = _tracks[audioRow];
         // Only enabled audio from video sources with sound on video tracks is drawn, at most 128
@@ -634,7 +634,7 @@ public sealed partial class EditorTimeline : UserControl
         content.Children.Add(title);
         var duration = new TextBlock { Text = FormatDuration(clip.TimelineDurationFrames), FontSize = 10, Foreground = ThemeBrush("EditorClipTextBrush"), Opacity = .8, TextTrimming = TextTrimming.CharacterEllipsis };
         Grid.SetRow(duration, 1); content.Children.Add(duration);
-        if ((track.Kind is TrackKind.MasterAudio or TrackKind.ReferenceAudio) && _waveforms.TryGetValue(clip.SourceId, out var peaks) && peaks.Length > 0)
+        if ((track.Kind is TrackKind.Music or TrackKind.SourceAudio) && _waveforms.TryGetValue(clip.SourceId, out var peaks) && peaks.Length > 0)
         {
             var visibleWidth = Math.Max(1, clip.TimelineDurationFrames * _pixelsPerFrame - 18);
             var rendered = Math.Clamp((int)Math.Min(128, visibleWidth / 3), 2, 128);

@@ -20,7 +20,7 @@ public sealed partial class EditorWorkspace : UserControl
     {
         switch (source.Kind)
         {
-            case SourceKind.Video or SourceKind.Photo:
+            case SourceKind.Video or SourceKind.Image:
                 var currentProject = _project;
                 int version = _playbackVersion;
                 var item = new MediaItem
@@ -39,7 +39,7 @@ public sealed partial class EditorWorkspace : UserControl
                 if (thumb is not { Length: > 0 } && currentProject is not null && source.Kind == SourceKind.Video)
                 {
                     var inspected = await Media.InspectSourceAsync(source, currentProject.Settings,
-                        new InspectionRequest(InspectionKind.Thumbnail, 0, 1, 1280), token);
+                        new InspectionRequest(InspectionKind.Frame, 0, 1, 1280), token);
                     thumb = await File.ReadAllBytesAsync(inspected.Path, token);
                 }
                 if (thumb is not { Length: > 0 }) return;
@@ -78,7 +78,7 @@ public sealed partial class EditorWorkspace : UserControl
         // First throws if the clip's source is no longer in the project; the surrounding async
         // void method would then raise the exception on the UI thread.
         var selected = SelectedClip is { } clip ? _project?.Sources.First(item => item.Id == clip.SourceId) : SourceList.SelectedItem as SourceReference;
-        if (selected is null || selected.Kind == SourceKind.Text) return;
+        if (selected is null || selected.Kind == SourceKind.Title) return;
         await PreviewSourceAsync(selected);
     }
 
@@ -110,7 +110,8 @@ public sealed partial class EditorWorkspace : UserControl
             // Progress callbacks can arrive after cancellation or after a newer render took over;
             // they are dropped so an old render never moves the current bar.
             if (cancellation.IsCancellationRequested || _renderCancellation != cancellation) return;
-            RenderStatus.Text = value.Stage == RenderStage.Queued ? "Waiting for another render…" : "Rendering the reel from your edit graph";
+            // The engine names each stage in words (verifying originals, rendering, checking frames).
+            RenderStatus.Text = string.IsNullOrWhiteSpace(value.Stage) ? "Rendering the reel from your edit graph" : value.Stage;
             // A fraction outside 0 to 1 switches the bar to indeterminate rather than showing a
             // misleading value, so 0.4 shows 40 while -1 shows motion only.
             RenderProgressBar.Value = value.Fraction * 100; RenderProgressBar.IsIndeterminate = value.Fraction is < 0 or > 1;
@@ -140,7 +141,7 @@ public sealed partial class EditorWorkspace : UserControl
             _seeking = false;
             var source = await Media.RegisterSourceAsync(rendered.Path, snapshot.Settings, cancellationToken: cancellation.Token);
             if (!await PlayFileAsync(rendered.Path, passage is null ? Timeline.PlayheadFrame : _previewStartFrame,
-                cancellationToken: cancellation.Token, source: source))
+                cancellationToken: cancellation.Token, frameSource: source))
             {
                 Notice("The preview could not open for playback. Your edit is saved; use Refresh preview to try again.", InfoBarSeverity.Warning);
                 return false;

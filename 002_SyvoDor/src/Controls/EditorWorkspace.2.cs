@@ -1,4 +1,6 @@
 using System.Text;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
 using SyvoDor.Editor.Connector;
 using SyvoDor.Editor.Core;
 using SyvoDor.Editor.Media;
@@ -32,21 +34,21 @@ public sealed partial class EditorWorkspace
             EditorClip? nativeClip = NativePreviewClip(project);
             if (nativeClip is not null)
             {
-                if (await OpenImmediateSourceAsync(source, nativeClip, cancellation.Token)) return;
+                if (await OpenSourcePreviewAsync(source, cancellation.Token, nativeClip)) return;
             }
             else if (project.Clips.Length == 0)
             {
-                if (await OpenImmediateSourceAsync(source, null, cancellation.Token)) return;
+                if (await OpenSourcePreviewAsync(source, cancellation.Token, null)) return;
                 await OpenCompatibleSourceAsync(source, cancellation.Token); return;
             }
-            else { Pause(); await ShowSourcePosterAsync(source, cancellation.Token); PreviewLabel.Text = "Preparing timeline preview…"; }
+            else { Pause(); await PreviewSourceAsync(source, cancellation.Token); PreviewLabel.Text = "Preparing timeline preview…"; }
 
             cancellation.Token.ThrowIfCancellationRequested();
             // Checked again because opening or showing the poster awaited, and the project may
             // have moved on to another revision.
             if (!_active || _project?.Id != project.Id || _project.Revision != project.Revision) return;
             _automaticRender = true;
-            bool rendered = await RenderPreviewAsync(project, "PROJECT PREVIEW", null, true);
+            bool rendered = await RenderPreviewAsync(true, "PROJECT PREVIEW", project);
             if (!rendered && !cancellation.IsCancellationRequested) SetPreviewUnavailable();
         }
         catch (OperationCanceledException) { }

@@ -20,7 +20,7 @@ public sealed partial class EditorWorkspace : UserControl
     /// </summary>
     private EditorClip NewClip(SourceReference source)
     {
-        var kind = source.Kind == SourceKind.Audio ? TrackKind.Audio : TrackKind.Video;
+        var kind = source.Kind == SourceKind.Audio ? TrackKind.Music : TrackKind.Video;
         var track = _project!.Tracks.First(item => item.Kind == kind);
         // Appends at the end of that one track only; an empty track places the clip at frame 0.
         // Other tracks are not considered, so clips on different tracks may overlap in time.
@@ -72,105 +72,6 @@ public sealed partial class EditorWorkspace : UserControl
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    private async void TitleClicked(object sender, RoutedEventArgs args)
-    {
-        if (_project is null) return;
-        try
-        {
-            var fields = new StackPanel { Spacing = 8 };
-            fields.Children.Add(new TextBlock { TextWrapping = TextWrapping.Wrap, Text = "Text is stored locally. Use first-party fonts only: " + string.Join(", ", TypographyCatalog.FirstPartyFonts) + ". Weights: " + string.Join(", ", TypographyCatalog.Weights) });
-            var familyPicker = new ComboBox { ItemsSource = TypographyCatalog.FirstPartyFonts, SelectedItem = TypographyCatalog.FirstPartyFonts[0], MinWidth = 260 };
-            fields.Children.Add(familyPicker);
-            var textEditor = new TextBox { AcceptsReturn = true, MinHeight = 110, TextWrapping = TextWrapping.Wrap };
-            CorrectiveTyping.Attach(textEditor);
-            fields.Children.Add(textEditor);
-            var dialog = new ContentDialog { XamlRoot = XamlRoot, Title = "Add title", Content = fields, PrimaryButtonText = "Add", CloseButtonText = "Cancel", DefaultButton = ContentDialogButton.Primary };
-            if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
-            string text = textEditor.Text; if (string.IsNullOrWhiteSpace(text)) { Notice("Title text is required."); return; }
-            // A title is placed after the last clip on any track, not just the text track, so it
-            // starts after everything already on the timeline.
-            long position = _project.Clips.Select(c => c.TimelineEndFrame).DefaultIfEmpty(0).Max();
-            string family = (string)familyPicker.SelectedItem;
-            // Style fields are serialized into a JSON object that goes with the request. The
-            // chosen family is stored both here and in the cue typography.
-            var style = JsonSerializer.SerializeToNode(new { text, fontFamily = family, color = "#F4F0EA", background = DisplayPreview.ChannelBlack, alignment = "center" })!.AsObject();
-            var request = new AddTextBlockRequest(Guid.NewGuid(), text, TypographyCatalog.WithLine(TypographyCatalog.WithCharacter(TypographyCatalog.DefaultCue(), family), 2), position, _project.Settings.FrameRate.SecondsToFrames(3), TrackKind.Text, style, RequestKind: "title");
-            var result = await RunAsync(async () =>
-            {
-                // The revision is read inside RunAsync, just before the engine call, so the engine
-                // can compare it with its current state.
-                long revision = _project.Revision;
-                string key = Guid.NewGuid().ToString("N");
-                // The engine call runs off the UI thread. The project is reloaded afterwards
-                // whether or not the change was accepted, so the view matches the engine.
-                var receipt = await Task.Run(() => _engine!.AddTextBlock(revision, request, key));
-                await ReloadProjectAsync();
-                return receipt;
-            });
-            // Only the first problem is shown when the engine rejects the request.
-            if (result.Accepted) { SelectClip(request.ClipId); Timeline.RevealClip(request.ClipId); QueueAutomaticPreview(); }
-            else Notice(result.Problems[0].Message);
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
-    private async void CueClicked(object sender, RoutedEventArgs args)
-    {
-        if (SelectedClip is null || _project is null) return;
-        try
-        {
-            // Throws when the project has no text track; the catch below reports the failure.
-            var display = _project.Tracks.First(t => t.Kind == TrackKind.Text);
-            long position = _project.Clips.Where(c => c.TrackId == display.Id).Select(c => c.TimelineEndFrame).DefaultIfEmpty(0).Max();
-            var result = await RunAsync(async () =>
-            {
-                long revision = _project.Revision;
-                string key = Guid.NewGuid().ToString("N");
-                var receipt = await Task.Run(() => _engine!.AddTextBlock(revision, new AddTextBlockRequest(Guid.NewGuid(), "Spoken text from speech cue", TypographyCatalog.DefaultCue(), position, _project.Settings.FrameRate.SecondsToFrames(4), TrackKind.Text, null, RequestKind: "subtitle"), key));
-                await ReloadProjectAsync();
-                return receipt;
-            });
-            // The new cue's id is read from the accepted changeset instead of the request, because
-            // the request's id is created inline and not kept.
-            if (result.Accepted) { SelectClip(result.Changeset.Operations.OfType<AddTextBlock>().First().ClipId); QueueAutomaticPreview(); }
-            else Notice(result.Problems[0].Message);
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
-    private async void ProtectClicked(object sender, RoutedEventArgs args)
-    {
-        var clip = SelectedClip; if (clip is null || _project is null) return;
-        try
-        {
-            var annotation = _project.Annotations.FirstOrDefault(a => a.ClipId == clip.Id);
-            // A clip with no annotation counts as unprotected, so the first click protects it.
-            // Each later click flips the state.
-            bool protectedNow = annotation?.RetentionProtected ?? false;
-            var request = new ReviewMarkToolService.ProtectClipRequest(clip.Id, !protectedNow, clip.TimelineStartFrame, clip.TimelineEndFrameExclusive, protectedNow ? "Released by user" : "User protection", clip.SourceId, Whole(OutFrame));
-            var receipt = await RunAsync(() => Task.Run(() => _reviewMarkTools!.Protect(_project.Revision, request, Guid.NewGuid().ToString("N"))));
-            if (!receipt.Outcome.Accepted) Notice(receipt.Outcome.Problems[0].Message);
-            // Reloads after a rejection as well, so the protection state shown always comes from
-            // the engine.
-            await ReloadProjectAsync();
-            UpdateSelectedClipPlacement();
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
-    private async void MediaEngineClicked(object sender, RoutedEventArgs args)
-    {
-        try
-        {
-            await _engine!.DetectMediaEngineAsync();
-            Diagnostics.Text = _engine.MediaEngine.Diagnostics;
-            // The preview graph is built only after detection succeeds. A failure replaces the
-            // diagnostics text with the error message.
-            _preview.EnsureGraph();
-        }
-        catch (Exception ex) { Diagnostics.Text = "FFmpeg detection failed: " + ex.Message; }
-    }
-
     private async void MoveClicked(object sender, RoutedEventArgs args)
     {
         if (SelectedClip is not { } clip || TrackPicker.SelectedItem is not EditorTrack track) return;
@@ -203,10 +104,10 @@ public sealed partial class EditorWorkspace : UserControl
             // A clip with no appearance starts from defaults: fit inside, scale 1, opacity 1, and
             // zero offsets, rotation and fades. Properties not set below keep their current
             // values.
-            var currentAppearance = clip.Appearance ?? new ClipAppearance(FitMode.FitInside, 1, 0, 0, 0, 1, 0, 0, 0);
+            var currentAppearance = clip.Appearance ?? new ClipAppearance(FitMode.Fit, 1, 0, 0, 0, 1, 0, 0, 0);
             var appearance = currentAppearance with
             {
-                Fit = FitPicker.SelectedIndex == 1 ? FitMode.FillAndCrop : FitMode.FitInside,
+                Fit = FitPicker.SelectedIndex == 1 ? FitMode.Fill : FitMode.Fit,
                 FadeInFrames = Whole(FadeInValue), FadeOutFrames = Whole(FadeOutValue),
                 Scale = ScaleValue.Value / 100, RotationDegrees = RotationValue.Value, Opacity = OpacityValue.Value / 100,
                 PositionX = OffsetXValue.Value / 100, PositionY = OffsetYValue.Value / 100
@@ -214,20 +115,6 @@ public sealed partial class EditorWorkspace : UserControl
             var currentAudio = clip.Audio ?? new ClipAudio(false);
             var audio = currentAudio with { Enabled = SourceAudioCheck.IsChecked == true, Gain = GainValue.Value / 100, FadeInFrames = Whole(AudioFadeInValue), FadeOutFrames = Whole(AudioFadeOutValue) };
             await CommitAsync([new SetClipStyle(clip.Id, appearance, audio)]);
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
-    private async void DissolveClicked(object sender, RoutedEventArgs args)
-    {
-        if (SelectedClip is null || _project is null) return;
-        try
-        {
-            // The inner Min caps the value at 1 frame, so the result is 0 for clips shorter than 4
-            // frames and 1 frame otherwise (the quarter-second term can only lower it further).
-            long duration = Math.Min(_project.Settings.FrameRate.SecondsToFrames(.25m), Math.Min(SelectedClip.TimelineDurationFrames / 4, 1));
-            // The same clip is passed as both sides of the dissolve.
-            await CommitAsync([new AddDissolve(Guid.NewGuid(), SelectedClip.Id, SelectedClip.Id, duration)]);
         }
         catch (Exception ex) { ShowFailure(ex); }
     }
@@ -250,45 +137,6 @@ public sealed partial class EditorWorkspace : UserControl
         await ReloadProjectAsync();
     });
 
-    private async void CheckpointClicked(object sender, RoutedEventArgs args)
-    {
-        if (_project is null || _revisions is null) return;
-        // The connector status counts only when the connection is usable. Otherwise it is reported
-        // as optional.
-        string connector = _connection.IsUsable ? _connection.Phase switch { ConnectorConnectionPhase.Ready => "Connected", ConnectorConnectionPhase.Starting => "Starting", ConnectorConnectionPhase.NotStarted => "Ready when opened", _ => "Paused" } : "Optional";
-        string mediaEngine = _engine?.MediaEngine.IsUsableForPreview == true ? "Bundled" : "Checking";
-        var input = new SaveCheckpointInput(_project.Name, "Editor decision", "Saved current timeline.", CompletionState.InProgress, connector, mediaEngine, true);
-        var checkpoint = await RunAsync(() => Task.Run(() => _revisions.SaveCheckpoint(_project, input)));
-        RecordProtectedSaveOutcome("checkpoint", checkpoint.SourceChecks);
-        // A moved project folder means the checkpoint was written as a new copy at the current
-        // folder. The message tells the user which case happened.
-        string location = checkpoint.LocationState == ProjectLocationState.Moved ? "Saved. Its recorded folder has moved, so a new compatible copy was written at the current folder." : (checkpoint.LocationState == ProjectLocationState.DisconnectedStartupRoot ? "Saved to No Startup Mount. Move the closed or discardable project to normal local storage before working seriously." : "Saved.");
-        await ReloadProjectAsync();
-        Notice(location);
-    }
-
-    private async void BriefClicked(object sender, RoutedEventArgs args)
-    {
-        if (_project is null || _motionBrief is null) return;
-        var receipt = await RunAsync(() => Task.Run(() => _motionBrief.Save(_project)));
-        RecordSaveOutcome("motion-brief", receipt.Outcome);
-        await ReloadProjectAsync();
-        UpdateSelectedClipPlacement();
-    }
-
-    private async void RemovedClicked(object sender, RoutedEventArgs args)
-    {
-        if (_project is null || _removedClips is null) return;
-        var confirmation = new ContentDialog { XamlRoot = XamlRoot, Title = "Empty removed clips?", Content = "Removed clips are reviewable records, not active timeline work. Emptying them is clearly destructive and requires confirmation.", PrimaryButtonText = "Empty removed clips", CloseButtonText = "Cancel", DefaultButton = ContentDialogButton.Close };
-        if (await confirmation.ShowAsync() != ContentDialogResult.Primary) return;
-        // Passing true confirms the destructive empty, after the dialog above. The default button
-        // is Cancel, so pressing Enter does not empty anything.
-        var receipt = await RunAsync(() => Task.Run(() => _removedClips.Empty(_project.Revision, true)));
-        if (!receipt.Accepted) Notice(receipt.Problems[0].Message);
-        await ReloadProjectAsync();
-        UpdateSelectedClipPlacement();
-    }
-
     private async void DecisionChanged(object sender, SelectionChangedEventArgs args)
     {
         // _updating suppresses saves while the list is being filled in by code. Saving only when
@@ -308,19 +156,17 @@ public sealed partial class EditorWorkspace : UserControl
     {
         // Clips that no longer exist are ignored silently.
         if (_project is null || !_project.Clips.Any(clip => clip.Id == clipId)) return Task.CompletedTask;
-        // A clip with no annotation starts from a default "Good" record, so setting only notes or
-        // only the decision still gives a complete annotation.
-        var original = _project.Annotations.FirstOrDefault(item => item.ClipId == clipId) ?? new ReviewAnnotation(Guid.NewGuid(), clipId, ReviewDecision.Good, "", true, false, false, 0, "User");
+        // A clip with no annotation starts from a default unreviewed record, so setting only notes
+        // or only the decision still gives a complete annotation.
+        var original = _project.Annotations.FirstOrDefault(item => item.ClipId == clipId) ?? new ReviewAnnotation(Guid.NewGuid(), clipId, ReviewDecision.Unreviewed, "", true, false, false, 0, "User");
         return RunAsync(async () =>
         {
             long revision = _project!.Revision;
-            string key = Guid.NewGuid().ToString("N");
             // A null argument keeps the existing value, so one call changes either the decision or
-            // the notes.
-            var updated = original with { Decision = decision ?? original.Decision, Notes = notes ?? original.Notes };
-            var receipt = await Task.Run(() => _engine!.SetReviewAnnotation(revision, updated, key));
-            if (!receipt.Accepted) Notice(receipt.Problems[0].Message);
-            await ReloadProjectAsync();
+            // the notes. The review is one SetReview commit against the revision read here; a
+            // rejected commit throws, and RunAsync reports it.
+            var updated = original with { Decision = decision ?? original.Decision, Notes = notes ?? original.Notes, RevisionContext = revision };
+            await CommitCoreAsync([new SetReview(updated)], revision);
             UpdateSelectedClipPlacement();
         });
     }
@@ -377,51 +223,6 @@ public sealed partial class EditorWorkspace : UserControl
         CueBindingSummary.Text = string.Join("\n", statuses.Select(status=>$"{status.Binding.Strength} · {status.Message}"));
     }
 
-    private async void BindCueClicked(object sender, RoutedEventArgs args)
-    {
-        if (SelectedClip is not { } clip || _project is null) return;
-        try
-        {
-            var subtitles = _project.Clips.Where(item => item.DisplayStyle?.RequestKind == "subtitle").OrderBy(item => item.TimelineStartFrame).ToArray();
-            // Uses the subtitle that contains the clip's start point, with the end included. If
-            // none contains it, the first subtitle is used.
-            var marker = subtitles.FirstOrDefault(item => clip.TimelineStartFrame >= item.TimelineStartFrame && clip.TimelineStartFrame <= item.TimelineEndFrameExclusive) ?? subtitles.FirstOrDefault();
-            if (marker is null) { Notice("Add a subtitle/timing cue before pairing a purpose-built sound."); return; }
-            // The distance to the nearer cue edge. It is negative when the clip starts outside the
-            // cue, so Abs is used for the strength check.
-            long edge = Math.Min(clip.TimelineStartFrame - marker.TimelineStartFrame, marker.TimelineEndFrameExclusive - clip.TimelineStartFrame);
-            // Within half a second counts as close: 0 frames is Strong, and up to 15 frames at 30
-            // fps is MustPlayWithin500Ms. Anything further is StartWithin1s.
-            var strength = Math.Abs(edge) <= _project.Settings.FrameRate.SecondsToFrames(1) / 2
-                ? (edge == 0 ? CueBindingStrength.Strong : CueBindingStrength.MustPlayWithin500Ms)
-                : CueBindingStrength.StartWithin1s;
-            string reason = $"Sound starts {Math.Abs(edge)} frames from cue '{marker.DisplayStyle?.Text ?? "subtitle"}'.";
-            // The marker id is passed for both cue fields.
-            var request = new CueBindRequest(Guid.NewGuid(), clip.Id, marker.Id, marker.Id, strength, reason);
-            var receipt = await RunAsync(() => Task.Run(() => _cues!.Bind(_project.Revision, request, Guid.NewGuid().ToString("N"))));
-            if (!receipt.Outcome.Accepted) Notice(receipt.Outcome.Problems[0].Message, InfoBarSeverity.Warning);
-            await ReloadProjectAsync();
-            UpdateCueBindingSummary();
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
-    private async void PlanCueExtensionClicked(object sender, RoutedEventArgs args)
-    {
-        // Only the first checked cue binding is planned.
-        if (_project is null || CheckedCueBindIds().FirstOrDefault() is not { } cueId) return;
-        try
-        {
-            decimal delta = MotionDurationStepper.LongerDelta(_cuePlanSeconds);
-            var requestValue = new CueTrimPlanRequest(Guid.NewGuid(), cueId, _project.Settings.FrameRate.SecondsToFrames(delta));
-            // This only asks for a plan. Nothing is committed, so the project is not reloaded.
-            var receipt = await Task.Run(() => _cues!.PlanTrim(_project.Revision, requestValue, Guid.NewGuid().ToString("N")));
-            CuePlanMessage.Text = DescribeCuePlan(receipt.Plan) + "\nProtection did not change.";
-            CuePlanMessage.IsOpen = true;
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
-
     private static string DescribeCuePlan(CueTrimPlan plan)
     {
         var text = new System.Text.StringBuilder($"Requested extension: {plan.TimingDeficitFrames} frames\nFunded: {plan.FundedFrames} · Still needed: {plan.UnfundedFrames} frames\n\n");
@@ -443,25 +244,4 @@ public sealed partial class EditorWorkspace : UserControl
         return panel is not null && panel.Children.OfType<Expander>().Count() == 2 && panel.Children.OfType<InfoBar>().Single().IsOpen;
     }
 
-    private async void ImportPlanClicked(object sender, RoutedEventArgs args)
-    {
-        if (_paths is null) return;
-        var picker = new Microsoft.Windows.Storage.Pickers.FileOpenPicker();
-        picker.FileTypeFilter.Add(".json");
-        await ConfigureWindowFilePickerAsync(picker);
-        var file = await picker.PickSingleFileAsync();
-        if (file is null) return;
-        try
-        {
-            // Loading and journal submission run off the UI thread. Strict loading throws on an
-            // invalid plan, and the catch below reports it.
-            var result = await Task.Run(() => new EditorImportJournal(ProjectDirectory).SubmitExactPlan(new EditorImportCoordinator(_paths).LoadStrict(file.Path), "Editor import button", "user", ProjectDirectory));
-            var dialog = new ContentDialog { XamlRoot = XamlRoot, Title = "Import reviewed patch plan", Content = BuildImportReport(result.Report), CloseButtonText = "Close", DefaultButton = ContentDialogButton.Close };
-            await dialog.ShowAsync();
-            // A preview patch means something was proposed. Review work is shown first, then the
-            // project is reloaded and the first operation's proposal is opened.
-            if (result.Report.Preview.Patch is not null) { ReviewWorkFirst(); await ReloadProjectAsync(); ShowRecentProposal(result.Report.Preview.Patch.Operations[0].ProposalId); }
-        }
-        catch (Exception ex) { ShowFailure(ex); }
-    }
 }

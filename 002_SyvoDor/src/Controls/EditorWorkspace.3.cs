@@ -1,4 +1,3 @@
-using SyvoDor.App;
 using SyvoDor.Editor.Core;
 using SyvoDor.Editor.Connector;
 using SyvoDor.Editor.Media;
@@ -95,20 +94,6 @@ public sealed partial class EditorWorkspace
         MaxHeight = 220,
         FontSize = 12
     };
-
-    private async Task PrepareProjectMediaAsync(ProjectSnapshot snapshot)
-    {
-        try
-        {
-            // Failures here are swallowed, so the caller cannot tell whether media was harvested
-            // or the project stored.
-            await _project!.HarvestAsync(snapshot, MediaAnalysisOptions.DefaultForThisRuntime());
-            await _project.StoreProjectAsync(snapshot);
-        }
-        catch
-        {
-        }
-    }
 
     private static PaneLayout ReadPaneLayout()
     {
@@ -317,7 +302,7 @@ public sealed partial class EditorWorkspace
 
     private void QueuePausedFrame(long projectFrame, bool immediate = false)
     {
-        if (_frameSource?.Kind != SourceKind.ProjectLocalMotion || _project is null ||
+        if (_frameSource?.Kind != SourceKind.Video || _project is null ||
             _player is null || _player.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
             return;
         // For a direct clip the project frame is mapped into source frames: with SourceInFrame
@@ -340,140 +325,14 @@ public sealed partial class EditorWorkspace
         // decode.
         var cancellation = CancellationTokenSource.CreateLinkedTokenSource(_editorLifetime.Token);
         _pausedFrameCancellation = cancellation;
-        _pausedFrameTask = PreparePausedFrameAsync(
-            _frameSource, _project, frame, _playbackVersion, immediate, cancellation);
-    }
-
-    private async Task PreparePausedFrameAsync(
-        SourceReference source,
-        ProjectSnapshot project,
-        long frame,
-        int version,
-        bool immediate,
-        CancellationTokenSource cancellation)
-    {
-        using var activity = ActivityMonitor.Instance.Begin("Preview frame");
-        try
-        {
-            // The delay debounces scrubbing: a newer request cancels this token before the decode
-            // starts, so only the frame the user settles on is decoded; immediate requests wait
-            // 120 ms instead of 240 ms.
-            await Task.Delay(immediate ? 120 : 240, cancellation.Token);
-            // Each await can let playback start, the source change or a newer version begin, so
-            // the same staleness check is repeated after every await before touching shared state.
-            if (cancellation.IsCancellationRequested || source != _frameSource ||
-                version != _playbackVersion || _player?.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
-                return;
-            if (source.Kind != SourceKind.ProjectLocalMotion || source.File is not StorageFile file)
-                throw new InvalidDataException("The displayed media is not a project-local video frame source.");
-            activity.Report("Video and frame reconstruction", 0);
-            using var stream = await file.OpenAsync(FileAccessMode.Read);
-            var image = await _video.DecodeFrameAsync(
-                stream, project.Settings, frame, cancellation.Token);
-            if (cancellation.IsCancellationRequested || source != _frameSource ||
-                version != _playbackVersion || _player?.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
-                return;
-            // The image source is replaced before the bitmap is set, so a decode that later turns
-            // out stale still leaves SourceImage holding a fresh source object.
-            SourceImage.Source = new SoftwareBitmapSource();
-            await ((SoftwareBitmapSource)SourceImage.Source).SetBitmapAsync(image.Preview);
-            if (cancellation.IsCancellationRequested || source != _frameSource ||
-                version != _playbackVersion || _player?.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
-                return;
-            // A second pause before the player is torn down keeps the decoded still visible
-            // without discarding the player while the user is still stepping; immediate requests
-            // skip it.
-            await Task.Delay(immediate ? 0 : 250, cancellation.Token);
-            if (cancellation.IsCancellationRequested || source != _frameSource ||
-                version != _playbackVersion || _player?.PlaybackSession.PlaybackState == MediaPlaybackState.Playing)
-                return;
-            activity.Report("Frame reconstruction", 1);
-            // From here the still frame replaces the player: the player and its source are
-            // disposed, so later playback needs PlayFileAsync or the automatic preview to rebuild
-            // it.
-            _renderedRevision = project.Revision;
-            _displayedStillFrame = frame;
-            _sourcePlayback = false;
-            _playerSource?.Dispose();
-            _playerSource = null;
-            _player?.Dispose();
-            _player = null;
-            ((UIElement)ProjectPlayer).Visibility = Visibility.Collapsed;
-            ((UIElement)SourceImage).Visibility = Visibility.Visible;
-            // _seeking is set so the SeekBar assignment does not re-enter SeekFrame through
-            // SeekChanged; it is not reset here.
-            _seeking = true;
-            SeekBar.Minimum = 0;
-            SeekBar.Maximum = Math.Max(0, project.DurationFrames - 1);
-            SeekBar.Value = frame;
-            Timecode.Text = Time(frame) + " frame";
-            PlayButton.Icon = new SymbolIcon(Symbol.Play);
-        }
-        catch (OperationCanceledException) { }
-        catch (Exception exception)
-        {
-            InternalDiagnostics.Record("editor.paused-frame", exception, 0);
-        }
+        _pausedFrameTask = RefreshStillPreviewAsync(
+            immediate, cancellation, _frameSource, _project, frame, _playbackVersion);
     }
 
     private async void PreviewClicked(object sender, RoutedEventArgs args)
     {
         QueueAutomaticPreview();
         await _automaticPreviewTask;
-    }
-
-    private async Task<bool> RenderPreviewAsync(
-        ProjectSnapshot snapshot, string label,
-        ProjectFrameRange? passage = null, bool automatic = false)
-    {
-        // Bumping the version first invalidates any paused-frame decode or player callback tied to
-        // the previous playback.
-        Interlocked.Increment(ref _playbackVersion);
-        CancelPausedFrame();
-        ((UIElement)SourceImage).Visibility = Visibility.Collapsed;
-        using var activity = ActivityMonitor.Instance.Begin(label);
-        // The generation and revision checks after each await drop results from a render
-        // superseded by a newer render or a newer saved revision; false tells the caller nothing
-        // was shown.
-        int render = ++_renderGeneration;
-        RenderStatus.Text = label;
-        ResizeMediaPresentation();
-        ((UIElement)ProjectPlayer).Visibility = Visibility.Visible;
-        try
-        {
-            string path = await _project!.EnsureQualityPreviewAsync(
-                snapshot, ms => activity.Report("Rendering preview", 0, new(ms)));
-            if (render != _renderGeneration || snapshot.Revision != _saveGeneration) return false;
-            _renderedRevision = snapshot.Revision;
-            await PlayFileAsync(path, 0, cancellationToken: _editorLifetime.Token);
-            if (render != _renderGeneration || snapshot.Revision != _saveGeneration) return false;
-            RenderStatus.Text = passage is null
-                ? "Project preview stream"
-                : "Playing the changed passage";
-            activity.Report("Project preview", 1);
-            return true;
-        }
-        catch (Exception exception) when (render == _renderGeneration)
-        {
-            // Automatic previews fail quietly and fall back to timeline material; only a
-            // user-requested preview shows a dialog.
-            if (automatic)
-            {
-                RenderStatus.Text = "Using timeline material while preview builds.";
-                return false;
-            }
-            RenderStatus.Text = "Preview unavailable";
-            var diagnostic = ExceptionMessages.Describe(exception);
-            var content = ExceptionMessages.Diagnostic(
-                diagnostic,
-                "The video stayed in its last valid state. No project change was committed; the timeline remains selected.");
-            await PresentMessageAsync(
-                "Quality preview could not be completed",
-                content.Message,
-                diagnostic: content.Diagnostic,
-                repairAction: content.Action);
-            return false;
-        }
     }
 
     private async Task<bool> PlayFileAsync(
@@ -488,9 +347,7 @@ public sealed partial class EditorWorkspace
         Interlocked.Increment(ref _playbackVersion);
         CancelPausedFrame();
         _renderedState = PreviewState.Ready;
-        PreviewViewModel.State = PreviewState.Ready;
-        PreviewFailureGroup.Visibility = Visibility.Collapsed;
-        EditPreviewView.IsSourceAvailable = false;
+        SetPreviewState(PreviewState.Ready);
         _displayedStillFrame = -1;
         var file = await StorageFile.GetFileFromPathAsync(path);
         cancellationToken.ThrowIfCancellationRequested();
@@ -502,11 +359,11 @@ public sealed partial class EditorWorkspace
         _playerSource.OpenOperationCompleted += (_, _) =>
         {
             if (_player?.PlaybackSession is not { } session) return;
-            session.BufferingStarted += (_, _) => PreviewViewModel.State = PreviewState.Buffering;
-            session.BufferingEnded += (_, _) => PreviewViewModel.State = session.PlaybackState == MediaPlaybackState.Playing ? PreviewState.Playing : PreviewState.Ready;
+            session.BufferingStarted += (_, _) => SetPreviewState(PreviewState.Buffering);
+            session.BufferingEnded += (_, _) => SetPreviewState(session.PlaybackState == MediaPlaybackState.Playing ? PreviewState.Playing : PreviewState.Ready);
             session.PlaybackStateChanged += (_, _) =>
             {
-                PreviewViewModel.State = session.PlaybackState == MediaPlaybackState.Playing ? PreviewState.Playing : PreviewState.Ready;
+                SetPreviewState(session.PlaybackState == MediaPlaybackState.Playing ? PreviewState.Playing : PreviewState.Ready);
                 if (session.PlaybackState == MediaPlaybackState.Playing) CancelPausedFrame();
             };
         };
@@ -524,11 +381,11 @@ public sealed partial class EditorWorkspace
             _previewEndFrame = directClip.TimelineEndFrame;
             ((UIElement)ProjectPlayer).Visibility = Visibility.Collapsed;
             ((UIElement)SourceImage).Visibility = Visibility.Visible;
-            SourceImage.Source = new BitmapImage(new(ToUri(directClip.Source.Path)));
+            SourceImage.Source = new BitmapImage(ToUri(SourceOf(directClip).LocalPath));
         }
         ((Control)PlayButton).IsEnabled = true;
-        _player.PlaybackSession.NaturalDurationChanged += (_, _) => PreviewViewModel.State = _player?.PlaybackSession.NaturalDuration > TimeSpan.Zero ? PreviewState.Ready : PreviewState.Empty;
-        _player.PlaybackSession.Position = TimeSpan.FromSeconds(_project!.Settings.FrameRate.ToSeconds(seek));
+        _player.PlaybackSession.NaturalDurationChanged += (_, _) => SetPreviewState(_player?.PlaybackSession.NaturalDuration > TimeSpan.Zero ? PreviewState.Ready : PreviewState.Empty);
+        _player.PlaybackSession.Position = FrameTime(_project!.Settings.FrameRate, seek);
         // _seeking guards the SeekBar range changes so they do not trigger SeekFrame.
         _seeking = true;
         SeekBar.Minimum = _previewStartFrame;
@@ -739,25 +596,4 @@ public sealed partial class EditorWorkspace
         QueueSessionContext();
     }
 
-    private async void SourceClicked(object sender, RoutedEventArgs args)
-    {
-        var picker = new FileOpenPicker();
-        InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.Window));
-        picker.FileTypeFilter.Add(".mp4"); picker.FileTypeFilter.Add(".m4v"); picker.FileTypeFilter.Add(".nmproj"); picker.FileTypeFilter.Add(".nmmov");
-        if (await picker.PickSingleFileAsync() is { } source)
-        {
-            // .nmmov files are imported and the editor restarts on the imported root rather than
-            // playing the file.
-            if (string.Equals(System.IO.Path.GetExtension(source.Path), ".nmmov",
-                StringComparison.OrdinalIgnoreCase))
-            {
-                using var stream = await source.OpenStreamForReadAsync();
-                var report = await _project!.ImportIxberexOverlayAsync(
-                    stream, source.DisplayName, MediaAnalysisOptions.DefaultForThisRuntime());
-                RestartWithRoot(report.RootId);
-                return;
-            }
-            PlayFileAsync(source.Path, 0);
-        }
-    }
 }

@@ -31,7 +31,7 @@ public sealed partial class EditorWorkspace : UserControl
         {
             // The immediate path is tried first; the compatible path runs only when it returns
             // false, not when it throws.
-            if (!await OpenImmediateSourceAsync(source, null, cancellation.Token)) await OpenCompatibleSourceAsync(source, cancellation.Token);
+            if (!await OpenSourcePreviewAsync(source, cancellation.Token, null)) await OpenCompatibleSourceAsync(source, cancellation.Token);
         }
         catch (OperationCanceledException) { }
         catch (Exception x) { if (!cancellation.IsCancellationRequested) { SetPreviewUnavailable(); ShowFailure(x); } }
@@ -140,7 +140,7 @@ public sealed partial class EditorWorkspace : UserControl
     /// Queuing the paused frame after Pause matches the still-frame state left by a real pause.
     /// </summary>
     internal void PauseForVerification() { Pause(); QueuePausedFrame((long)SeekBar.Value, false); }
-    internal Task RenderPassageForVerificationAsync(ProjectFrameRange range) => RenderPreviewAsync(_project, "PASSAGE FIXTURE", range, false);
+    internal Task RenderPassageForVerificationAsync(ProjectFrameRange range) => RenderPreviewAsync(false, "PASSAGE FIXTURE", _project!, range);
     internal bool PlayerAttachedForVerification => _player is not null;
     internal bool SourceImageVisibleForVerification => SourceImage.Visibility == Visibility.Visible && SourceImage.Source is not null;
     internal string NoticeForVerification => EditorNotice.Message;
@@ -148,8 +148,8 @@ public sealed partial class EditorWorkspace : UserControl
     internal Task UndoForVerificationAsync(bool redo = false) => UndoAsync(redo);
     internal Task CommitForVerificationAsync(params EditorOperation[] operations) => CommitAsync(operations);
     internal void SelectClipForVerification(Guid? id) => SelectClip(id);
-    internal void OpenSourceForVerification() => SourceClicked(this, new RoutedEventArgs());
-    internal Task RenderPreviewForVerificationAsync() => RenderPreviewAsync(_project, "PROJECT PREVIEW", null, false);
+    internal void OpenSourceForVerification() => ImportMedia_Click(this, new RoutedEventArgs());
+    internal Task RenderPreviewForVerificationAsync() => RenderPreviewAsync(false, "PROJECT PREVIEW", _project!);
     internal Task CompareForVerificationAsync(bool after) => CompareProposalAsync(after);
     internal bool ComparisonReadyForVerification(string hash, bool after) => (after ? _afterComparisons : _beforeComparisons).Contains(hash);
 
@@ -196,7 +196,7 @@ public sealed partial class EditorWorkspace : UserControl
         InitializeComponent();
         Timeline.SeekRequested += SeekFrame;
         Timeline.ClipSelected += id => SelectClip(id);
-        Timeline.EditRequested += async operation => await CommitAsync(operation);
+        Timeline.EditRequested += async operation => await CommitAsync([operation]);
         Timeline.LoopRangeChanged += (start, end) =>
         {
             _loopStart = start;
@@ -315,32 +315,38 @@ public sealed partial class EditorWorkspace : UserControl
             Notice("Finish or cancel your export before switching projects.", InfoBarSeverity.Informational);
             return;
         }
-        await RunAsync(async () =>
-        {
-            _renderCancellation?.Cancel();
-            ResetPreview();
-            var engine = new EditorEngine(new EditorProjectStore(path));
-            var snapshot = await Task.Run(engine.Read);
-            _engine = engine;
-            _projectPath = path;
-            // _project is cleared before Present so the snapshot just read is never compared with
-            // the previous project's revision.
-            _project = null;
-            _selectedClip = null;
-            _proposalSignature = "";
-            _beforeComparisons.Clear();
-            _afterComparisons.Clear();
-            _comparisonWindows.Clear();
-            _preparedSourceThumbnails.Clear();
-            _preparedSourceWaveforms.Clear();
-            _loopStart = _loopEnd = -1;
-            Present(snapshot);
-            await RefreshProposalsAsync();
-        });
+        await RunAsync(() => OpenProjectCoreAsync(path));
+    }
+
+    /// <summary>
+    /// Opens a project inside a command that already holds the command gate (OpenProjectAsync,
+    /// recovery), so it never waits for the gate itself.
+    /// </summary>
+    private async Task OpenProjectCoreAsync(string path)
+    {
+        _renderCancellation?.Cancel();
+        ResetPreview();
+        var engine = new EditorEngine(new EditorProjectStore(path));
+        var snapshot = await Task.Run(engine.Read);
+        _engine = engine;
+        _projectPath = path;
+        // _project is cleared before Present so the snapshot just read is never compared with
+        // the previous project's revision.
+        _project = null;
+        _selectedClip = null;
+        _proposalSignature = "";
+        _beforeComparisons.Clear();
+        _afterComparisons.Clear();
+        _comparisonWindows.Clear();
+        _preparedSourceThumbnails.Clear();
+        _preparedSourceWaveforms.Clear();
+        _loopStart = _loopEnd = -1;
+        Present(snapshot);
+        await RefreshProposalsAsync();
     }
     private static void InitializePicker(object picker)
     {
-        WinRT.Interop.InitializeWithWindow.Initialize(picker, WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindowInstance));
+        WinRT.Interop.InitializeWithWindow.Initialize(picker, WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindowInstance!));
     }
     private async Task ReloadProjectAsync(bool force = false)
     {

@@ -59,7 +59,7 @@ public sealed partial class EditorWorkspace : UserControl
         // Runs after _updating is cleared, so queued preview work sees the finished snapshot.
         QueueAutomaticPreview();
 
-        PrepareProjectMediaAsync(snapshot);
+        _ = PrepareSourceMediaAsync(snapshot);
     }
 
     private void SelectClip(Guid? id)
@@ -89,9 +89,9 @@ public sealed partial class EditorWorkspace : UserControl
             PositionFrame.Value = clip.TimelineStartFrame; DurationFrame.Value = clip.TimelineDurationFrames;
             TrackPicker.ItemsSource = _project.Tracks;
             TrackPicker.SelectedItem = _project.Tracks.First(track => track.Id == clip.TrackId);
-            // Clips without appearance or audio are shown with neutral defaults: contain fit,
+            // Clips without appearance or audio are shown with neutral defaults: fit inside,
             // scale 1, opacity 1, audio off at gain 1.
-            var appearance = clip.Appearance ?? new ClipAppearance(FitMode.Contain, 1, 0, 0, 0, 1, 0, 0, 0);
+            var appearance = clip.Appearance ?? new ClipAppearance(FitMode.Fit, 1, 0, 0, 0, 1, 0, 0, 0);
             var audio = clip.Audio ?? new ClipAudio(false, 1, 0, 0);
             var curveHasKeyframes = appearance.OpacityKeyframes.Length > 0;
             // Simple fade and dissolve controls are disabled while opacity keyframes exist.
@@ -99,8 +99,8 @@ public sealed partial class EditorWorkspace : UserControl
             OpacityCurveSummary.Text = curveHasKeyframes
                 ? $"{appearance.OpacityKeyframes.Length} source-frame opacity keys are retained from the edit plan. Trims and speed changes preserve that curve; simple fade/dissolve controls are unavailable for this occurrence."
                 : "";
-            // Every fit other than Contain maps to the second picker entry.
-            FitPicker.SelectedIndex = appearance.Fit != FitMode.Contain ? 1 : 0;
+            // Every fit other than Fit maps to the second picker entry.
+            FitPicker.SelectedIndex = appearance.Fit != FitMode.Fit ? 1 : 0;
             ScaleValue.Value = appearance.Scale * 100; RotationValue.Value = appearance.RotationDegrees;
             OpacityValue.Value = appearance.Opacity * 100; OffsetXValue.Value = appearance.PositionX * 100; OffsetYValue.Value = appearance.PositionY * 100;
             SourceAudioCheck.IsChecked = audio.Enabled; GainValue.Value = audio.Gain * 100; FadeInValue.Value = appearance.FadeInFrames; FadeOutValue.Value = appearance.FadeOutFrames;

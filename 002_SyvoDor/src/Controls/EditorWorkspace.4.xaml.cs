@@ -36,6 +36,28 @@ public sealed partial class EditorWorkspace
         internal TextBox CredentialName { get; } = new() { Header = "Publisher credential environment variable", MaxLength = 96 };
         internal TextBlock Error { get; } = new() { TextWrapping = TextWrapping.Wrap };
 
+        /// <summary>
+        /// Checks the edited settings before they are saved: reporting that is switched on must
+        /// name an HTTPS origin, a task, a work item and a credential variable the library
+        /// accepts. False keeps the dialog open with the reason on the form.
+        /// </summary>
+        internal bool Commit()
+        {
+            try
+            {
+                if (Value.Enabled) Value.Validate();
+                Error.Text = "";
+                return true;
+            }
+            catch (StatusEndpointException exception)
+            {
+                Error.Text = exception.Code == "INVALID_ORIGIN"
+                    ? "Enter the service origin as https://host, with no path, port or query."
+                    : "Check the task ID (a GUID), the work item and the credential variable name (capital letters, digits and _).";
+                return false;
+            }
+        }
+
         internal ProgressSettingsForm(StatusEndpointConfiguration configuration)
         {
             // Kept so Value can copy every setting the form does not edit.

@@ -52,7 +52,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
             case 31: AgentProgressText = target.As<TextBlock>(); break;
             // OnClick is used where the button needs no field, so the handler is attached but the
             // control cannot be reached from code afterwards.
-            case 32: OnClick(target, ProgressSettingsClicked); break;
+            case 32: OnClick(target, EditTaskProgress_Click); break;
             case 33: ProposalImpact = target.As<TextBlock>(); break;
             case 34:
                 ComparisonScope = target.As<ComboBox>();
@@ -65,7 +65,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 break;
             case 37:
                 AdjustProposalButton = target.As<Button>();
-                AdjustProposalButton.Click += AdjustProposalClicked;
+                AdjustProposalButton.Click += AdjustProposal_Click;
                 break;
             case 38:
                 RejectProposalButton = target.As<Button>();
@@ -116,20 +116,20 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
             case 69: DissolveValue = target.As<NumberBox>(); break;
             case 70:
                 DissolveButton = target.As<Button>();
-                DissolveButton.Click += DissolveClicked;
+                DissolveButton.Click += (_, _) => DissolveSelectedMoments();
                 break;
             case 71: OpacityCurveSummary = target.As<TextBlock>(); break;
-            case 72: OnClick(target, ProtectClicked); break;
+            case 72: OnClick(target, ProtectClip_Click); break;
             case 73:
                 BindCueButton = target.As<Button>();
-                BindCueButton.Click += BindCueClicked;
+                BindCueButton.Click += AnchorToCue_Click;
                 break;
             case 74:
                 PlanCueExtensionButton = target.As<Button>();
-                PlanCueExtensionButton.Click += PlanCueExtensionClicked;
+                PlanCueExtensionButton.Click += (_, _) => ShowTrimWithCueDialog();
                 break;
             case 75: CueBindingSummary = target.As<TextBlock>(); break;
-            case 76: OnClick(target, SourceClicked); break;
+            case 76: OnClick(target, ImportMedia_Click); break;
             case 77: OnClick(target, RemoveClicked); break;
             case 78: OnClick(target, RelinkClicked); break;
             case 79: FadeInValue = target.As<NumberBox>(); break;
@@ -211,7 +211,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 AddFromLibraryButton = target.As<AppBarButton>();
                 AddFromLibraryButton.Click += AddFromLibraryClicked;
                 break;
-            case 121: OnClick(target, AddMediaClicked); break;
+            case 121: OnClick(target, ImportMedia_Click); break;
             case 122:
                 UndoButton = target.As<AppBarButton>();
                 UndoButton.Click += UndoClicked;
@@ -222,23 +222,23 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 break;
             case 124:
                 ExportButton = target.As<AppBarButton>();
-                ExportButton.Click += ExportClicked;
+                ExportButton.Click += (_, _) => ShowExportDialog();
                 break;
-            // NewProjectClicked, OpenProjectClicked, RecoverProjectClicked, ImportPlanClicked and
+            // NewProject_Click, OpenProject_Click, RecoverProject_Click, ImportPlan and
             // FindClipsClicked each also serve a landing-page button further down.
-            case 125: OnClick(target, NewProjectClicked); break;
-            case 126: OnClick(target, OpenProjectClicked); break;
+            case 125: OnClick(target, NewProject_Click); break;
+            case 126: OnClick(target, OpenProject_Click); break;
             case 127: OnClick(target, CheckpointClicked); break;
-            // RemovedClicked and RemoveClicked at id 77 are separate handlers.
-            case 128: OnClick(target, RemovedClicked); break;
-            case 129: OnClick(target, RestoreCheckpointClicked); break;
-            case 130: OnClick(target, RecoverProjectClicked); break;
-            case 131: OnClick(target, ImportPlanClicked); break;
+            // RemovedMomentsClicked and RemoveClicked at id 77 are separate handlers.
+            case 128: OnClick(target, RemovedMomentsClicked); break;
+            case 129: OnClick(target, (_, _) => RestoreCheckpoint()); break;
+            case 130: OnClick(target, RecoverProject_Click); break;
+            case 131: OnClick(target, (_, _) => ImportPlan()); break;
             case 132: OnClick(target, ConnectAgentClicked); break;
-            case 133: OnClick(target, BriefClicked); break;
-            case 134: OnClick(target, TitleClicked); break;
-            case 135: OnClick(target, CueClicked); break;
-            case 136: OnClick(target, MediaEngineClicked); break;
+            case 133: OnClick(target, EditBrief_Click); break;
+            case 134: OnClick(target, AddTitleButton_Click); break;
+            case 135: OnClick(target, AddCue); break;
+            case 136: OnClick(target, (_, _) => ConfigureLocalMedia()); break;
             case 137: ProjectName = target.As<TextBlock>(); break;
             case 138: SaveState = target.As<TextBlock>(); break;
             case 139:
@@ -247,19 +247,25 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 // handler.
                 RecentProjects.ItemClick += RecentProjectClicked;
                 break;
-            case 140: OnClick(target, NewProjectClicked); break;
+            case 140: OnClick(target, NewProject_Click); break;
             case 141: OnClick(target, AddFromLibraryClicked); break;
             case 142: OnClick(target, FindClipsClicked); break;
-            case 143: OnClick(target, OpenProjectClicked); break;
+            case 143: OnClick(target, OpenProject_Click); break;
             case 144:
                 ImportPlanLandingButton = target.As<Button>();
-                ImportPlanLandingButton.Click += ImportPlanClicked;
+                ImportPlanLandingButton.Click += (_, _) => ImportPlan();
                 break;
-            case 145: OnClick(target, RecoverProjectClicked); break;
+            case 145: OnClick(target, RecoverProject_Click); break;
         }
         // This runs after every connection, not once at the end.
         _contentLoaded = true;
     }
+
+    /// <summary>
+    /// The markup uses no x:Bind, so no element needs a binding connector; this is what the XAML
+    /// compiler itself returns for such a page.
+    /// </summary>
+    public IComponentConnector? GetBindingConnector(int connectionId, object target) => null;
 
     /// <summary>
     /// As&lt;ButtonBase&gt; means any id routed through here must belong to a ButtonBase-derived

@@ -112,7 +112,7 @@ public sealed partial class EditorWorkspace : UserControl
         SourceKind kind = project.Sources.Single(source => source.Id == clip.SourceId).Kind;
         // Stills and audio have no meaningful inner action frame, so only start or end anchoring
         // is offered for them.
-        bool boundsOnly = kind == SourceKind.Still || kind == SourceKind.Audio;
+        bool boundsOnly = kind == SourceKind.Image || kind == SourceKind.Audio;
 
         ComboBox anchor = new ComboBox
         {

@@ -84,7 +84,7 @@ public sealed partial class EditorWorkspace : UserControl
             SeekFrame(clip is null ? 0 : Timeline.PlayheadFrame);
             return true;
         }
-        await ShowSourcePosterAsync(source, token);
+        await PreviewSourceAsync(source, token);
         token.ThrowIfCancellationRequested();
         if (Stale()) return true;
         bool playing = await PlayFileAsync(source.LocalPath, clip is null ? 0 : Timeline.PlayheadFrame, clip, token, source);

@@ -14,10 +14,11 @@ namespace SyvoDor.Controls
     using global::SyvoDor.Editor.Media;
     using global::SyvoDor.Editor.Connector;
 
-    [global::WinRT.WinRTExposedType(typeof(global::WinRT.SyvoDorVtableClasses.SyvoDor_Controls_PlatformLayoutEditorWinRTTypeDetails))]
     public sealed partial class EditorWorkspace : global::Microsoft.UI.Xaml.Controls.UserControl, global::Microsoft.UI.Xaml.Markup.IComponentConnector
     {
-        async void Snapshot(object sender, RoutedEventArgs e)
+        // Wired as the "Save a checkpoint" command; the name Snapshot belongs to the property that
+        // returns the loaded project.
+        async void CheckpointClicked(object sender, RoutedEventArgs e)
         {
             // The snapshot is skipped silently, with no notice, when there is no engine or no open
             // project.
@@ -27,25 +28,29 @@ namespace SyvoDor.Controls
                 // The dialog accepts a name only when Save is pressed and the name is not blank.
                 // The saved name is trimmed, so leading and trailing spaces are dropped.
                 if (await new ContentDialog { XamlRoot = XamlRoot, Title = "Save a checkpoint", Content = name, PrimaryButtonText = "Save checkpoint", CloseButtonText = "Cancel" }.ShowAsync() == ContentDialogResult.Primary && !string.IsNullOrWhiteSpace(name.Text))
-                    await RunAsync(() => _engine.SaveSnapshot(name.Text.Trim()));
+                    await RunAsync(async () => { var engine = _engine; var revision = _project.Revision; var label = name.Text.Trim(); await Task.Run(() => engine.SaveCheckpoint(revision, label, Guid.NewGuid().ToString("N"))); Notice("Checkpoint saved · " + label, InfoBarSeverity.Success); });
             }
         }
-        async void ConnectAgent(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// The agent disclosure: says what a connected agent may do, takes the permissions, and
+        /// enables (or revokes) the project's scoped connection; true once access is enabled.
+        /// </summary>
+        private async Task<bool> EnsureAgentDisclosureAsync()
         {
-            if (_project is null) return;
+            if (_project is null) return false;
             // Agent access is tied to the managed path for this project id. A project opened from
             // any other location is refused, and the comparison ignores case, as Windows paths do.
             if (!string.Equals(Path.GetFullPath(_projectPath), Path.GetFullPath(EditorConnectionAccess.ProjectPath(ProjectDirectory, _project.Id)), StringComparison.OrdinalIgnoreCase))
             {
                 Notice("This project is outside the local managed project folder. Open a project from Recent projects to enable its scoped agent connection.", InfoBarSeverity.Informational);
-                return;
+                return false;
             }
-            var render = PermissionCheckBox("Allow local preview rendering and export (no uploads)");
-            var undoRedo = PermissionCheckBox("Allow the agent to undo/redo committed edits");
-            var applyApproved = PermissionCheckBox("Allow the agent to apply already-approved proposals");
-            var inspectMedia = PermissionCheckBox("Allow bounded frames, audio and excerpts from registered sources");
-            var deliverMedia = PermissionCheckBox("Allow this agent to receive extracted media (may leave this computer)");
-            var reportStatus = PermissionCheckBox("Allow this agent to report progress to the configured Status Endpoint");
+            var render = UsageCheckBox("Allow local preview rendering and export (no uploads)");
+            var undoRedo = UsageCheckBox("Allow the agent to undo/redo committed edits");
+            var applyApproved = UsageCheckBox("Allow the agent to apply already-approved proposals");
+            var inspectMedia = UsageCheckBox("Allow bounded frames, audio and excerpts from registered sources");
+            var deliverMedia = UsageCheckBox("Allow this agent to receive extracted media (may leave this computer)");
+            var reportStatus = UsageCheckBox("Allow this agent to report progress to the configured Status Endpoint");
             // Status reporting stays offered only when the project's status endpoint is enabled
             // and passes validation; any exception on read or validate turns the option off.
             try
@@ -73,9 +78,9 @@ namespace SyvoDor.Controls
                 // any change.
                 await Task.Run(() => EditorConnectionAccess.Revoke(ProjectDirectory, _project.Id));
                 Notice("Agent access disabled for this project.", InfoBarSeverity.Informational);
-                return;
+                return false;
             }
-            if (choice != ContentDialogResult.Primary) return;
+            if (choice != ContentDialogResult.Primary) return false;
             try
             {
                 // Read and Propose are always granted; every other permission is added only when
@@ -83,17 +88,17 @@ namespace SyvoDor.Controls
                 var permissions = EditorPermissions.Read | EditorPermissions.Propose;
                 if (applyApproved.IsChecked == true) permissions |= EditorPermissions.ApplyApproved;
                 if (render.IsChecked == true) permissions |= EditorPermissions.Render;
-                if (undoRedo.IsChecked == true) permissions |= EditorPermissions.UndoRedo;
-                if (inspectMedia.IsChecked == true) permissions |= EditorPermissions.ExtractMedia;
-                // Delivery always adds ExtractMedia as well, so the granted flags never hold
+                if (undoRedo.IsChecked == true) permissions |= EditorPermissions.Undo;
+                if (inspectMedia.IsChecked == true) permissions |= EditorPermissions.InspectMedia;
+                // Delivery always adds InspectMedia as well, so the granted flags never hold
                 // DeliverMedia alone, even if the two boxes were out of step.
-                if (deliverMedia.IsChecked == true) permissions |= EditorPermissions.ExtractMedia | EditorPermissions.DeliverMedia;
+                if (deliverMedia.IsChecked == true) permissions |= EditorPermissions.InspectMedia | EditorPermissions.DeliverMedia;
                 // The box's IsEnabled is checked here as well as IsChecked, so status reporting is
                 // granted only when the status endpoint configuration read and validated cleanly.
-                if (reportStatus.IsChecked == true && reportStatus.IsEnabled) permissions |= EditorPermissions.ReportStatus;
-                // Grant runs off the UI thread and returns the token shown in the next dialog. Any
+                if (reportStatus.IsChecked == true && reportStatus.IsEnabled) permissions |= EditorPermissions.ReportProgress;
+                // Enable runs off the UI thread and returns the token shown in the next dialog. Any
                 // failure from here on is reported through ShowFailure, and no dialog appears.
-                var token = await Task.Run(() => EditorConnectionAccess.Grant(ProjectDirectory, _project.Id, permissions));
+                var token = await Task.Run(() => EditorConnectionAccess.Enable(ProjectDirectory, _project.Id, permissions, TimeSpan.FromHours(24)));
                 var cli = Path.Combine(AppContext.BaseDirectory, "SyvoDor.Editor.Cli.exe");
                 // The launch command reads the token through a secure Read-Host prompt and puts it
                 // straight into the environment variable. The token never appears in the command
@@ -103,7 +108,7 @@ namespace SyvoDor.Controls
                     + "$env:SYVODOR_EDITOR_TOKEN = [Net.NetworkCredential]::new('', $editorSecret).Password" + Environment.NewLine
                     + "Remove-Variable editorSecret" + Environment.NewLine
                     + "Set-Clipboard -Value ''" + Environment.NewLine
-                    + "& " + QuoteForShell(cli) + " --project " + _project.Id.ToString() + " --root " + QuoteForShell(ProjectDirectory);
+                    + "& " + QuoteLiteral(cli) + " --project " + _project.Id.ToString() + " --root " + QuoteLiteral(ProjectDirectory);
                 var commandBox = new TextBox { Text = command, IsReadOnly = true, TextWrapping = TextWrapping.Wrap, AcceptsReturn = true, MinWidth = 280, MaxHeight = 220 };
                 var copyCommand = new Button { Content = "Copy launch command" };
                 copyCommand.Click += (_, _) => { var package = new DataPackage(); package.SetText(command); Clipboard.SetContent(package); };
@@ -116,8 +121,9 @@ namespace SyvoDor.Controls
                 steps.Children.Add(commandBox); steps.Children.Add(copyCommand); steps.Children.Add(copyToken);
                 await new ContentDialog { XamlRoot = XamlRoot, Title = "Agent access enabled · 24 hours", Content = steps, CloseButtonText = "Done" }.ShowAsync();
                 Notice("Agent access is enabled for 24 hours. Only share the credential with your chosen assistant; approval remains in this editor.", InfoBarSeverity.Informational);
+                return true;
             }
-            catch (Exception ex) { ShowFailure(ex); }
+            catch (Exception ex) { ShowFailure(ex); return false; }
         }
         async void AddCue(object sender, RoutedEventArgs e)
         {

@@ -1,3 +1,9 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using SyvoDor.Editor.Connector;
+using SyvoDor.Editor.Core;
+using SyvoDor.Editor.Media;
+
 namespace SyvoDor.Controls;
 
 public sealed partial class EditorWorkspace : UserControl
@@ -34,7 +40,7 @@ public sealed partial class EditorWorkspace : UserControl
             // form one undoable step. The incoming start frame is never moved.
             await CommitAsync([
                 new TrimClip(outgoing.Id, outgoing.SourceInFrame, outgoing.SourceOutFrameExclusive + outgoingExtension, outgoing.TimelineDurationFrames + frames),
-                new SetClipStyle(incoming.Id, (incoming.Appearance ?? new ClipAppearance(FitMode.Contain, 1, 0, 0, 0, 1, 0, 0, 0)) with { DissolveInFrames = frames },
+                new SetClipStyle(incoming.Id, (incoming.Appearance ?? new ClipAppearance(FitMode.Fit, 1, 0, 0, 0, 1, 0, 0, 0)) with { DissolveInFrames = frames },
                     incoming.Audio ?? new ClipAudio(false, 1, 0, 0))
             ], project.Revision);
         }
@@ -72,7 +78,7 @@ public sealed partial class EditorWorkspace : UserControl
         // export.
         if (_project?.Id != snapshot.Id) { Notice("The active project changed. Please start this export again.", InfoBarSeverity.Informational); return; }
         string path = Path.Combine(folder.Path, nameBox.Text);
-        await ExportProjectAsync(snapshot, path, preset.SelectedIndex == 1 ? ExportPreset.DeliverySmall : ExportPreset.DeliveryHigh);
+        await ExportProjectAsync(snapshot, path, preset.SelectedIndex == 1 ? ExportPreset.Review : ExportPreset.HighQuality);
     }
 
     // The snapshot and path are fixed inputs. A later editor revision
@@ -85,7 +91,8 @@ public sealed partial class EditorWorkspace : UserControl
         _renderCancellation = stateCancellation; _exporting = true;
         ExportButton.IsEnabled = false;
         RenderOverlay.Visibility = Visibility.Visible;
-        var overlayProgress = new Progress<SyvoDor.Editor.Media.RenderProgress>(p => { OverlayProgress.Value = p.Ratio * 100; OverlayText.Text = $"Rendering {p.CompletedFrames}/{p.TotalFrames} frames…"; });
+        // The engine reports a fraction and a named stage, not frame counts.
+        var overlayProgress = new Progress<SyvoDor.Editor.Media.RenderProgress>(p => { RenderProgressBar.IsIndeterminate = false; RenderProgressBar.Value = p.Fraction * 100; RenderStatus.Text = $"{p.Stage} · {p.Fraction:P0}"; });
         try
         {
             var result = await Media.ExportAsync(snapshot, path, preset, overlayProgress, stateCancellation.Token);
@@ -118,10 +125,22 @@ public sealed partial class EditorWorkspace : UserControl
         picker.FileTypeFilter.Add(".json");
         var file = await picker.PickSingleFileAsync();
         if (file is null) return;
-        EditorProject? created = null;
+        // The importer reads the plan and every source into a report first; nothing is written
+        // until the user confirms that exact report, and CommitAsync checks its hash again.
+        var importer = new EditorPlanImporter(Media);
+        EditorImportReport report;
+        try { report = await importer.ReadAsync(file.Path, _editorLifetime.Token); }
+        catch (Exception exception) { ShowFailure(exception); return; }
+        var review = new ContentDialog
+        {
+            XamlRoot = XamlRoot, Title = "Import an edit plan", Content = BuildImportReport(report),
+            PrimaryButtonText = "Create the new project", IsPrimaryButtonEnabled = report.CanCommit, CloseButtonText = "Cancel"
+        };
+        if (await review.ShowAsync() != ContentDialogResult.Primary) return;
+        ProjectSnapshot? created = null;
         // If RunAsync reports a failure, created stays null and no project is opened.
-        await RunAsync(() => Task.Run(() => created = _agent.ImportPlan(File.ReadAllText(file.Path), Path.GetFileNameWithoutExtension(file.Name))));
-        if (created is not null) { await OpenProjectAsync(created); Notice("Imported as a new project. The original plan, footage and exports are unchanged.", InfoBarSeverity.Informational); }
+        await RunAsync(async () => created = await importer.CommitAsync(report, report.ReportHash, ProjectDirectory, _editorLifetime.Token));
+        if (created is not null) { await OpenProjectAsync(EditorConnectionAccess.ProjectPath(ProjectDirectory, report.ProjectId)); Notice("Imported as a new project. The original plan, footage and exports are unchanged.", InfoBarSeverity.Informational); }
     }
 
     private async void ConfigureLocalMedia()
@@ -132,7 +151,7 @@ public sealed partial class EditorWorkspace : UserControl
         if (folder is null) return;
         try
         {
-            await Task.Run(() => LocalMedia.Configure(folder.Path));
+            await Task.Run(() => SaveMediaEngineChoice(folder.Path));
             // Clearing _media means the next use is built from the new configuration.
             _media = null;
             Notice("Local media engine selected. Native editing and the agent connector use the same configuration. Nothing was downloaded.", InfoBarSeverity.Informational);

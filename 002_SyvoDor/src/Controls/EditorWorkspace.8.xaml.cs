@@ -24,14 +24,14 @@ public sealed partial class EditorWorkspace : UserControl
         // the selected clip's end sits at or before the cue and its source still has unused frames
         // after its out point.
         var choices = project.CueBindings.Where(binding => binding.Strength == CueStrength.Hard &&
-                binding.Anchor == CueAnchor.Timeline)
+                binding.Anchor == CueAnchor.ClipStart)
             .Where(binding => project.Clips.Any(candidate => candidate.Id == binding.ClipId &&
                 candidate.TrackId == clip.TrackId && candidate.TimelineStartFrame > clip.TimelineStartFrame) &&
                 project.Clips.Any(candidate =>
-                candidate.TrackId == clip.TrackId && candidate.TimelineEndFrameExclusive == clip.TimelineEndFrameExclusive &&
-                candidate.TimelineEndFrameExclusive <= binding.FrameInSequence &&
-                candidate.SourceOutFrameExclusive < candidate.SourceMediaDurationFrames))
-            .Select(binding => new EditorBindingChoice(binding)).ToArray();
+                candidate.TrackId == clip.TrackId && candidate.TimelineEndFrame == clip.TimelineEndFrame &&
+                candidate.TimelineEndFrame <= CueFrame(project, binding) &&
+                candidate.SourceOutFrameExclusive < project.Sources.First(source => source.Id == candidate.SourceId).DurationFrames))
+            .Select(binding => new EditorBindingChoice(binding, project)).ToArray();
         if (choices.Length == 0)
         {
             Notice("First anchor a later occurrence's start to a hard music cue on this picture track. Then select the earlier moment to extend.",
@@ -54,7 +54,7 @@ public sealed partial class EditorWorkspace : UserControl
             donors.ItemsSource = project.Clips.Where(candidate => candidate.TrackId == clip.TrackId && candidate.Id != clip.Id &&
                     candidate.TimelineStartFrame > clip.TimelineStartFrame &&
                     (entrance is null || candidate.TimelineStartFrame < entrance.TimelineStartFrame))
-                .Select(candidate => new EditorDonorChoice(candidate)).ToArray();
+                .Select(candidate => new EditorDonorChoice(candidate, project)).ToArray();
         }
         // The donor list depends on the chosen entrance, so it is rebuilt whenever the entrance
         // changes.
@@ -77,7 +77,7 @@ public sealed partial class EditorWorkspace : UserControl
                 donors.SelectedItems.Cast<EditorDonorChoice>().Select(c => c.Clip.Id).ToArray(), 1);
             // Planning runs off the UI thread; the plan is only reviewed here, and applying is a
             // separate confirmed step.
-            var plan = await Task.Run(() => engine.CreateCueTrimPlan(project, request));
+            var plan = await Task.Run(() => engine.PlanCueTrim(project.Revision, request));
             var preview = DescribeCuePlan(plan);
             var review = await (new ContentDialog { XamlRoot = XamlRoot,
                 Title = plan.CanApply ? "Review the exact timing exchange" : "No safe timing exchange found",
@@ -86,8 +86,15 @@ public sealed partial class EditorWorkspace : UserControl
                 PrimaryButtonText = "Create proposal", IsPrimaryButtonEnabled = plan.CanApply,
                 CloseButtonText = "Cancel" }).ShowAsync();
             if (review != ContentDialogResult.Primary) return;
-            await RunAsync(() => _backend.ApplyEditAsync(project.Id, plan.Operations,
-                BuildLocalProposalLineage("Adjust picture tail for music cue", "Human editor")));
+            // The plan becomes a proposal, so it goes through the same before/after comparison
+            // and approval as any other suggestion before it changes the cut.
+            await RunAsync(async () =>
+            {
+                await Task.Run(() => engine.CreateProposal(plan.BaseRevision, plan.Operations,
+                    "Adjust picture tail for music cue", "Human editor", Guid.NewGuid().ToString("N")));
+                await ReloadProjectAsync();
+            });
+            WorkingViews.SelectedIndex = 0;
         }
         catch (Exception ex) { ShowFailure(ex); }
     }
@@ -176,7 +183,7 @@ public sealed partial class EditorWorkspace : UserControl
         {
             if (!immediate) await Task.Delay(60, cancellation.Token);
             var inspection = await Media.InspectSourceAsync(source, project.Settings,
-                new InspectionRequest(InspectionKind.PreviewFrames, frame, frame + 1, 1280), cancellation.Token);
+                new InspectionRequest(InspectionKind.Frame, frame, frame + 1, 1280), cancellation.Token);
             var media = inspection;
             cancellation.Token.ThrowIfCancellationRequested();
             var file = await StorageFile.GetFileFromPathAsync(media.Path);

@@ -19,7 +19,6 @@ using SyvoDor.Editor.Core;
 using SyvoDor.Editor.Media;
 using SyvoDor.Models;
 using SyvoDor.Services;
-using SyvoDorApp.Threading;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation.Metadata;
 using Windows.Graphics;
@@ -86,7 +85,7 @@ public sealed partial class EditorWorkspace : UserControl
                 // Sources that have audio but are not audio files get a waveform only when some
                 // clip uses them with audio enabled.
                 if ((source.Kind == SourceKind.Audio ||
-                     source.HasAudio && snapshot.Clips.Any(clip => clip.SourceId == source.Id && clip.HasAudio)) &&
+                     source.HasAudio && snapshot.Clips.Any(clip => clip.SourceId == source.Id && clip.Audio?.Enabled == true)) &&
                     !_preparedSourceWaveforms.Contains(source.Id))
                 {
                     // This waits for the running automatic preview before decoding the waveform,
@@ -162,7 +161,7 @@ public sealed partial class EditorWorkspace : UserControl
         try
         {
             var settings = await Task.Run(() =>
-                SyvoDor.Editor.Connector.StatusEndpoint.StatusEndpointConfiguration.Load(directory, id));
+                SyvoDor.Editor.Connector.StatusEndpoint.StatusEndpointConfiguration.Read(directory, id));
             var form = new ProgressSettingsForm(settings);
             var dialog = new ContentDialog
             {
@@ -172,12 +171,12 @@ public sealed partial class EditorWorkspace : UserControl
                 PrimaryButtonText = "Save settings",
                 CloseButtonText = "Cancel"
             };
-            // The form commits on the primary button, before the dialog closes, so form.Value
-            // holds the edited settings afterwards.
-            dialog.PrimaryButtonClick += (_, _) => form.Commit();
+            // The form is checked on the primary button, before the dialog closes: settings that
+            // don't validate keep the dialog open with the reason shown on the form.
+            dialog.PrimaryButtonClick += (_, click) => click.Cancel = !form.Commit();
             if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
             var replacement = form.Value;
-            await Task.Run(() => replacement.Save(directory));
+            await Task.Run(() => SyvoDor.Editor.Connector.StatusEndpoint.StatusEndpointConfiguration.Save(directory, id, replacement));
             await RefreshAgentProgressAsync();
             Notice(form.Value.Enabled
                 ? "Task progress configured. Allow progress reporting when connecting the assigned agent."
@@ -196,8 +195,8 @@ public sealed partial class EditorWorkspace : UserControl
         // protection.
         var protection = _project.Protections.FirstOrDefault(candidate =>
             candidate.SourceId == clip.SourceId &&
-            candidate.SourceInFrame == clip.SourceInFrame &&
-            candidate.SourceOutFrameExclusive == clip.SourceOutFrameExclusive);
+            candidate.InFrame == clip.SourceInFrame &&
+            candidate.OutFrameExclusive == clip.SourceOutFrameExclusive);
         var dialog = new ContentDialog
         {
             XamlRoot = XamlRoot,

@@ -183,8 +183,8 @@ public sealed partial class EditorWorkspace
                 : "Whole-project comparison · both complete versions.";
             // Staleness is checked again after rendering, because RenderPreviewAsync also awaits.
             // Only a completed, current render records the hash as compared.
-            if (await RenderPreviewAsync(after ? preview.After : preview.Before,
-                    after ? "PROPOSED EDIT · Not applied" : "BEFORE THE PROPOSAL", window, loop: false)
+            if (await RenderPreviewAsync(false, after ? "PROPOSED EDIT · Not applied" : "BEFORE THE PROPOSAL",
+                    after ? preview.After : preview.Before, window)
                 && ReferenceEquals(engine, _engine) && generation == _comparisonGeneration)
             {
                 (after ? _afterComparisons : _beforeComparisons).Add(preview.Proposal.Hash);
@@ -231,77 +231,6 @@ public sealed partial class EditorWorkspace
             await ReloadProjectAsync();
             Notice("Suggestion rejected.");
         });
-    }
-
-    private async void AdjustProposalClicked(object sender, RoutedEventArgs args)
-    {
-        bool disclosed = await EnsureAgentDisclosureAsync();
-        if (!disclosed || RootElement.XamlRoot is not { } root) return;
-        // The TextBox is created once outside the loop, so its text survives if the dialog is
-        // rebuilt.
-        TextBox instruction = new()
-        {
-            AcceptsReturn = true, MinHeight = 96, TextWrapping = TextWrapping.Wrap,
-            PlaceholderText = "First see the quote. Then: “Make the Decode card quieter and try a shorter hit.”",
-            Header = "Plain-language feedback"
-        };
-        // Every path returns after one pass. The loop only scopes the retry shape and never
-        // repeats.
-        while (true)
-        {
-            ContentDialog dialog = new()
-            {
-                XamlRoot = root, Title = "Adjust this recommendation",
-                Content = instruction, PrimaryButtonText = "Prepare new option", CloseButtonText = "Keep current option",
-                DefaultButton = ContentDialogButton.Primary
-            };
-            if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
-            string? note = instruction.Text;
-            EditorEngine? engine = _engine;
-            if (engine is null || _proposalId is not { } id ||
-                string.IsNullOrWhiteSpace(note) || string.IsNullOrWhiteSpace(engine.ProjectPath)) return;
-            try
-            {
-                string projectPath = engine.ProjectPath!;
-                // Opens a separately named engine session on the same project for the duration of
-                // the revision, and disposes it when StartRevision returns.
-                string result = await Task.Run(() =>
-                {
-                    using EditorEngine reservation = EditorEngine.Open(projectPath, engine.AutosaveDatabasePath,
-                        $"native-reservation-{Guid.NewGuid():N}");
-                    // Fifteen-minute timeout for the revision process.
-                    return AgentPathway.StartRevision(projectPath, id, note!, AgentSettings.LoadEffective(),
-                        timeoutMilliseconds: 900_000);
-                });
-                // On success the new option is picked up through an automatic preview rather than
-                // a reload here.
-                if (NonInteractiveProcess.Succeeded(result))
-                {
-                    QueueAutomaticPreview();
-                    return;
-                }
-                // Skips the failure dialog if the workspace's XamlRoot changed during the long
-                // background call.
-                if (root is null || RootElement.XamlRoot != root) return;
-                ContentDialog failure = new()
-                {
-                    XamlRoot = root, Title = "The AI pathway is not ready", Content = result,
-                    PrimaryButtonText = "Open AI Setup", CloseButtonText = "Close",
-                    DefaultButton = ContentDialogButton.Primary
-                };
-                if (await failure.ShowAsync() != ContentDialogResult.Primary) return;
-                SettingsPage.Host = Microsoft.UI.Xaml.Window.Current;
-                // The settings page is swapped in through the dispatcher queue, after the current
-                // dialog handler returns.
-                _ = DispatcherQueue.TryEnqueue(() =>
-                    Microsoft.UI.Xaml.Window.Current.Content = new SettingsPage());
-            }
-            catch (Exception exception)
-            {
-                ShowFailure(exception);
-            }
-            return;
-        }
     }
 
     private async void ConnectAgentClicked(object sender, RoutedEventArgs args) => await EnsureAgentDisclosureAsync();

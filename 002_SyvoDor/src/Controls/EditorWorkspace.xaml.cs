@@ -8,6 +8,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using SyvoDor.Editor.Connector;
+using SyvoDor.Editor.Connector.StatusEndpoint;
 using SyvoDor.Editor.Core;
 using SyvoDor.Editor.Media;
 using System.Runtime.CompilerServices;
@@ -60,7 +61,7 @@ public sealed partial class EditorWorkspace : UserControl
     private long _previewStartFrame;
     private long _previewEndFrame;
     private int _playbackVersion;
-    private StatusEndpoint.StatusEndpointPublisher? _progressReader;
+    private StatusEndpointPublisher? _progressReader;
     private Guid? _progressReaderId;
     private EditorEngine? _engine;
     private ProjectSnapshot? _project;

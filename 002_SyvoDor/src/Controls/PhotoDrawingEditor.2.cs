@@ -200,6 +200,54 @@ public sealed partial class PhotoDrawingEditor
     private DrawingTool _tool = DrawingTool.Arrow;
     private double _entryScale = 1;
 
+    // The open document: the photo, the crop drawn on, the stamp its pixels were read under, the
+    // decoded bitmap, the undo history and the snapshot last saved. Close clears them; each open
+    // gets a new session number, and every await compares it to drop stale results.
+    private StorageFile? _source;
+    private PhotoCropRegion _crop;
+    private PhotoCropSourceStamp? _stamp;
+    private CanvasBitmap? _bitmap;
+    private DrawingHistory? _history;
+    private PhotoDrawing? _saved;
+    private string? _savedCopyPath;
+    private CancellationTokenSource? _lifetime;
+    private int _session;
+    private bool _ready;
+    private bool _busy;
+    private bool _closing;
+    // Set while code writes the controls, so their change handlers don't read them back.
+    private bool _syncing;
+    private bool _paintWorkspace;
+    private bool _narrowSidebar;
+    private bool _sidebarArranged;
+    private int _previewRevision;
+
+    // The gesture in progress: the pointer that drives it, its anchor and last point in image
+    // units, the mark being drawn or dragged (_draft) and, for a drag, the mark as it was.
+    private uint? _pointer;
+    private DrawingPoint _anchor;
+    private DrawingPoint _gesturePoint;
+    private DrawingMark? _draft;
+    private DrawingMark? _dragOriginal;
+    private Guid? _selected;
+    private double _penSpacing;
+    private bool _panning;
+    private Point _panAnchor;
+
+    // The view: pan offset and where the crop's top-left corner sits on the canvas, in pixels.
+    private Point _pan;
+    private double _originX;
+    private double _originY;
+
+    // The pointer over the canvas and the cursor shown for it.
+    private bool _canvasHovered;
+    private Point? _hoverPosition;
+    private bool _drawOverStroke;
+    private InputCursor? _drawingCursor;
+    private InputSystemCursorShape? _drawingCursorShape;
+    private DrawingBrushTip? _brushTip;
+    private bool _brushCursorUnavailable;
+
     public PhotoDrawingEditor()
     {
         try
@@ -360,9 +408,14 @@ public sealed partial class PhotoDrawingEditor
 
     private async void SaveClicked(object sender, RoutedEventArgs args) => await SaveAsync(true);
 
-    private async void DoneClicked(object sender, RoutedEventArgs args) => await RequestDoneAsync();
+    private async void DoneClicked(object sender, RoutedEventArgs args) => await OpenDoneAndCloseAsync();
 
-    private async void CancelClicked(object sender, RoutedEventArgs args) => await RequestCloseAsync();
+    // ConfirmCloseAsync answers true without closing when nothing is unsaved; Close then ends the
+    // session (a second Close stays silent).
+    private async void CancelClicked(object sender, RoutedEventArgs args)
+    {
+        if (await ConfirmCloseAsync()) Close();
+    }
 
     private void ToolClicked(object sender, RoutedEventArgs args)
     {

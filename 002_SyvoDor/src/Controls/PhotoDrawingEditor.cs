@@ -44,8 +44,8 @@ public sealed partial class PhotoDrawingEditor
                 CancelGesture();
                 DrawingCanvas.Invalidate();
             }
-            else if (!_paintWorkspace)
-                await RequestCloseAsync();
+            else if (!_paintWorkspace && await ConfirmCloseAsync())
+                Close();
         }
         else if (ControlDown && args.Key == Windows.System.VirtualKey.Z)
         {

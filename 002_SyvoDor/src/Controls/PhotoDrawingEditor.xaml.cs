@@ -5,7 +5,9 @@ using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.UI.Xaml;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using SyvoDor.Models;
@@ -37,6 +39,157 @@ public sealed partial class PhotoDrawingEditor
         FillColorSwatch.Background = new SolidColorBrush(FillColorPicker.Color);
         FillColorLabel.Text = "Fill · " + (_style.FillColor.HasValue ? ColorLabel(_style.FillColor.Value) : "Same as stroke");
         FillOpacityPicker.Value = _style.FillOpacity * 100;
+    }
+
+    /// <summary>
+    /// Fills the advanced pickers from the drawing model: the arrow modes and stroke patterns in
+    /// enum order (SyncAdvancedControls selects an item by the enum's number), and the fill and
+    /// border swatches from the quick-style presets.
+    /// </summary>
+    private void InitializeAdvancedControls()
+    {
+        _syncing = true;
+        try
+        {
+            ArrowModePicker.Items.Clear();
+            foreach (var mode in Enum.GetValues<DrawingArrowMode>())
+                ArrowModePicker.Items.Add(mode switch
+                {
+                    DrawingArrowMode.Curved => "Curved",
+                    DrawingArrowMode.Freehand => "Freehand",
+                    DrawingArrowMode.SingleHead => "Simple",
+                    _ => "Straight",
+                });
+            StrokePatternPicker.Items.Clear();
+            foreach (var pattern in Enum.GetValues<DrawingStrokePattern>())
+                StrokePatternPicker.Items.Add(pattern.ToString());
+            BuildSwatches(FillSwatches, FillColorPicker, FillColorFlyout);
+            BuildSwatches(BorderSwatches, BorderColorPicker, BorderColorFlyout);
+        }
+        finally
+        {
+            _syncing = false;
+        }
+    }
+
+    /// <summary>
+    /// One button per preset color, six to a row. A click puts the color in the flyout's picker
+    /// and closes the flyout, so its Closed handler takes the color as a custom pick would.
+    /// </summary>
+    private static void BuildSwatches(Grid grid, ColorPicker picker, Flyout flyout)
+    {
+        if (grid.Children.Count > 0) return;
+        const int columns = 6;
+        for (var column = 0; column < columns; column++)
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
+        var presets = PhotoDrawingPresets.Colors;
+        for (var row = 0; row < (presets.Count + columns - 1) / columns; row++)
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(32) });
+        for (var index = 0; index < presets.Count; index++)
+        {
+            var preset = presets[index];
+            var button = new Button
+            {
+                Width = 28,
+                Height = 28,
+                MinWidth = 28,
+                MinHeight = 28,
+                Padding = new Thickness(0),
+                Content = new Border
+                {
+                    Width = 22,
+                    Height = 22,
+                    CornerRadius = new CornerRadius(2),
+                    Background = new SolidColorBrush(PhotoDrawingRenderer.Color(preset.Color)),
+                },
+            };
+            AutomationProperties.SetName(button, preset.Name);
+            ToolTipService.SetToolTip(button, preset.Name);
+            button.Click += (_, _) =>
+            {
+                picker.Color = PhotoDrawingRenderer.Color(preset.Color);
+                flyout.Hide();
+            };
+            Grid.SetRow(button, index / columns);
+            Grid.SetColumn(button, index % columns);
+            grid.Children.Add(button);
+        }
+    }
+
+    /// <summary>A palette color by its name, any other as its six-digit RGB hex value.</summary>
+    private static string ColorLabel(uint color) =>
+        PhotoDrawingPresets.Colors.FirstOrDefault(preset => preset.Color == color)?.Name
+        ?? DrawingPalette.Colors.FirstOrDefault(preset => preset.Color == color)?.Name
+        ?? $"#{color & 0xFFFFFF:X6}";
+
+    private void AdvancedStyleChanged(object sender, SelectionChangedEventArgs args) => ReadAdvancedStyle();
+
+    private void AdvancedStyleClicked(object sender, RoutedEventArgs args) => ReadAdvancedStyle();
+
+    private void AdvancedNumericChanged(NumberBox sender, NumberBoxValueChangedEventArgs args) => ReadAdvancedStyle();
+
+    /// <summary>
+    /// A slider reports every step of a drag. In Select mode each step rewrites the selected mark,
+    /// so the steps are grouped into one undo step; the next gesture, tool change, undo or redo
+    /// ends the group.
+    /// </summary>
+    private void AdvancedSliderChanged(object sender, RangeBaseValueChangedEventArgs args)
+    {
+        if (_syncing) return;
+        if (_tool is DrawingTool.Select && Selected is not null) _history?.BeginGroup();
+        ReadAdvancedStyle();
+    }
+
+    /// <summary>A fill color picked in the flyout replaces "same as stroke"; alpha is dropped, as for the stroke color.</summary>
+    private void FillColorClosed(object sender, object args)
+    {
+        if (_syncing) return;
+        var value = Opaque(FillColorPicker.Color);
+        // The picker opens on the stroke color while the fill matches it; closing it unchanged
+        // keeps the fill following the stroke.
+        if ((_style.FillColor ?? _style.Color) == value) return;
+        _style = _style with { FillColor = value };
+        ApplyStyle();
+        SyncControls();
+    }
+
+    private void BorderColorClosed(object sender, object args)
+    {
+        if (_syncing) return;
+        var value = Opaque(BorderColorPicker.Color);
+        if (_style.BorderColor == value) return;
+        _style = _style with { BorderColor = value };
+        ApplyStyle();
+        SyncControls();
+    }
+
+    private static uint Opaque(Windows.UI.Color color) => 0xFF000000u | (uint)color.R << 16 | (uint)color.G << 8 | color.B;
+
+    /// <summary>
+    /// Reads the advanced controls into the style, held to the ranges PhotoDrawing.Validate
+    /// accepts: head size 25–400 %, curvature −100–100 %, smoothing and fill opacity 0–100 %,
+    /// border 0–64. An empty NumberBox (NaN) keeps the previous value, as in ReadStyle.
+    /// </summary>
+    private void ReadAdvancedStyle()
+    {
+        if (_syncing || ArrowModePicker is null) return;
+        _style = _style with
+        {
+            ArrowMode = ArrowModePicker.SelectedIndex >= 0 && Enum.IsDefined((DrawingArrowMode)ArrowModePicker.SelectedIndex)
+                ? (DrawingArrowMode)ArrowModePicker.SelectedIndex : _style.ArrowMode,
+            Pattern = StrokePatternPicker.SelectedIndex >= 0 && Enum.IsDefined((DrawingStrokePattern)StrokePatternPicker.SelectedIndex)
+                ? (DrawingStrokePattern)StrokePatternPicker.SelectedIndex : _style.Pattern,
+            HeadScale = double.IsFinite(HeadSizePicker.Value) ? Math.Clamp(HeadSizePicker.Value / 100, .25, 4) : _style.HeadScale,
+            DoubleHeaded = DoubleHeadButton.IsChecked == true,
+            Curvature = double.IsFinite(CurvePicker.Value) ? Math.Clamp(CurvePicker.Value / 100, -1, 1) : _style.Curvature,
+            Smoothing = double.IsFinite(SmoothingPicker.Value) ? Math.Clamp(SmoothingPicker.Value / 100, 0, 1) : _style.Smoothing,
+            BorderWidth = double.IsFinite(BorderWidthPicker.Value) ? Math.Clamp(BorderWidthPicker.Value, 0, 64) : _style.BorderWidth,
+            // Unticking "same as stroke" starts the fill from the stroke color shown in the picker.
+            FillColor = FillMatchesStroke.IsChecked == true ? null : _style.FillColor ?? Opaque(FillColorPicker.Color),
+            FillOpacity = double.IsFinite(FillOpacityPicker.Value) ? Math.Clamp(FillOpacityPicker.Value / 100, 0, 1) : _style.FillOpacity,
+        };
+        ApplyStyle();
+        SyncControls();
     }
 
     private void UpdateAdvancedCommands(bool editable)

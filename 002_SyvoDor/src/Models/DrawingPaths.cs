@@ -117,9 +117,11 @@ public static class DrawingPaths
         }
         if (mark.Tool == DrawingTool.Line || (mark.Tool == DrawingTool.Arrow &&
             mark.Style.ArrowMode != DrawingArrowMode.Freehand)) return [raw[0], raw[^1]];
-        // Longer input is sampled down to MaximumPoints before smoothing.
+        // Longer input is sampled down to MaximumPoints before smoothing. Smoothing applies to the
+        // freehand strokes the editor offers it for (pen, highlighter and the freehand arrow, the
+        // only arrow left here); rectangles and ellipses have just their two corners.
         var path = raw.Length <= MaximumPoints ? raw : SampleBounded(raw);
-        return mark.Tool is DrawingTool.Arrow or DrawingTool.Rectangle or DrawingTool.Ellipse &&
+        return mark.Tool is DrawingTool.Pen or DrawingTool.Highlighter or DrawingTool.Arrow &&
             mark.Style.Smoothing > 0 ?
             Smooth(path, FiniteClamp(mark.Style.Smoothing, 0, 1)) : path;
     }

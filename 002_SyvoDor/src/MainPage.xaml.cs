@@ -1,0 +1,826 @@
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Text.Json;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Microsoft.UI.Xaml.Navigation;
+using SyvoDor.Controls;
+using SyvoDor.Models;
+using SyvoDor.Services;
+using Windows.Foundation;
+using Windows.Graphics.Imaging;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+using Windows.Storage.Streams;
+using Windows.UI;
+using WinRT.Interop;
+
+namespace SyvoDor;
+
+/// <summary>
+/// The library: the gallery of the library's items, the viewer for them and for a photo opened
+/// from outside the library, and the workspaces (People, and those their issues add). At start the
+/// gallery shows the last startup snapshot at once, then what the library back end answers; each
+/// refresh saves a new snapshot.
+/// </summary>
+public sealed partial class MainPage : Page
+{
+    /// <summary>Items read per library request; more are read as the gallery scrolls.</summary>
+    private const int PageSize = 200;
+    private const string Sort = "newest";
+    /// <summary>The preference holding the id of the library last shown, for the startup snapshot.</summary>
+    private const string LibraryIdPreference = "libraryId";
+    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+    private static readonly LibrarySource AllSources = new() { Name = "All folders" };
+
+    private readonly LibraryBridge _bridge = new(true);
+    private readonly StartupLibraryCache _cache = new();
+    private readonly CancellationTokenSource _lifetime = new();
+    private readonly Dictionary<string, UIElement> _workspaces = new(StringComparer.Ordinal);
+    private LibraryOverview _overview = new();
+    private string? _libraryId;
+    // Bumped whenever the catalogue starts over, so a page read for an older one is dropped.
+    private int _catalogVersion;
+    private int _nextOffset;
+    private bool _hasMore;
+    private Task _refreshing = Task.CompletedTask;
+    private Task _loadingMore = Task.CompletedTask;
+    private bool _updatingSources;
+    private bool _loaded;
+    private bool _closed;
+    private MainPageLaunch? _launch;
+    private ScrollViewer? _galleryScroller;
+
+    // The viewer: the sequence it steps through, where it is, what it shows.
+    private Func<int, MediaItem?>? _viewerItemAt;
+    private ExternalPhotoState? _external;
+    private int _viewerIndex;
+    private int _viewerVersion;
+    private MediaItem? _viewerItem;
+    private CancellationTokenSource? _infoRequest;
+    private Task _infoTask = Task.CompletedTask;
+
+    public MainPage()
+    {
+        InitializeComponent();
+        PhotoInformation.CloseRequested += () => SetInfoOpen(false);
+        PhotoInformation.FolderRequested += RevealViewerFile;
+        Gallery.Loaded += (_, _) => AttachGalleryScroller();
+    }
+
+    /// <summary>The library's items read so far, in the library's order.</summary>
+    public CatalogCollection Items { get; } = new();
+
+    /// <summary>What the gallery shows: Items, less those of the folders not chosen.</summary>
+    public BulkObservableCollection<MediaItem> BrowseItems { get; } = new();
+
+    /// <summary>True while the viewer shows a photo opened from outside the library (quick view's).</summary>
+    internal bool ExternalPhotoIsDisplayed => _external is not null
+        && ViewerHost.Visibility == Visibility.Visible
+        && _viewerItem is { } item && item.Key.StartsWith("external:", StringComparison.Ordinal)
+        && ViewerImage.Source is not null;
+
+    /// <summary>
+    /// True when the library may not start processing on its own in this session: after a file
+    /// launch (quick view expanded to here), in a self-check, or when the start asked for none.
+    /// </summary>
+    internal bool AutomaticProcessingIsDisabled =>
+        (App.MainWindowInstance as MainWindow)?.AutomaticProcessingAllowed != true;
+
+    private static string? SelectedSourceId(LibrarySource? source) =>
+        source is null || ReferenceEquals(source, AllSources) ? null : source.Id;
+
+    private static bool HideScreenshots => UserPreferences.Flag("hideScreenshots");
+
+    /// <summary>
+    /// The startup snapshot belongs to a library root: the folder LibraryBridge runs the back end
+    /// from (SYVODOR_LIBRARY_ROOT, else "library" beside the app).
+    /// </summary>
+    private static string Workspace => Path.GetFullPath(
+        Environment.GetEnvironmentVariable("SYVODOR_LIBRARY_ROOT") is { Length: > 0 } root
+            ? root
+            : Path.Combine(AppContext.BaseDirectory, "library"));
+
+    protected override void OnNavigatedTo(NavigationEventArgs e)
+    {
+        base.OnNavigatedTo(e);
+        _launch = e.Parameter as MainPageLaunch;
+    }
+
+    private async void PageLoaded(object sender, RoutedEventArgs e)
+    {
+        // Loaded comes again when the page is re-parented; the library is read once.
+        if (_loaded) return;
+        _loaded = true;
+        if (_launch?.Notice is { } notice)
+            ShowNotice(InfoBarSeverity.Warning, "The photo could not be opened", notice);
+        if (_launch?.Photo is { } photo)
+            await OpenExternalAsync(photo);
+        await ShowStartupSnapshotAsync();
+        await RefreshAsync();
+    }
+
+    /// <summary>Ends the page's work when its window closes: reads, the back end, the workspaces.</summary>
+    internal void Shutdown()
+    {
+        if (_closed) return;
+        _closed = true;
+        _lifetime.Cancel();
+        _infoRequest?.Cancel();
+        foreach (var workspace in _workspaces.Values)
+            (workspace as IDisposable)?.Dispose();
+        _bridge.Dispose();
+    }
+
+    // ---- the library -------------------------------------------------------------------------
+
+    /// <summary>
+    /// Shows the snapshot saved by the last refresh of the library last shown, before the back end
+    /// (which may have to start WSL first) answers. Nothing when there is none or it is stale.
+    /// </summary>
+    private async Task ShowStartupSnapshotAsync()
+    {
+        if (UserPreferences.Text(LibraryIdPreference) is not { } libraryId) return;
+        try
+        {
+            var snapshot = await _cache.LoadAsync(Workspace, libraryId, HideScreenshots, _lifetime.Token);
+            // A refresh that answered first already shows newer items.
+            if (snapshot is null || _closed || _libraryId is not null) return;
+            ShowCatalog(snapshot.Overview, snapshot.Items, snapshot.Total);
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("library.startup-cache", error, 0);
+        }
+    }
+
+    /// <summary>Reads the library anew; a refresh asked for while one runs joins it.</summary>
+    private Task RefreshAsync() => _refreshing.IsCompleted ? _refreshing = RefreshCoreAsync() : _refreshing;
+
+    private async Task RefreshCoreAsync()
+    {
+        var token = _lifetime.Token;
+        RefreshButton.IsEnabled = false;
+        try
+        {
+            var libraryId = await LibraryIdAsync(token);
+            var overview = await RequestAsync<LibraryOverview>(new LibraryRequest("overview"), token);
+            var page = await ReadPageAsync(0, token);
+            if (_closed) return;
+            _libraryId = libraryId;
+            ShowCatalog(overview, page.Items, page.Total);
+            _nextOffset = page.NextOffset;
+            _hasMore = page.HasMore;
+            if (Notice.Tag is "library") Notice.IsOpen = false;
+            await SaveStartupSnapshotAsync(libraryId, overview, page.Total, token);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("library.refresh", error);
+            if (!_closed)
+            {
+                ShowNotice(InfoBarSeverity.Error, "The library is not reachable", error.Message, "library");
+                if (Items.Count == 0) EmptyText.Text = "The library could not be read.";
+            }
+        }
+        finally
+        {
+            if (!_closed) RefreshButton.IsEnabled = true;
+        }
+    }
+
+    private async Task SaveStartupSnapshotAsync(string libraryId, LibraryOverview overview, int total, CancellationToken token)
+    {
+        try
+        {
+            await UserPreferences.SetAsync(LibraryIdPreference, libraryId);
+            await _cache.SaveAsync(Workspace, libraryId, HideScreenshots, Sort, total, overview, [.. Items], token);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            // The snapshot only speeds up the next start. One the cache refuses (files changed
+            // between the overview and the items read, so the counts disagree) is just not saved.
+            InternalDiagnostics.Record("library.startup-cache", error, 0);
+        }
+    }
+
+    private async Task<string> LibraryIdAsync(CancellationToken token) =>
+        (await RequestAsync<JsonElement>(new LibraryRequest("identity"), token)).GetProperty("libraryId").GetString()
+            ?? throw new InvalidOperationException("The library did not name itself.");
+
+    private Task<LibraryItemsPage> ReadPageAsync(int offset, CancellationToken token) =>
+        RequestAsync<LibraryItemsPage>(new
+        {
+            command = "items",
+            sort = Sort,
+            hideScreenshots = HideScreenshots,
+            offset,
+            limit = PageSize
+        }, token);
+
+    /// <summary>One request to the back end; a reply with "error" (a request it refused) throws it.</summary>
+    private async Task<T> RequestAsync<T>(object request, CancellationToken token)
+    {
+        var reply = await _bridge.CallAsync<JsonElement>(request, token);
+        if (reply.ValueKind == JsonValueKind.Object && reply.TryGetProperty("error", out var error))
+            throw new InvalidOperationException(error.GetString() ?? "The library refused the request.");
+        return reply.Deserialize<T>(Json) ?? throw new InvalidOperationException("The library sent an empty reply.");
+    }
+
+    private void ShowCatalog(LibraryOverview overview, IEnumerable<MediaItem> items, int total)
+    {
+        _catalogVersion++;
+        _overview = overview;
+        Items.ReplaceAll(items, total);
+        _hasMore = false;
+        ShowSources(overview.Sources);
+        ApplyBrowse();
+        LibrarySummary.Text = $"{overview.Total:N0} items · {overview.Photos:N0} photos · {overview.Videos:N0} videos"
+            + (overview.Pending > 0 ? $" · {overview.Pending:N0} waiting to be read" : "");
+    }
+
+    private void ShowSources(IReadOnlyList<LibrarySource> sources)
+    {
+        var selected = SelectedSourceId(SourcePicker.SelectedItem as LibrarySource);
+        List<LibrarySource> choices = [AllSources, .. sources];
+        // Replacing the choices clears the selection, which must not read as the user's choice.
+        _updatingSources = true;
+        SourcePicker.ItemsSource = choices;
+        SourcePicker.SelectedItem = choices.FirstOrDefault(source => source.Id == selected && selected is not null) ?? AllSources;
+        _updatingSources = false;
+        foreach (var people in _workspaces.Values.OfType<PeoplePane>())
+            people.Sources = [.. sources];
+    }
+
+    private bool Shows(MediaItem item) =>
+        SelectedSourceId(SourcePicker.SelectedItem as LibrarySource) is not { } source || item.Source == source;
+
+    private void ApplyBrowse()
+    {
+        BrowseItems.ReplaceAll(Items.Where(Shows));
+        EmptyText.Text = Items.Count == 0
+            ? "No photos yet. Add a folder to your library."
+            : "No photos in this folder.";
+        EmptyText.Visibility = BrowseItems.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private void SourceChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (!_updatingSources) ApplyBrowse();
+    }
+
+    private void AttachGalleryScroller()
+    {
+        if (_galleryScroller is not null) return;
+        _galleryScroller = Descendants(Gallery).OfType<ScrollViewer>().FirstOrDefault();
+        if (_galleryScroller is null) return;
+        // The next page is read while two screens of the gallery are still ahead.
+        _galleryScroller.ViewChanged += (_, _) =>
+        {
+            var scroller = _galleryScroller;
+            if (scroller.VerticalOffset >= scroller.ScrollableHeight - 2 * scroller.ViewportHeight)
+                _ = LoadMoreAsync();
+        };
+    }
+
+    private Task LoadMoreAsync() =>
+        !_hasMore || !_loadingMore.IsCompleted || !_refreshing.IsCompleted
+            ? _loadingMore
+            : _loadingMore = LoadMoreCoreAsync();
+
+    private async Task LoadMoreCoreAsync()
+    {
+        var token = _lifetime.Token;
+        var version = _catalogVersion;
+        try
+        {
+            var page = await ReadPageAsync(_nextOffset, token);
+            if (_closed || version != _catalogVersion) return;
+            var added = Items.AppendPage(page.Items, page.Total);
+            _nextOffset = page.NextOffset;
+            _hasMore = page.HasMore;
+            foreach (var item in added.Where(Shows))
+                BrowseItems.Add(item);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("library.page", error);
+            if (!_closed) ShowNotice(InfoBarSeverity.Error, "More photos could not be read", error.Message, "library");
+        }
+    }
+
+    private async void RefreshClicked(object sender, RoutedEventArgs e) => await RefreshAsync();
+
+    /// <summary>
+    /// Adds a folder to the library and reads it (ScreenshotLibraryImport: "source add", then
+    /// "sync"), checking first that the back end still holds the library this page shows.
+    /// </summary>
+    private async void AddFolderClicked(object sender, RoutedEventArgs e)
+    {
+        var picker = new FolderPicker { SuggestedStartLocation = PickerLocationId.PicturesLibrary };
+        picker.FileTypeFilter.Add("*");
+        InitializeWithWindow.Initialize(picker, WindowNative.GetWindowHandle(App.MainWindowInstance));
+        var folder = await picker.PickSingleFolderAsync();
+        if (folder is null || _closed) return;
+
+        var token = _lifetime.Token;
+        AddFolderButton.IsEnabled = false;
+        ShowNotice(InfoBarSeverity.Informational, "Adding " + folder.Name, "Reading the folder’s photos and videos…", "library");
+        try
+        {
+            var expected = _libraryId ?? await LibraryIdAsync(token);
+            await ScreenshotLibraryImport.AddAsync(
+                LibraryBridge.ToWslPath(folder.Path),
+                expected,
+                () => LibraryIdAsync(token),
+                arguments => _bridge.RunCliAsync(arguments,
+                    line => DispatcherQueue.TryEnqueue(() => { if (!_closed && line.Length > 0) Notice.Message = line; }),
+                    token));
+            if (_closed) return;
+            Notice.IsOpen = false;
+            await RefreshAsync();
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("library.add-folder", error);
+            if (!_closed) ShowNotice(InfoBarSeverity.Error, "The folder could not be added", error.Message, "library");
+        }
+        finally
+        {
+            if (!_closed) AddFolderButton.IsEnabled = true;
+        }
+    }
+
+    private void ShowNotice(InfoBarSeverity severity, string title, string message, string? tag = null)
+    {
+        Notice.Severity = severity;
+        Notice.Title = title;
+        Notice.Message = message;
+        // The tag marks a library notice, which the next good refresh closes.
+        Notice.Tag = tag;
+        Notice.IsOpen = true;
+    }
+
+    // ---- the viewer --------------------------------------------------------------------------
+
+    private async void GalleryItemClicked(object sender, ItemClickEventArgs e)
+    {
+        if (e.ClickedItem is MediaItem item) await OpenLibraryItemAsync(item);
+    }
+
+    /// <summary>
+    /// Opens a library item, stepping through what the gallery shows (or the item alone when the
+    /// gallery does not show it). Any photo opened from outside the library is left behind.
+    /// </summary>
+    private Task<bool> OpenLibraryItemAsync(MediaItem item)
+    {
+        _external = null;
+        var index = BrowseItems.IndexOf(item);
+        return index >= 0
+            ? OpenViewerAsync(position => position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null, index)
+            : OpenViewerAsync(position => position == 0 ? item : null, 0);
+    }
+
+    /// <summary>
+    /// Shows the photo quick view had on screen, stepping through its folder as quick view did.
+    /// </summary>
+    private Task<bool> OpenExternalAsync(ExternalPhotoState state)
+    {
+        _external = state;
+        return OpenViewerAsync(state.Photos.ItemAt, state.Photos.IndexOf(state.CurrentPath));
+    }
+
+    private async Task<bool> OpenViewerAsync(Func<int, MediaItem?> itemAt, int index)
+    {
+        _viewerItemAt = itemAt;
+        ViewerHost.Visibility = Visibility.Visible;
+        var shown = await ShowViewerItemAsync(index);
+        ViewerBackButton.Focus(FocusState.Programmatic);
+        return shown;
+    }
+
+    private async Task<bool> ShowViewerItemAsync(int index)
+    {
+        if (_viewerItemAt?.Invoke(index) is not { } item) return false;
+        var version = ++_viewerVersion;
+        _viewerIndex = index;
+        _viewerItem = item;
+        ViewerTitle.Text = item.Name;
+        ViewerImage.Source = null;
+        ViewerError.Visibility = Visibility.Collapsed;
+        RefreshInfo();
+        try
+        {
+            var bitmap = new BitmapImage();
+            if (item.MediaType == "Video")
+            {
+                // A video shows its shell thumbnail.
+                var bytes = await ThumbnailService.Shared.LoadAsync(item, 1024, _lifetime.Token);
+                if (bytes.Length == 0) throw new IOException("The video has no picture to show.");
+                using var memory = new InMemoryRandomAccessStream();
+                await memory.WriteAsync(bytes.AsBuffer());
+                memory.Seek(0);
+                await bitmap.SetSourceAsync(memory);
+            }
+            else
+            {
+                var file = await StorageFile.GetFileFromPathAsync(item.Path);
+                using var stream = await file.OpenReadAsync();
+                await bitmap.SetSourceAsync(stream);
+            }
+            // Moving on while the file was read makes this picture stale.
+            if (version != _viewerVersion || _closed) return false;
+            ViewerImage.Source = bitmap;
+            return true;
+        }
+        catch (OperationCanceledException) { return false; }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("viewer.open", error, 0);
+            if (version == _viewerVersion && !_closed)
+            {
+                ViewerError.Text = "This photo can’t be shown. Check that its drive is connected.";
+                ViewerError.Visibility = Visibility.Visible;
+            }
+            return false;
+        }
+    }
+
+    private async Task MoveViewerAsync(int direction)
+    {
+        if (ViewerHost.Visibility != Visibility.Visible || _viewerItem is null) return;
+        if (_external is { Photos: { FolderLoaded: false } photos })
+        {
+            // A photo from outside the library brings only itself; its folder is read on the first
+            // arrow press, and the position is found again in it.
+            var current = _viewerItem.Path;
+            try { await photos.LoadFolderAsync(_lifetime.Token); }
+            catch (OperationCanceledException) { return; }
+            if (!ReferenceEquals(_external?.Photos, photos)) return;
+            _viewerIndex = photos.IndexOf(current);
+        }
+        await ShowViewerItemAsync(_viewerIndex + direction);
+    }
+
+    private void CloseViewer()
+    {
+        _viewerVersion++;
+        _viewerItemAt = null;
+        _viewerItem = null;
+        _external = null;
+        ViewerImage.Source = null;
+        ViewerHost.Visibility = Visibility.Collapsed;
+        SetInfoOpen(false);
+    }
+
+    private void ViewerBackClicked(object sender, RoutedEventArgs e) => CloseViewer();
+
+    private void EscapeInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    {
+        // The info pane closes first, then the viewer.
+        if (InfoSplit.IsPaneOpen) SetInfoOpen(false);
+        else if (ViewerHost.Visibility == Visibility.Visible) CloseViewer();
+        else return;
+        e.Handled = true;
+    }
+
+    private async void PreviousInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    {
+        if (ViewerHost.Visibility != Visibility.Visible) return;
+        e.Handled = true;
+        await MoveViewerAsync(-1);
+    }
+
+    private async void NextInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    {
+        if (ViewerHost.Visibility != Visibility.Visible) return;
+        e.Handled = true;
+        await MoveViewerAsync(1);
+    }
+
+    // ---- photo info --------------------------------------------------------------------------
+
+    private void ViewerInfoClicked(object sender, RoutedEventArgs e) => SetInfoOpen(ViewerInfoButton.IsChecked == true);
+
+    private void SetInfoOpen(bool open)
+    {
+        InfoSplit.IsPaneOpen = open;
+        ViewerInfoButton.IsChecked = open;
+        if (open) RefreshInfo();
+        else _infoRequest?.Cancel();
+    }
+
+    /// <summary>
+    /// Fills the info pane for the item on screen from its file (PhotoFileDetailsReader), which
+    /// needs no library connection; a read for an item no longer shown is dropped.
+    /// </summary>
+    private void RefreshInfo()
+    {
+        _infoRequest?.Cancel();
+        if (!InfoSplit.IsPaneOpen || _viewerItem is not { } item) return;
+        var request = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
+        _infoRequest = request;
+        PhotoInformation.Present(item, null, "Loading photo info…", true);
+        _infoTask = ReadInfoAsync(item, request);
+    }
+
+    private async Task ReadInfoAsync(MediaItem item, CancellationTokenSource request)
+    {
+        try
+        {
+            var details = await PhotoFileDetailsReader.ReadAsync(item, request.Token);
+            if (IsCurrentInfo(item, request)) PhotoInformation.Present(item, null, "", true, details);
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("photo-info.library", error);
+            if (IsCurrentInfo(item, request))
+                PhotoInformation.Present(item, null,
+                    "File details are unavailable. Check that the file’s drive is connected.", true);
+        }
+        finally
+        {
+            if (ReferenceEquals(_infoRequest, request)) _infoRequest = null;
+            request.Dispose();
+        }
+    }
+
+    private bool IsCurrentInfo(MediaItem item, CancellationTokenSource request) =>
+        !_closed && !request.IsCancellationRequested && InfoSplit.IsPaneOpen
+        && ReferenceEquals(_infoRequest, request) && _viewerItem?.Key == item.Key;
+
+    private void RevealViewerFile()
+    {
+        if (_viewerItem?.Path is not { Length: > 0 } path) return;
+        try
+        {
+            // Explorer takes the path as its own argument after "/select,".
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+            {
+                FileName = "explorer.exe",
+                UseShellExecute = true,
+                ArgumentList = { "/select,", path }
+            })?.Dispose();
+        }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("photo-info.reveal", error);
+        }
+    }
+
+    // ---- workspaces --------------------------------------------------------------------------
+
+    private void NavigationChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args) =>
+        ShowWorkspace((args.SelectedItem as NavigationViewItem)?.Tag as string ?? "library");
+
+    /// <summary>Shows the library, or the workspace the tag names, made on first use and kept.</summary>
+    private void ShowWorkspace(string tag)
+    {
+        UIElement? workspace = null;
+        if (tag != "library" && !_workspaces.TryGetValue(tag, out workspace))
+        {
+            workspace = CreateWorkspace(tag);
+            if (workspace is not null) _workspaces[tag] = workspace;
+        }
+        LibraryView.Visibility = workspace is null ? Visibility.Visible : Visibility.Collapsed;
+        WorkspaceHost.Content = workspace;
+        WorkspaceHost.Visibility = workspace is null ? Visibility.Collapsed : Visibility.Visible;
+        if (workspace is PeoplePane people) _ = people.LoadAsync();
+    }
+
+    /// <summary>
+    /// The workspace for a navigation item's tag. A workspace joins by adding its arm here and
+    /// making its item in MainPage.xaml visible.
+    /// </summary>
+    private UIElement? CreateWorkspace(string tag) => tag switch
+    {
+        "people" => CreatePeoplePane(),
+        _ => null
+    };
+
+    /// <summary>
+    /// People: its requests go to the library back end through this page's bridge, and its face
+    /// scan runs PeopleScanner against the library this page shows.
+    /// </summary>
+    private PeoplePane CreatePeoplePane()
+    {
+        var people = new PeoplePane
+        {
+            RequestAsync = (request, token) => _bridge.CallAsync<JsonElement>(request, token),
+            ScanAsync = async (options, progress, token) =>
+                await PeopleScanner.RunAsync(_bridge, _libraryId ?? await LibraryIdAsync(token), options, progress, token),
+            Sources = [.. _overview.Sources]
+        };
+        // A face's photo opens in the library's viewer.
+        people.AssetRequested += async (_, key) =>
+        {
+            if (Items.Find(key) is not { } item) return;
+            LibraryNavItem.IsSelected = true;
+            await OpenLibraryItemAsync(item);
+        };
+        return people;
+    }
+
+    private static IEnumerable<DependencyObject> Descendants(DependencyObject root)
+    {
+        for (var index = 0; index < VisualTreeHelper.GetChildrenCount(root); index++)
+        {
+            var child = VisualTreeHelper.GetChild(root, index);
+            yield return child;
+            foreach (var descendant in Descendants(child)) yield return descendant;
+        }
+    }
+
+    // ---- self-check support (QuickViewPage's check, SYVODOR_QUICKVIEW_CHECK_DIR) --------------
+
+    /// <summary>
+    /// Opens the info pane on the photo from outside the library and tells whether it shows that
+    /// file's own details (name, pixel size, path), read from the file without the library.
+    /// </summary>
+    internal async Task<bool> VerifyExternalPhotoInfoAsync()
+    {
+        if (!ExternalPhotoIsDisplayed) return false;
+        var item = _viewerItem!;
+        SetInfoOpen(true);
+        await _infoTask;
+        UpdateLayout();
+        var shown = InfoSplit.IsPaneOpen && ViewerInfoButton.IsChecked == true
+            && ((TextBlock)PhotoInformation.FindName("DetailName")).Text == item.Name
+            && ((TextBlock)PhotoInformation.FindName("DetailFile")).Text.Contains("px", StringComparison.Ordinal)
+            && ((TextBlock)PhotoInformation.FindName("DetailSource")).Text.Contains(item.Path, StringComparison.OrdinalIgnoreCase);
+        SetInfoOpen(false);
+        return shown && !InfoSplit.IsPaneOpen;
+    }
+
+    /// <summary>
+    /// Opens <paramref name="path"/> as a library photo (the library's item for it, or the file as
+    /// one) and tells whether the outside photo's sequence is gone and exactly that file is shown.
+    /// </summary>
+    internal async Task<bool> VerifyExternalGalleryTransitionAsync(string path)
+    {
+        static bool Same(string a, string b) => string.Equals(
+            Path.GetFullPath(a), Path.GetFullPath(b), StringComparison.OrdinalIgnoreCase);
+        var target = Items.FirstOrDefault(item => Same(item.Path, path) || item.Paths.Any(copy => Same(copy, path)))
+            ?? new MediaItem
+            {
+                Key = "file:" + path,
+                Name = Path.GetFileName(path),
+                Path = path,
+                Paths = [path],
+                MediaType = "Photo"
+            };
+        var shown = await OpenLibraryItemAsync(target);
+        return shown && _external is null && !ExternalPhotoIsDisplayed
+            && ReferenceEquals(_viewerItem, target) && ViewerImage.Source is not null;
+    }
+
+    /// <summary>Writes what <paramref name="shell"/> shows as a PNG into the check's output folder.</summary>
+    internal static async Task CaptureAssetShellAsync(FrameworkElement shell, string output, string fileName)
+    {
+        shell.UpdateLayout();
+        var bitmap = new RenderTargetBitmap();
+        await bitmap.RenderAsync(shell);
+        var pixels = (await bitmap.GetPixelsAsync()).ToArray();
+        Directory.CreateDirectory(output);
+        var folder = await StorageFolder.GetFolderFromPathAsync(output);
+        var file = await folder.CreateFileAsync(fileName, CreationCollisionOption.ReplaceExisting);
+        using var stream = await file.OpenAsync(FileAccessMode.ReadWrite);
+        var encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.PngEncoderId, stream);
+        var dpi = 96 * (shell.XamlRoot?.RasterizationScale ?? 1);
+        encoder.SetPixelData(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Premultiplied,
+            (uint)bitmap.PixelWidth, (uint)bitmap.PixelHeight, dpi, dpi, pixels);
+        await encoder.FlushAsync();
+    }
+
+    private delegate bool EnumWindowsCallback(nint window, nint parameter);
+
+    [DllImport("user32.dll")]
+    private static extern bool EnumWindows(EnumWindowsCallback callback, nint parameter);
+
+    [DllImport("user32.dll")]
+    private static extern uint GetWindowThreadProcessId(nint window, out uint processId);
+
+    [DllImport("user32.dll")]
+    private static extern bool IsWindowVisible(nint window);
+
+    /// <summary>
+    /// The visible top-level windows of this process; the check compares two of these sets to see
+    /// that cropping opened no window of its own.
+    /// </summary>
+    internal static HashSet<nint> CropVerificationWindowHandles()
+    {
+        var windows = new HashSet<nint>();
+        var process = (uint)Environment.ProcessId;
+        EnumWindows((window, _) =>
+        {
+            if (IsWindowVisible(window) && GetWindowThreadProcessId(window, out var owner) != 0 && owner == process)
+                windows.Add(window);
+            return true;
+        }, 0);
+        return windows;
+    }
+
+    /// <summary>
+    /// Renders the viewer and reads its colour at each sample, given in pixels of a
+    /// <paramref name="width"/> × <paramref name="height"/> photo shown by its "Picture" element;
+    /// also returns the viewer's background there as rendered (premultiplied), to compare
+    /// cropped-away pixels with.
+    /// </summary>
+    internal static async Task<(Color Background, Color[] Samples)> CaptureCropPreviewSamplesAsync(
+        FrameworkElement viewer, int width, int height, Point[] samples)
+    {
+        var picture = (FrameworkElement)viewer.FindName("Picture");
+        viewer.UpdateLayout();
+        var bitmap = new RenderTargetBitmap();
+        await bitmap.RenderAsync(viewer);
+        var pixels = (await bitmap.GetPixelsAsync()).ToArray();
+        double scaleX = bitmap.PixelWidth / Math.Max(1, viewer.ActualWidth);
+        double scaleY = bitmap.PixelHeight / Math.Max(1, viewer.ActualHeight);
+        var toViewer = picture.TransformToVisual(viewer);
+        Color At(Point sample)
+        {
+            var point = toViewer.TransformPoint(new Point(
+                sample.X / Math.Max(1, width) * picture.ActualWidth,
+                sample.Y / Math.Max(1, height) * picture.ActualHeight));
+            var x = Math.Clamp((int)(point.X * scaleX), 0, bitmap.PixelWidth - 1);
+            var y = Math.Clamp((int)(point.Y * scaleY), 0, bitmap.PixelHeight - 1);
+            var offset = (y * bitmap.PixelWidth + x) * 4;
+            return Color.FromArgb(pixels[offset + 3], pixels[offset + 2], pixels[offset + 1], pixels[offset]);
+        }
+        return (RenderedBackground(picture, viewer), [.. samples.Select(At)]);
+    }
+
+    /// <summary>
+    /// The nearest solid background behind <paramref name="element"/> inside
+    /// <paramref name="viewer"/>, premultiplied as RenderTargetBitmap gives it; transparent when
+    /// nothing inside the viewer paints one (the window's backdrop is not rendered).
+    /// </summary>
+    private static Color RenderedBackground(FrameworkElement element, FrameworkElement viewer)
+    {
+        for (DependencyObject? current = VisualTreeHelper.GetParent(element); current is not null;
+             current = ReferenceEquals(current, viewer) ? null : VisualTreeHelper.GetParent(current))
+        {
+            var brush = current switch
+            {
+                Panel panel => panel.Background,
+                Border border => border.Background,
+                Control control => control.Background,
+                _ => null
+            };
+            if (brush is SolidColorBrush { Color: var color } solid && color.A > 0)
+            {
+                var alpha = (byte)Math.Round(color.A * Math.Clamp(solid.Opacity, 0, 1));
+                byte Premultiply(byte channel) => (byte)Math.Round(channel * alpha / 255.0);
+                return Color.FromArgb(alpha, Premultiply(color.R), Premultiply(color.G), Premultiply(color.B));
+            }
+        }
+        return Color.FromArgb(0, 0, 0, 0);
+    }
+
+    /// <summary>
+    /// Whether two rendered colours agree within <paramref name="tolerance"/> on every channel; two
+    /// fully transparent pixels agree whatever their colour channels.
+    /// </summary>
+    internal static bool CropPreviewPixelsMatch(Color first, Color second, int tolerance) =>
+        (first.A == 0 && second.A == 0)
+        || (Math.Abs(first.A - second.A) <= tolerance && Math.Abs(first.R - second.R) <= tolerance
+            && Math.Abs(first.G - second.G) <= tolerance && Math.Abs(first.B - second.B) <= tolerance);
+
+    /// <summary>
+    /// Whether the crop overlay's dimming masks (elements of the viewer's CropSelectionCanvas named
+    /// "CropMask…") are all hidden, as the cropped-only preview needs; false when it has none.
+    /// </summary>
+    internal static bool CropPreviewMasksHidden(FrameworkElement viewer)
+    {
+        var masks = CropOverlayParts(viewer, "CropMask");
+        return masks.Count > 0 && masks.All(mask => mask.Visibility == Visibility.Collapsed || mask.Opacity == 0);
+    }
+
+    /// <summary>
+    /// Whether every resize handle of the crop overlay (elements of CropSelectionCanvas named
+    /// "CropHandle…") is shown, sized and can be grabbed; false when it has none.
+    /// </summary>
+    internal static bool CropPreviewHandlesVisible(FrameworkElement viewer)
+    {
+        var handles = CropOverlayParts(viewer, "CropHandle");
+        return handles.Count > 0 && handles.All(handle => handle.Visibility == Visibility.Visible
+            && handle.Opacity > 0 && handle.IsHitTestVisible && handle.ActualWidth > 0 && handle.ActualHeight > 0);
+    }
+
+    private static List<FrameworkElement> CropOverlayParts(FrameworkElement viewer, string prefix) =>
+        viewer.FindName("CropSelectionCanvas") is DependencyObject canvas
+            ? [.. Descendants(canvas).OfType<FrameworkElement>().Where(part => part.Name.StartsWith(prefix, StringComparison.Ordinal))]
+            : [];
+}
+
+/// <summary>One page of the library's items, as the back end's "items" request answers.</summary>
+internal sealed record LibraryItemsPage(MediaItem[] Items, int Total, int NextOffset, bool HasMore);
