@@ -65,6 +65,19 @@ public sealed partial class ProcessingWindow : Window
     /// <summary>Each state read, e.g. for the status window's SetProcessing.</summary>
     internal event Action<ProcessingStatus>? StatusRead;
 
+    /// <summary>"Review issues": the host opens the failed-media review for this state.</summary>
+    internal event Action<ProcessingStatus>? ReviewRequested;
+
+    /// <summary>
+    /// "Read new files": runs the sources' pending file-metadata steps and returns how many ran.
+    /// Nothing the back end would bill runs from here; the button is offered only while some
+    /// source has such a step (SourcePendingWork.ShouldRun with FileMetadata).
+    /// </summary>
+    internal Func<CancellationToken, Task<int>>? ProcessPending { get; set; }
+
+    private ProcessingStatus? _status;
+    private bool _processing;
+
     internal void Show()
     {
         Activate();
@@ -111,7 +124,8 @@ public sealed partial class ProcessingWindow : Window
         IsPreparing = false;
         Preparing.IsActive = false;
         Preparing.Visibility = Visibility.Collapsed;
-        Notice.IsOpen = false;
+        // A read that succeeds clears an earlier read error; other notices stay.
+        if (Notice.Severity == InfoBarSeverity.Error && !_processing) Notice.IsOpen = false;
         Heading.Text = status.Running ? "Processing is running" : status.Phase;
         Summary.Text = $"{status.ErrorSummary}. {status.Message}";
         // The operations are records, so an unchanged list is left alone and the view keeps its
@@ -122,7 +136,53 @@ public sealed partial class ProcessingWindow : Window
             Log.ReplaceAll((reset ? lines : Log.Concat(lines)).TakeLast(KeptLog));
         else
             foreach (var line in lines) Log.Add(line);
+        _status = status;
+        UpdateCommands();
         StatusRead?.Invoke(status);
+    }
+
+    private void UpdateCommands()
+    {
+        ReviewButton.IsEnabled = _status?.Sources.Any(work => work.HasIssues) == true;
+        ProcessButton.IsEnabled = ProcessPending is not null && !_processing && _status is { Running: false } status
+            && status.Sources.Any(work => work.ShouldRun(StartupProcessingMode.FileMetadata));
+    }
+
+    private void ReviewClick(object sender, RoutedEventArgs e)
+    {
+        if (_status is { } status) ReviewRequested?.Invoke(status);
+    }
+
+    private async void ProcessClick(object sender, RoutedEventArgs e)
+    {
+        if (ProcessPending is not { } process || _processing) return;
+        _processing = true;
+        UpdateCommands();
+        try
+        {
+            var steps = await process(_lifetime.Token);
+            if (_closed) return;
+            Notice.Message = steps == 1 ? "1 folder was read." : $"{steps:N0} folders were read.";
+            Notice.Severity = InfoBarSeverity.Success;
+            Notice.IsOpen = true;
+        }
+        catch (OperationCanceledException) when (_lifetime.IsCancellationRequested) { }
+        catch (Exception exception)
+        {
+            if (_closed) return;
+            Notice.Message = "Reading new files stopped. " + exception.Message;
+            Notice.Severity = InfoBarSeverity.Error;
+            Notice.IsOpen = true;
+        }
+        finally
+        {
+            _processing = false;
+            if (!_closed)
+            {
+                UpdateCommands();
+                await RefreshAsync();
+            }
+        }
     }
 
     private async void RefreshClick(object sender, RoutedEventArgs e) => await RefreshAsync();

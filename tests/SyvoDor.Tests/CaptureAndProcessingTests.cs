@@ -138,6 +138,7 @@ public sealed class CaptureAndProcessingTests : IDisposable
         string[] sync = ["sync", metadata, "--no-input"];
 
         Assert.Equal([sync], LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, new ProcessingSelection(false, options)));
+        Assert.Equal([sync], LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, LibraryProcessing.WithoutAi));
         Assert.Equal([sync, ["byok", enrichment, "--limit", "50", "--model", "vision"]],
             LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, new ProcessingSelection(true, options)));
         // The start-up setting caps it: with only file metadata allowed, AI stays off even if chosen.

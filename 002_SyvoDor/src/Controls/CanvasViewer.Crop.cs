@@ -108,7 +108,8 @@ public sealed partial class CanvasViewer
         UpdateCropFields();
         UpdateFit();
         UpdateCommands();
-        CropSelectionCanvas.Focus(FocusState.Programmatic);
+        // The viewer takes focus so its KeyDown gets the arrow keys that nudge the selection.
+        Focus(FocusState.Programmatic);
     }
 
     /// <summary>Ends the crop session, free crop or layout, without writing anything.</summary>
@@ -394,7 +395,7 @@ public sealed partial class CanvasViewer
         _dragHandle = handle;
         _dragRegion = _cropRegion;
         _dragFrom = point;
-        CropSelectionCanvas.Focus(FocusState.Pointer);
+        Focus(FocusState.Pointer);
         args.Handled = true;
     }
 

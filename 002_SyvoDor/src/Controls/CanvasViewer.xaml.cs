@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices.WindowsRuntime;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
@@ -8,6 +9,7 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation;
 using Windows.Graphics.Imaging;
 using Windows.Storage;
+using Windows.Storage.Streams;
 using Windows.System;
 
 namespace SyvoDor.Controls;
@@ -47,7 +49,8 @@ public sealed partial class CanvasViewer : UserControl
         Drawing.OriginalSaved += saved => _ = ShowAsync(CurrentIndex, _item);
         Drawing.CopySavedForExit += path =>
             ShowCopyNotice($"Saved a copy: {Path.GetFileName(path)}", InfoBarSeverity.Success);
-        ShowThemeArtwork();
+        // The theme is only certain once the viewer is in the window's tree.
+        Loaded += (_, _) => ShowThemeArtwork();
         UpdateCommands();
     }
 
@@ -110,6 +113,8 @@ public sealed partial class CanvasViewer : UserControl
         if (ItemAt is not { } itemAt) return;
         StopSlideshow();
         CancelCrop(false);
+        // The host has already asked any unsaved drawing to close (RequestDrawingCloseAsync).
+        Drawing.Close();
         Adjustments.Close();
         IsOpen = true;
         Visibility = Visibility.Visible;
@@ -177,7 +182,12 @@ public sealed partial class CanvasViewer : UserControl
         try
         {
             if (item is null || string.IsNullOrEmpty(item.Path))
-                throw new FileNotFoundException("This photo is no longer available.");
+                throw new ViewerUnavailableException("This photo is no longer available.");
+            if (item.MediaType == "Video")
+            {
+                await ShowVideoThumbnailAsync(item, version);
+                return;
+            }
             StorageFile file = await StorageFile.GetFileFromPathAsync(item.Path);
             var bitmap = new BitmapImage { DecodePixelType = DecodePixelType.Physical };
             int width, height;
@@ -196,7 +206,7 @@ public sealed partial class CanvasViewer : UserControl
                 await bitmap.SetSourceAsync(stream);
             }
             if (version != _version) return;
-            if (width <= 0 || height <= 0) throw new NotSupportedException("This photo has no pixels to show.");
+            if (width <= 0 || height <= 0) throw new ViewerUnavailableException("This photo has no pixels to show.");
             _file = file;
             _pixelWidth = width;
             _pixelHeight = height;
@@ -205,7 +215,8 @@ public sealed partial class CanvasViewer : UserControl
         catch (Exception error) when (version == _version)
         {
             InternalDiagnostics.Record("viewer.open", error, 0);
-            UnavailableMessage = error is FileNotFoundException or NotSupportedException
+            // Only the viewer's own messages are shown as they are; the system's name no photo.
+            UnavailableMessage = error is ViewerUnavailableException
                 ? error.Message
                 : "This photo can’t be shown. It may have been moved, deleted or damaged.";
             UnavailableText.Text = UnavailableMessage;
@@ -216,11 +227,36 @@ public sealed partial class CanvasViewer : UserControl
             // A newer photo replaced this one while it loaded; its failure no longer matters.
             return;
         }
+        finally
+        {
+            if (version == _version) LoadingIndicator.IsActive = false;
+        }
         if (version != _version) return;
-        LoadingIndicator.IsActive = false;
         UpdateFit();
         UpdateCommands();
         if (item is not null) ItemChanged?.Invoke(item);
+    }
+
+    /// <summary>
+    /// A video in the host's list shows its shell thumbnail, fitted like a photo; there is no
+    /// file to crop, copy or edit, so HasPhoto stays false.
+    /// </summary>
+    private async Task ShowVideoThumbnailAsync(MediaItem item, int version)
+    {
+        byte[] bytes = await ThumbnailService.Shared.LoadAsync(item, 1024, CancellationToken.None);
+        if (bytes.Length == 0) throw new ViewerUnavailableException("This video has no picture to show.");
+        using var memory = new InMemoryRandomAccessStream();
+        await memory.WriteAsync(bytes.AsBuffer());
+        memory.Seek(0);
+        var bitmap = new BitmapImage();
+        await bitmap.SetSourceAsync(memory);
+        if (version != _version) return;
+        _pixelWidth = bitmap.PixelWidth;
+        _pixelHeight = bitmap.PixelHeight;
+        Picture.Source = bitmap;
+        UpdateFit();
+        UpdateCommands();
+        ItemChanged?.Invoke(item);
     }
 
     private void ViewportResized(object sender, SizeChangedEventArgs args) => UpdateFit();
@@ -232,7 +268,7 @@ public sealed partial class CanvasViewer : UserControl
     private void UpdateFit()
     {
         double padding = IsCropping ? 2 * CropPadding : 0;
-        CurrentFit = HasPhoto
+        CurrentFit = _pixelWidth > 0 && _pixelHeight > 0
             ? ViewingPolicy.Fit(_pixelWidth, _pixelHeight,
                 Viewport.ActualWidth - padding, Viewport.ActualHeight - padding,
                 XamlRoot?.RasterizationScale ?? 1, AllowUpscale)
@@ -466,12 +502,14 @@ public sealed partial class CanvasViewer : UserControl
 
     /// <summary>
     /// The toolbar shows while viewing and hides behind an editor. Photo-only viewing has no
-    /// back button or slideshow; the Info toggle shows only when a host listens to it.
+    /// back button or slideshow, and its commands sit on the left, clear of the host's "open full
+    /// app" hint at the top right; the Info toggle shows only when a host listens to it.
     /// </summary>
     private void UpdateCommands()
     {
         bool viewing = IsOpen && !IsEditing;
         Toolbar.Visibility = viewing ? Visibility.Visible : Visibility.Collapsed;
+        Grid.SetColumn(Commands, IsMinimal ? 0 : 2);
         BackButton.Visibility = _backDestination is not null && !IsMinimal ? Visibility.Visible : Visibility.Collapsed;
         SlideshowButton.Visibility = IsMinimal ? Visibility.Collapsed : Visibility.Visible;
         SlideshowButton.Content = IsPlaying ? "Stop slideshow" : "Slideshow";
@@ -483,3 +521,6 @@ public sealed partial class CanvasViewer : UserControl
         UpdateCropCommands();
     }
 }
+
+/// <summary>Why the viewer shows no picture, in words meant for the user.</summary>
+internal sealed class ViewerUnavailableException(string message) : Exception(message);

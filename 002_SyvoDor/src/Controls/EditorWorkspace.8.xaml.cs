@@ -94,7 +94,7 @@ public sealed partial class EditorWorkspace : UserControl
                     "Adjust picture tail for music cue", "Human editor", Guid.NewGuid().ToString("N")));
                 await ReloadProjectAsync();
             });
-            WorkingViews.SelectedIndex = 0;
+            WorkingViews.SelectedIndex = 2;
         }
         catch (Exception ex) { ShowFailure(ex); }
     }

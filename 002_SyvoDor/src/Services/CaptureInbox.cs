@@ -31,7 +31,7 @@ public sealed class CaptureInbox(string? root = null)
     // whole, and a capture in a listed folder is shown even without its entry.
     private static readonly SemaphoreSlim Gate = new(1, 1);
 
-    public string Folder { get; } = Path.GetFullPath(root ?? ScreenshotOptions.Default.Folder);
+    private string Folder { get; } = Path.GetFullPath(root ?? ScreenshotOptions.Default.Folder);
 
     private string RecordPath => Path.Combine(Folder, RecordName);
 
@@ -167,6 +167,8 @@ public sealed class CaptureInbox(string? root = null)
 
     private async Task<CaptureRecord> ReadAsync()
     {
+        // Read under the gate too, so a read never meets the record while a write replaces it.
+        await Gate.WaitAsync();
         try
         {
             await using var stream = File.OpenRead(RecordPath);
@@ -176,6 +178,7 @@ public sealed class CaptureInbox(string? root = null)
         {
             return new();
         }
+        finally { Gate.Release(); }
     }
 
     private async Task ChangeAsync(Action<CaptureRecord> change)

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using SyvoDor.Controls;
@@ -9,24 +8,12 @@ using Windows.Storage;
 namespace SyvoDor.Services;
 
 /// <summary>
-/// What MainWindow and MainPage hand the people pane, the processing windows and the screenshot
-/// capture, built from the page's LibraryBridge, so the host's part stays a line each.
+/// What MainWindow and MainPage hand the processing windows, the screenshot workspace and the
+/// screenshot capture, built from the page's LibraryBridge, so the host's part stays a line each.
+/// (MainPage hosts the people pane itself.)
 /// </summary>
 internal static class LibraryHosting
 {
-    /// <summary>
-    /// Gives the people pane its host: requests go to the library back end, "Find faces" runs the
-    /// people job for this library (the job refuses to run against another one), and the folders
-    /// it offers are the library's sources. Called again whenever a new overview has been read.
-    /// </summary>
-    internal static void ConnectPeople(PeoplePane pane, LibraryBridge bridge, LibraryOverview overview)
-    {
-        var libraryId = overview.LibraryId;
-        pane.RequestAsync = (request, cancellation) => bridge.CallAsync<JsonElement>(request, cancellation);
-        pane.ScanAsync = (options, progress, cancellation) => PeopleScanner.RunAsync(bridge, libraryId, options, progress, cancellation);
-        pane.Sources = overview.Sources.ToList();
-    }
-
     /// <summary>
     /// Opens the failed-media review with reads, retries and exclusions going to the library back
     /// end. Retrying results that may already have been billed ("Include unconfirmed results")
@@ -50,10 +37,26 @@ internal static class LibraryHosting
         return window;
     }
 
-    /// <summary>Opens the processing window, fed from the back end's processing state.</summary>
-    internal static ProcessingWindow OpenProcessingWindow(Window owner, ElementTheme theme, LibraryBridge bridge)
+    /// <summary>
+    /// Opens the processing window, fed from the back end's processing state. Its "Read new files"
+    /// runs only the file-metadata steps (nothing billed); its "Review issues" opens the failed-media
+    /// review, which then follows whether processing runs while both are open.
+    /// </summary>
+    internal static ProcessingWindow OpenProcessingWindow(Window owner, ElementTheme theme, LibraryBridge bridge, bool excludeVideos = false)
     {
-        var window = new ProcessingWindow(owner, theme, cancellation => LibraryProcessing.ReadStatusAsync(bridge, cancellation));
+        var window = new ProcessingWindow(owner, theme, cancellation => LibraryProcessing.ReadStatusAsync(bridge, cancellation))
+        {
+            ProcessPending = cancellation => LibraryProcessing.RunPendingAsync(bridge, StartupProcessingMode.FileMetadata,
+                LibraryProcessing.WithoutAi, _ => { }, cancellation)
+        };
+        ProcessingStatusWindow? review = null;
+        window.ReviewRequested += status =>
+        {
+            if (review is not null) { review.Present(status.Snapshot, status.Running); return; }
+            review = OpenProcessingStatus(owner, theme, bridge, excludeVideos, status.Snapshot, status.Running);
+            review.Closed += (_, _) => review = null;
+        };
+        window.StatusRead += status => review?.SetProcessing(status.Running);
         window.Show();
         return window;
     }

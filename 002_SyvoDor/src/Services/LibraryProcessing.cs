@@ -34,6 +34,11 @@ public static class LibraryProcessing
             : CallAsync<FailedMediaExclusionResult>(bridge, new { command = "processing", action = "exclude", items }, cancellation);
 
     /// <summary>
+    /// The selection without AI. Its options are never read: without AI no step takes them.
+    /// </summary>
+    public static ProcessingSelection WithoutAi { get; } = new(false, new AiProcessingOptions(1, "none", true, false));
+
+    /// <summary>
     /// The library commands that do each source's next pending step. AI enrichment and transcription,
     /// which the back end may bill, are planned only when the user's selection includes AI; without
     /// it only file metadata and saved results are. Off plans nothing.
