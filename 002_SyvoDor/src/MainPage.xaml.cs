@@ -2,7 +2,10 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text.Json;
 using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation.Peers;
+using Microsoft.UI.Xaml.Automation.Provider;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
@@ -14,7 +17,7 @@ using Windows.Foundation;
 using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Pickers;
-using Windows.Storage.Streams;
+using Windows.System;
 using Windows.UI;
 using WinRT.Interop;
 
@@ -51,15 +54,11 @@ public sealed partial class MainPage : Page
     private bool _updatingSources;
     private bool _loaded;
     private bool _closed;
-    private MainPageLaunch? _launch;
+    private ExternalPhotoState? _launchPhoto;
     private ScrollViewer? _galleryScroller;
 
-    // The viewer: the sequence it steps through, where it is, what it shows.
-    private Func<int, MediaItem?>? _viewerItemAt;
+    // The photo from outside the library the viewer steps through (quick view's), if any.
     private ExternalPhotoState? _external;
-    private int _viewerIndex;
-    private int _viewerVersion;
-    private MediaItem? _viewerItem;
     private CancellationTokenSource? _infoRequest;
     private Task _infoTask = Task.CompletedTask;
 
@@ -68,6 +67,11 @@ public sealed partial class MainPage : Page
         InitializeComponent();
         PhotoInformation.CloseRequested += () => SetInfoOpen(false);
         PhotoInformation.FolderRequested += RevealViewerFile;
+        Photo.SetBackDestination("Library");
+        Photo.BackRequested += () => _ = CloseViewerAsync();
+        // The viewer's Info toggle and the pane are kept in step through SetInfoOpen.
+        Photo.InfoRequested += SetInfoOpen;
+        Photo.ItemChanged += _ => RefreshInfo();
         Gallery.Loaded += (_, _) => AttachGalleryScroller();
     }
 
@@ -78,10 +82,11 @@ public sealed partial class MainPage : Page
     public BulkObservableCollection<MediaItem> BrowseItems { get; } = new();
 
     /// <summary>True while the viewer shows a photo opened from outside the library (quick view's).</summary>
-    internal bool ExternalPhotoIsDisplayed => _external is not null
-        && ViewerHost.Visibility == Visibility.Visible
-        && _viewerItem is { } item && item.Key.StartsWith("external:", StringComparison.Ordinal)
-        && ViewerImage.Source is not null;
+    internal bool ExternalPhotoIsDisplayed => _external is not null && Photo.HasPhoto
+        && Photo.CurrentInfoItem is { } item && item.Key.StartsWith("external:", StringComparison.Ordinal);
+
+    /// <summary>The viewer, for the window's close to ask any unsaved drawing first.</summary>
+    internal CanvasViewer PhotoViewerForWindowClose => Photo;
 
     /// <summary>
     /// True when the library may not start processing on its own in this session: after a file
@@ -107,7 +112,8 @@ public sealed partial class MainPage : Page
     protected override void OnNavigatedTo(NavigationEventArgs e)
     {
         base.OnNavigatedTo(e);
-        _launch = e.Parameter as MainPageLaunch;
+        // Expanded from quick view: the photo it showed.
+        _launchPhoto = e.Parameter as ExternalPhotoState;
     }
 
     private async void PageLoaded(object sender, RoutedEventArgs e)
@@ -115,9 +121,7 @@ public sealed partial class MainPage : Page
         // Loaded comes again when the page is re-parented; the library is read once.
         if (_loaded) return;
         _loaded = true;
-        if (_launch?.Notice is { } notice)
-            ShowNotice(InfoBarSeverity.Warning, "The photo could not be opened", notice);
-        if (_launch?.Photo is { } photo)
+        if (_launchPhoto is { } photo)
             await OpenExternalAsync(photo);
         await ShowStartupSnapshotAsync();
         await RefreshAsync();
@@ -264,6 +268,11 @@ public sealed partial class MainPage : Page
     private void ApplyBrowse()
     {
         BrowseItems.ReplaceAll(Items.Where(Shows));
+        // A gallery item open in the viewer keeps its place in the new list (found by key, as a
+        // refresh brings new item objects).
+        if (Photo.IsOpen && _external is null && Photo.CurrentInfoItem is { } open
+            && BrowseItems.Select((item, index) => (item, index)).FirstOrDefault(entry => entry.item.Key == open.Key) is { item: not null } found)
+            Photo.RebaseIndex(found.index);
         EmptyText.Text = Items.Count == 0
             ? "No photos yet. Add a folder to your library."
             : "No photos in this folder.";
@@ -382,138 +391,86 @@ public sealed partial class MainPage : Page
     /// </summary>
     private Task<bool> OpenLibraryItemAsync(MediaItem item)
     {
-        _external = null;
         var index = BrowseItems.IndexOf(item);
         return index >= 0
-            ? OpenViewerAsync(position => position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null, index)
-            : OpenViewerAsync(position => position == 0 ? item : null, 0);
+            ? OpenViewerAsync(position => position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null, index, null)
+            : OpenViewerAsync(position => position == 0 ? item : null, 0, null);
     }
 
     /// <summary>
     /// Shows the photo quick view had on screen, stepping through its folder as quick view did.
     /// </summary>
-    private Task<bool> OpenExternalAsync(ExternalPhotoState state)
-    {
-        _external = state;
-        return OpenViewerAsync(state.Photos.ItemAt, state.Photos.IndexOf(state.CurrentPath));
-    }
+    private Task<bool> OpenExternalAsync(ExternalPhotoState state) =>
+        OpenViewerAsync(state.Photos.ItemAt, state.Photos.IndexOf(state.CurrentPath), state);
 
-    private async Task<bool> OpenViewerAsync(Func<int, MediaItem?> itemAt, int index)
+    private async Task<bool> OpenViewerAsync(Func<int, MediaItem?> itemAt, int index, ExternalPhotoState? external)
     {
-        _viewerItemAt = itemAt;
-        ViewerHost.Visibility = Visibility.Visible;
-        var shown = await ShowViewerItemAsync(index);
-        ViewerBackButton.Focus(FocusState.Programmatic);
-        return shown;
-    }
-
-    private async Task<bool> ShowViewerItemAsync(int index)
-    {
-        if (_viewerItemAt?.Invoke(index) is not { } item) return false;
-        var version = ++_viewerVersion;
-        _viewerIndex = index;
-        _viewerItem = item;
-        ViewerTitle.Text = item.Name;
-        ViewerImage.Source = null;
-        ViewerError.Visibility = Visibility.Collapsed;
-        RefreshInfo();
-        try
-        {
-            var bitmap = new BitmapImage();
-            if (item.MediaType == "Video")
-            {
-                // A video shows its shell thumbnail.
-                var bytes = await ThumbnailService.Shared.LoadAsync(item, 1024, _lifetime.Token);
-                if (bytes.Length == 0) throw new IOException("The video has no picture to show.");
-                using var memory = new InMemoryRandomAccessStream();
-                await memory.WriteAsync(bytes.AsBuffer());
-                memory.Seek(0);
-                await bitmap.SetSourceAsync(memory);
-            }
-            else
-            {
-                var file = await StorageFile.GetFileFromPathAsync(item.Path);
-                using var stream = await file.OpenReadAsync();
-                await bitmap.SetSourceAsync(stream);
-            }
-            // Moving on while the file was read makes this picture stale.
-            if (version != _viewerVersion || _closed) return false;
-            ViewerImage.Source = bitmap;
-            return true;
-        }
-        catch (OperationCanceledException) { return false; }
-        catch (Exception error)
-        {
-            InternalDiagnostics.Record("viewer.open", error, 0);
-            if (version == _viewerVersion && !_closed)
-            {
-                ViewerError.Text = "This photo can’t be shown. Check that its drive is connected.";
-                ViewerError.Visibility = Visibility.Visible;
-            }
-            return false;
-        }
+        // Unsaved drawing on the photo now open is the user's to keep or drop first.
+        if (Photo.HasPhotoEditSession && !await Photo.RequestDrawingCloseAsync()) return false;
+        _external = external;
+        Photo.ItemAt = position => Task.FromResult(itemAt(position));
+        await Photo.OpenAsync(index);
+        Photo.Focus(FocusState.Programmatic);
+        return Photo.HasPhoto;
     }
 
     private async Task MoveViewerAsync(int direction)
     {
-        if (ViewerHost.Visibility != Visibility.Visible || _viewerItem is null) return;
-        if (_external is { Photos: { FolderLoaded: false } photos })
+        if (_external is { Photos: { FolderLoaded: false } photos } && Photo.CurrentOriginalPath is { } current)
         {
             // A photo from outside the library brings only itself; its folder is read on the first
             // arrow press, and the position is found again in it.
-            var current = _viewerItem.Path;
             try { await photos.LoadFolderAsync(_lifetime.Token); }
             catch (OperationCanceledException) { return; }
-            if (!ReferenceEquals(_external?.Photos, photos)) return;
-            _viewerIndex = photos.IndexOf(current);
+            if (!ReferenceEquals(_external?.Photos, photos) || !Photo.IsOpen) return;
+            Photo.RebaseIndex(photos.IndexOf(current));
         }
-        await ShowViewerItemAsync(_viewerIndex + direction);
+        await Photo.MoveAsync(direction);
     }
 
-    private void CloseViewer()
+    private async Task CloseViewerAsync()
     {
-        _viewerVersion++;
-        _viewerItemAt = null;
-        _viewerItem = null;
+        if (Photo.HasPhotoEditSession && !await Photo.RequestDrawingCloseAsync()) return;
+        Photo.Close();
         _external = null;
-        ViewerImage.Source = null;
-        ViewerHost.Visibility = Visibility.Collapsed;
         SetInfoOpen(false);
+        Gallery.Focus(FocusState.Programmatic);
     }
 
-    private void ViewerBackClicked(object sender, RoutedEventArgs e) => CloseViewer();
-
-    private void EscapeInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    private async void EscapeInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
     {
-        // The info pane closes first, then the viewer.
-        if (InfoSplit.IsPaneOpen) SetInfoOpen(false);
-        else if (ViewerHost.Visibility == Visibility.Visible) CloseViewer();
-        else return;
+        // Escape ends a crop first, then closes the info pane, then the viewer.
+        if (Photo.IsOpen && Photo.HandleCropEscape()) { e.Handled = true; return; }
+        if (Photo.IsOpen && Photo.IsEditing) return;
+        if (InfoSplit.IsPaneOpen) { e.Handled = true; SetInfoOpen(false); return; }
+        if (!Photo.IsOpen) return;
         e.Handled = true;
+        await CloseViewerAsync();
     }
 
-    private async void PreviousInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
-    {
-        if (ViewerHost.Visibility != Visibility.Visible) return;
-        e.Handled = true;
-        await MoveViewerAsync(-1);
-    }
+    private async void PreviousInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e) =>
+        await ArrowAsync(e, VirtualKey.Left, -1);
 
-    private async void NextInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    private async void NextInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e) =>
+        await ArrowAsync(e, VirtualKey.Right, 1);
+
+    /// <summary>
+    /// Arrows pan a zoomed photo first and change photo only when nothing pans; while editing they
+    /// stay with the editor.
+    /// </summary>
+    private async Task ArrowAsync(KeyboardAcceleratorInvokedEventArgs e, VirtualKey key, int direction)
     {
-        if (ViewerHost.Visibility != Visibility.Visible) return;
+        if (!Photo.IsOpen || Photo.IsEditing) return;
         e.Handled = true;
-        await MoveViewerAsync(1);
+        if (!Photo.TryPanPhoto(key)) await MoveViewerAsync(direction);
     }
 
     // ---- photo info --------------------------------------------------------------------------
 
-    private void ViewerInfoClicked(object sender, RoutedEventArgs e) => SetInfoOpen(ViewerInfoButton.IsChecked == true);
-
     private void SetInfoOpen(bool open)
     {
         InfoSplit.IsPaneOpen = open;
-        ViewerInfoButton.IsChecked = open;
+        Photo.SetInfoOpen(open);
         if (open) RefreshInfo();
         else _infoRequest?.Cancel();
     }
@@ -525,10 +482,10 @@ public sealed partial class MainPage : Page
     private void RefreshInfo()
     {
         _infoRequest?.Cancel();
-        if (!InfoSplit.IsPaneOpen || _viewerItem is not { } item) return;
+        if (_closed || !InfoSplit.IsPaneOpen || Photo.CurrentInfoItem is not { } item) return;
         var request = CancellationTokenSource.CreateLinkedTokenSource(_lifetime.Token);
         _infoRequest = request;
-        PhotoInformation.Present(item, null, "Loading photo info…", true);
+        PhotoInformation.Present(item, null, "Loading photo info…", Photo.IsOpen);
         _infoTask = ReadInfoAsync(item, request);
     }
 
@@ -537,7 +494,7 @@ public sealed partial class MainPage : Page
         try
         {
             var details = await PhotoFileDetailsReader.ReadAsync(item, request.Token);
-            if (IsCurrentInfo(item, request)) PhotoInformation.Present(item, null, "", true, details);
+            if (IsCurrentInfo(item, request)) PhotoInformation.Present(item, null, "", Photo.IsOpen, details);
         }
         catch (OperationCanceledException) { }
         catch (Exception error)
@@ -545,7 +502,7 @@ public sealed partial class MainPage : Page
             InternalDiagnostics.Record("photo-info.library", error);
             if (IsCurrentInfo(item, request))
                 PhotoInformation.Present(item, null,
-                    "File details are unavailable. Check that the file’s drive is connected.", true);
+                    "File details are unavailable. Check that the file’s drive is connected.", Photo.IsOpen);
         }
         finally
         {
@@ -556,11 +513,11 @@ public sealed partial class MainPage : Page
 
     private bool IsCurrentInfo(MediaItem item, CancellationTokenSource request) =>
         !_closed && !request.IsCancellationRequested && InfoSplit.IsPaneOpen
-        && ReferenceEquals(_infoRequest, request) && _viewerItem?.Key == item.Key;
+        && ReferenceEquals(_infoRequest, request) && Photo.CurrentInfoItem?.Key == item.Key;
 
     private void RevealViewerFile()
     {
-        if (_viewerItem?.Path is not { Length: > 0 } path) return;
+        if (Photo.CurrentOriginalPath is not { Length: > 0 } path) return;
         try
         {
             // Explorer takes the path as its own argument after "/select,".
@@ -648,17 +605,20 @@ public sealed partial class MainPage : Page
     /// </summary>
     internal async Task<bool> VerifyExternalPhotoInfoAsync()
     {
-        if (!ExternalPhotoIsDisplayed) return false;
-        var item = _viewerItem!;
-        SetInfoOpen(true);
+        if (!ExternalPhotoIsDisplayed || Photo.CurrentInfoItem is not { } item) return false;
+        // The viewer's own Info button is pressed, as a user would.
+        var button = (ToggleButton)Photo.FindName("MinimalInfoButton");
+        if (FrameworkElementAutomationPeer.CreatePeerForElement(button)?.GetPattern(PatternInterface.Toggle)
+            is not IToggleProvider toggle) return false;
+        toggle.Toggle();
         await _infoTask;
         UpdateLayout();
-        var shown = InfoSplit.IsPaneOpen && ViewerInfoButton.IsChecked == true
+        var shown = InfoSplit.IsPaneOpen && button.IsChecked == true
             && ((TextBlock)PhotoInformation.FindName("DetailName")).Text == item.Name
             && ((TextBlock)PhotoInformation.FindName("DetailFile")).Text.Contains("px", StringComparison.Ordinal)
             && ((TextBlock)PhotoInformation.FindName("DetailSource")).Text.Contains(item.Path, StringComparison.OrdinalIgnoreCase);
-        SetInfoOpen(false);
-        return shown && !InfoSplit.IsPaneOpen;
+        toggle.Toggle();
+        return shown && !InfoSplit.IsPaneOpen && button.IsChecked == false;
     }
 
     /// <summary>
@@ -680,7 +640,8 @@ public sealed partial class MainPage : Page
             };
         var shown = await OpenLibraryItemAsync(target);
         return shown && _external is null && !ExternalPhotoIsDisplayed
-            && ReferenceEquals(_viewerItem, target) && ViewerImage.Source is not null;
+            && ReferenceEquals(Photo.CurrentInfoItem, target)
+            && string.Equals(Photo.CurrentOriginalPath, path, StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>Writes what <paramref name="shell"/> shows as a PNG into the check's output folder.</summary>

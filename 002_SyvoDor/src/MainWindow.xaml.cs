@@ -1,6 +1,7 @@
 using System.Collections;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
+using SyvoDor.Controls;
 using SyvoDor.Models;
 using SyvoDor.Services;
 using Windows.Graphics;
@@ -17,6 +18,7 @@ public sealed partial class MainWindow : Window
 {
     private readonly NativeCaptionTint _caption;
     private bool _automaticProcessingSuppressed;
+    private bool _closeConfirmed;
 
     public MainWindow(PhotoOpenRequest? request)
     {
@@ -24,17 +26,31 @@ public sealed partial class MainWindow : Window
         Title = "SyvoDor";
         AppWindow.SetIcon(Path.Combine(AppContext.BaseDirectory, "Assets", "Window.ico"));
         _caption = new NativeCaptionTint(this);
-        AppWindow.Closing += (_, args) =>
+        AppWindow.Closing += async (_, args) =>
         {
-            if (!KeepRunningInTray) return;
-            // With a tray icon, closing only hides the window; the library keeps its state and
-            // ShowFromTray brings it back as it was.
+            if (KeepRunningInTray)
+            {
+                // With a tray icon, closing only hides the window; the library keeps its state and
+                // ShowFromTray brings it back as it was.
+                args.Cancel = true;
+                AppWindow.Hide();
+                return;
+            }
+            // Unsaved drawing on the photo on screen is the user's to keep or drop before the
+            // window goes; the close is held, asked about, and made again once they agree.
+            if (_closeConfirmed || ViewerForClose() is not { HasPhotoEditSession: true } viewer) return;
             args.Cancel = true;
-            AppWindow.Hide();
+            if (!await viewer.RequestDrawingCloseAsync()) return;
+            _closeConfirmed = true;
+            Close();
         };
         Closed += (_, _) =>
         {
-            (RootFrame.Content as MainPage)?.Shutdown();
+            switch (RootFrame.Content)
+            {
+                case QuickViewPage quick: quick.Shutdown(); break;
+                case MainPage main: main.Shutdown(); break;
+            }
             _caption.Dispose();
         };
 
@@ -108,6 +124,7 @@ public sealed partial class MainWindow : Window
     /// </summary>
     internal void ExpandQuickPhoto(ExternalPhotoState? state)
     {
+        (RootFrame.Content as QuickViewPage)?.Shutdown();
         QuickPhotoReady = null;
         QuickPhotoImagePasted = null;
         Title = "SyvoDor";
@@ -124,21 +141,22 @@ public sealed partial class MainWindow : Window
         Title = request.Path is { } path ? Path.GetFileName(path) + " — SyvoDor · Esc for full app" : "SyvoDor";
         // Explorer's "Open with" may have moved the foreground on while the photo decoded.
         QuickPhotoReady = () => AppWindow.MoveInZOrderAtTop();
-
-        // Until the quick view (QuickViewPage, with the photo viewer) is in the build, the library
-        // page shows the opened photo, or the open error, in this window.
-        ShowLibrary(request.Path is { } opened
-            ? new ExternalPhotoState(new LocalPhotoSet(opened), opened) { IsCapture = request.CaptureCrop }
-            : null, request.Error);
+        // The page shows the photo, or the request's error, and calls back through AttachWindow.
+        RootFrame.Navigate(typeof(QuickViewPage), request);
+        ((QuickViewPage)RootFrame.Content).AttachWindow(this);
     }
 
-    private void ShowLibrary(ExternalPhotoState? photo, string? notice = null)
+    private CanvasViewer? ViewerForClose() => RootFrame.Content switch
     {
-        RootFrame.Navigate(typeof(MainPage), new MainPageLaunch(photo, notice));
+        QuickViewPage quick => quick.PhotoViewerForWindowClose,
+        MainPage main => main.PhotoViewerForWindowClose,
+        _ => null
+    };
+
+    private void ShowLibrary(ExternalPhotoState? photo)
+    {
+        RootFrame.Navigate(typeof(MainPage), photo);
         // Nothing navigates back to the quick view, so it is released rather than kept in the stack.
         RootFrame.BackStack.Clear();
     }
 }
-
-/// <summary>What the library page opens with: a photo from outside the library, a notice.</summary>
-internal sealed record MainPageLaunch(ExternalPhotoState? Photo, string? Notice);

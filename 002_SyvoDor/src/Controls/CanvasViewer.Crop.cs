@@ -103,6 +103,11 @@ public sealed partial class CanvasViewer
                 ShowCropNotice(error is NotSupportedException or InvalidOperationException
                     ? error.Message : "This photo could not be opened for cropping.", InfoBarSeverity.Error);
             }
+            catch (Exception)
+            {
+                // The crop was cancelled or another photo shown while the file was read.
+                return;
+            }
         }
         if (!IsCropping) return;
         UpdateCropFields();

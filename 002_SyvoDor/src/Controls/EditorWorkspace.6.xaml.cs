@@ -28,7 +28,18 @@ namespace SyvoDor.Controls
                 // The dialog accepts a name only when Save is pressed and the name is not blank.
                 // The saved name is trimmed, so leading and trailing spaces are dropped.
                 if (await new ContentDialog { XamlRoot = XamlRoot, Title = "Save a checkpoint", Content = name, PrimaryButtonText = "Save checkpoint", CloseButtonText = "Cancel" }.ShowAsync() == ContentDialogResult.Primary && !string.IsNullOrWhiteSpace(name.Text))
-                    await RunAsync(async () => { var engine = _engine; var revision = _project.Revision; var label = name.Text.Trim(); await Task.Run(() => engine.SaveCheckpoint(revision, label, Guid.NewGuid().ToString("N"))); Notice("Checkpoint saved · " + label, InfoBarSeverity.Success); });
+                    await RunAsync(async () =>
+                    {
+                        // The checkpoint records the revision on screen; the engine refuses it if
+                        // the project moved on meanwhile. Saving one advances the revision, so the
+                        // project is read again.
+                        var engine = _engine;
+                        var revision = _project.Revision;
+                        var label = name.Text.Trim();
+                        await Task.Run(() => engine.SaveCheckpoint(revision, label, Guid.NewGuid().ToString("N")));
+                        await ReloadProjectAsync();
+                        Notice("Checkpoint saved · " + label, InfoBarSeverity.Success);
+                    });
             }
         }
         /// <summary>
