@@ -51,7 +51,7 @@ namespace SyvoDor.Controls
             if (_project is null) return false;
             // Agent access is tied to the managed path for this project id. A project opened from
             // any other location is refused, and the comparison ignores case, as Windows paths do.
-            if (!string.Equals(Path.GetFullPath(_projectPath), Path.GetFullPath(EditorConnectionAccess.ProjectPath(ProjectDirectory, _project.Id)), StringComparison.OrdinalIgnoreCase))
+            if (_projectPath is null || !string.Equals(Path.GetFullPath(_projectPath), Path.GetFullPath(EditorConnectionAccess.ProjectPath(ProjectDirectory, _project.Id)), StringComparison.OrdinalIgnoreCase))
             {
                 Notice("This project is outside the local managed project folder. Open a project from Recent projects to enable its scoped agent connection.", InfoBarSeverity.Informational);
                 return false;

@@ -60,7 +60,7 @@ public sealed partial class EditorWorkspace : UserControl
         ProjectSnapshot snapshot;
         // The snapshot is read once, here. The filename, the revision suffix and the render all
         // use this same snapshot.
-        try { snapshot = await Task.Run(_engine.Read); } catch (Exception exception) { ShowFailure(exception); return; }
+        try { snapshot = await Task.Run(_engine!.Read); } catch (Exception exception) { ShowFailure(exception); return; }
         var preset = new ComboBox { Header = "Output", HorizontalAlignment = HorizontalAlignment.Stretch, SelectedIndex = 0, ItemsSource = new[] { "High-quality MP4 · H.264 / AAC", "Smaller review MP4 · H.264 / AAC" } };
         // Characters not allowed in a filename become underscores, and the revision is appended.
         // Project "a/b" at revision 7 gives "a_b-r7.mp4".

@@ -156,7 +156,7 @@ public sealed partial class EditorWorkspace : UserControl
         }
         // The id and directory are captured before any await so that loading and saving target the
         // same project even if the open project changes.
-        var id = _project.Id;
+        var id = _project!.Id;
         var directory = ProjectDirectory;
         try
         {

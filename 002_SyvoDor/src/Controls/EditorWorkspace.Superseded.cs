@@ -133,7 +133,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by the checkpoint dialog of EditorWorkspace.6.xaml.cs (EditorEngine.SaveCheckpoint).
+    // From EditorWorkspace.2.xaml.cs: replaced by CheckpointClicked of EditorWorkspace.6.xaml.cs (EditorEngine.SaveCheckpoint).
     private async void CheckpointClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null || _revisions is null) return;
@@ -161,7 +161,7 @@ public sealed partial class EditorWorkspace
         UpdateSelectedClipPlacement();
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by RemovedMomentsClicked: RestoreClip of a removed moment.
+    // From EditorWorkspace.2.xaml.cs: replaced by RemovedMomentsClicked (EditorWorkspace.7.cs): RestoreClip of a removed moment. (No library operation empties removed moments.)
     private async void RemovedClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null || _removedClips is null) return;
