@@ -180,6 +180,7 @@ public sealed partial class MainPage : Page
             _nextOffset = page.NextOffset;
             _hasMore = page.HasMore;
             if (Notice.Tag is "library") Notice.IsOpen = false;
+            DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, LoadMoreIfNearEnd);
             await SaveStartupSnapshotAsync(libraryId, overview, page.Total, token);
         }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
@@ -281,7 +282,9 @@ public sealed partial class MainPage : Page
 
     private void SourceChanged(object sender, SelectionChangedEventArgs e)
     {
-        if (!_updatingSources) ApplyBrowse();
+        if (_updatingSources) return;
+        ApplyBrowse();
+        LoadMoreIfNearEnd();
     }
 
     private void AttachGalleryScroller()
@@ -289,19 +292,24 @@ public sealed partial class MainPage : Page
         if (_galleryScroller is not null) return;
         _galleryScroller = Descendants(Gallery).OfType<ScrollViewer>().FirstOrDefault();
         if (_galleryScroller is null) return;
-        // The next page is read while two screens of the gallery are still ahead.
-        _galleryScroller.ViewChanged += (_, _) =>
-        {
-            var scroller = _galleryScroller;
-            if (scroller.VerticalOffset >= scroller.ScrollableHeight - 2 * scroller.ViewportHeight)
-                _ = LoadMoreAsync();
-        };
+        _galleryScroller.ViewChanged += (_, _) => LoadMoreIfNearEnd();
+        LoadMoreIfNearEnd();
     }
 
+    /// <summary>
+    /// Reads the next page while less than two screens of the gallery are left below; also when a
+    /// folder filter leaves too few items to scroll at all.
+    /// </summary>
+    private void LoadMoreIfNearEnd()
+    {
+        if (_galleryScroller is { } scroller
+            && scroller.VerticalOffset >= scroller.ScrollableHeight - 2 * scroller.ViewportHeight)
+            _ = LoadMoreAsync();
+    }
+
+    /// <summary>One page read at a time; one that a refresh overtakes is dropped (_catalogVersion).</summary>
     private Task LoadMoreAsync() =>
-        !_hasMore || !_loadingMore.IsCompleted || !_refreshing.IsCompleted
-            ? _loadingMore
-            : _loadingMore = LoadMoreCoreAsync();
+        !_hasMore || !_loadingMore.IsCompleted ? _loadingMore : _loadingMore = LoadMoreCoreAsync();
 
     private async Task LoadMoreCoreAsync()
     {
@@ -316,6 +324,9 @@ public sealed partial class MainPage : Page
             _hasMore = page.HasMore;
             foreach (var item in added.Where(Shows))
                 BrowseItems.Add(item);
+            EmptyText.Visibility = BrowseItems.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+            // Layout first, so the check sees the gallery with this page in it.
+            DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, LoadMoreIfNearEnd);
         }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
         catch (Exception error)
