@@ -56,6 +56,9 @@ public sealed partial class MainPage : Page
     private bool _closed;
     private ExternalPhotoState? _launchPhoto;
     private ScrollViewer? _galleryScroller;
+    private ProcessingWindow? _processing;
+    // The editor that asked for library media: the next gallery item clicked goes to it.
+    private EditorWorkspace? _pickForEditor;
 
     // The photo from outside the library the viewer steps through (quick view's), if any.
     private ExternalPhotoState? _external;
@@ -72,6 +75,7 @@ public sealed partial class MainPage : Page
         // The viewer's Info toggle and the pane are kept in step through SetInfoOpen.
         Photo.InfoRequested += SetInfoOpen;
         Photo.ItemChanged += _ => RefreshInfo();
+        Photo.ImagePasted = ShowNewCaptureAsync;
         Gallery.Loaded += (_, _) => AttachGalleryScroller();
     }
 
@@ -85,8 +89,12 @@ public sealed partial class MainPage : Page
     internal bool ExternalPhotoIsDisplayed => _external is not null && Photo.HasPhoto
         && Photo.CurrentInfoItem is { } item && item.Key.StartsWith("external:", StringComparison.Ordinal);
 
-    /// <summary>The viewer, for the window's close to ask any unsaved drawing first.</summary>
-    internal CanvasViewer PhotoViewerForWindowClose => Photo;
+    /// <summary>
+    /// Whether closing the window would drop unsaved drawing: on the library's photo, on a
+    /// screenshot, or in Paint. The window's close asks first (RequestDrawingCloseAsync).
+    /// </summary>
+    internal bool HasUnsavedDrawing => Photo.HasPhotoEditSession || _workspaces.Values.Any(workspace =>
+        workspace is ScreenshotWorkspace { Viewer.HasPhotoEditSession: true } or PaintWorkspace { HasUnsavedChanges: true });
 
     /// <summary>
     /// True when the library may not start processing on its own in this session: after a file
@@ -121,7 +129,10 @@ public sealed partial class MainPage : Page
         // Loaded comes again when the page is re-parented; the library is read once.
         if (_loaded) return;
         _loaded = true;
-        if (_launchPhoto is { } photo)
+        // A capture quick view had (pasted, or opened to crop) goes on among the captures.
+        if (_launchPhoto is { IsCapture: true } capture)
+            await ShowNewCaptureAsync(capture.CurrentPath);
+        else if (_launchPhoto is { } photo)
             await OpenExternalAsync(photo);
         await ShowStartupSnapshotAsync();
         await RefreshAsync();
@@ -136,7 +147,28 @@ public sealed partial class MainPage : Page
         _infoRequest?.Cancel();
         foreach (var workspace in _workspaces.Values)
             (workspace as IDisposable)?.Dispose();
+        foreach (var editor in _workspaces.Values.OfType<EditorWorkspace>())
+            editor.Shutdown();
+        // The processing window reads through the bridge, so it goes first.
+        _processing?.Close();
         _bridge.Dispose();
+    }
+
+    /// <summary>Asks about each unsaved drawing in turn; false as soon as the user keeps one.</summary>
+    internal async Task<bool> RequestDrawingCloseAsync()
+    {
+        if (Photo.HasPhotoEditSession && !await Photo.RequestDrawingCloseAsync()) return false;
+        foreach (var workspace in _workspaces.Values.ToArray())
+        {
+            var kept = workspace switch
+            {
+                ScreenshotWorkspace { Viewer.HasPhotoEditSession: true } screenshots => !await screenshots.Viewer.RequestDrawingCloseAsync(),
+                PaintWorkspace { HasUnsavedChanges: true } paint => !await paint.RequestLeaveAsync(),
+                _ => false
+            };
+            if (kept) return false;
+        }
+        return true;
     }
 
     // ---- the library -------------------------------------------------------------------------
@@ -393,7 +425,16 @@ public sealed partial class MainPage : Page
 
     private async void GalleryItemClicked(object sender, ItemClickEventArgs e)
     {
-        if (e.ClickedItem is MediaItem item) await OpenLibraryItemAsync(item);
+        if (e.ClickedItem is not MediaItem item) return;
+        if (_pickForEditor is { } editor)
+        {
+            _pickForEditor = null;
+            Notice.IsOpen = false;
+            EditorNavItem.IsSelected = true;
+            await editor.AddLibraryMediaAsync([item], newProject: false);
+            return;
+        }
+        await OpenLibraryItemAsync(item);
     }
 
     /// <summary>
@@ -547,22 +588,62 @@ public sealed partial class MainPage : Page
 
     // ---- workspaces --------------------------------------------------------------------------
 
-    private void NavigationChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args) =>
-        ShowWorkspace((args.SelectedItem as NavigationViewItem)?.Tag as string ?? "library");
+    private async void NavigationChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args)
+    {
+        var tag = (args.SelectedItem as NavigationViewItem)?.Tag as string ?? "library";
+        if (await LeaveWorkspaceAsync(tag)) ShowWorkspace(tag);
+    }
+
+    private void NavigationInvoked(NavigationView sender, NavigationViewItemInvokedEventArgs args)
+    {
+        if (args.InvokedItemContainer?.Tag is "processing") OpenProcessing();
+    }
+
+    /// <summary>
+    /// Showing another workspace unloads the one shown, so unsaved drawing in Paint or on a
+    /// screenshot is the user's to keep or drop first; one they keep is selected again.
+    /// </summary>
+    private async Task<bool> LeaveWorkspaceAsync(string tag)
+    {
+        if (WorkspaceHost.Content is not UIElement shown || ReferenceEquals(shown, _workspaces.GetValueOrDefault(tag))) return true;
+        var leave = shown switch
+        {
+            PaintWorkspace paint => await paint.RequestLeaveAsync(),
+            ScreenshotWorkspace screenshots => await screenshots.CanLeaveAsync(),
+            _ => true
+        };
+        if (!leave)
+            Navigation.SelectedItem = Navigation.MenuItems.OfType<NavigationViewItem>()
+                .First(item => ReferenceEquals(_workspaces.GetValueOrDefault(item.Tag as string ?? ""), shown));
+        return leave;
+    }
 
     /// <summary>Shows the library, or the workspace the tag names, made on first use and kept.</summary>
     private void ShowWorkspace(string tag)
     {
-        UIElement? workspace = null;
-        if (tag != "library" && !_workspaces.TryGetValue(tag, out workspace))
-        {
-            workspace = CreateWorkspace(tag);
-            if (workspace is not null) _workspaces[tag] = workspace;
-        }
+        var workspace = tag == "library" ? null : WorkspaceFor(tag);
+        if (ReferenceEquals(WorkspaceHost.Content, workspace)) return;
+        // The editor stops its polling and playback while hidden, and reloads when shown again.
+        if (WorkspaceHost.Content is EditorWorkspace shown) shown.Suspend();
+        // A pick for the editor lasts only while the library shows.
+        if (_pickForEditor is not null && workspace is not null) { _pickForEditor = null; Notice.IsOpen = false; }
         LibraryView.Visibility = workspace is null ? Visibility.Visible : Visibility.Collapsed;
         WorkspaceHost.Content = workspace;
         WorkspaceHost.Visibility = workspace is null ? Visibility.Collapsed : Visibility.Visible;
-        if (workspace is PeoplePane people) _ = people.LoadAsync();
+        switch (workspace)
+        {
+            case PeoplePane people: _ = people.LoadAsync(); break;
+            case ScreenshotWorkspace screenshots: _ = screenshots.RefreshAsync(); break;
+            case EditorWorkspace editor: _ = editor.ActivateAsync(); break;
+        }
+    }
+
+    private UIElement? WorkspaceFor(string tag)
+    {
+        if (_workspaces.TryGetValue(tag, out var workspace)) return workspace;
+        workspace = CreateWorkspace(tag);
+        if (workspace is not null) _workspaces[tag] = workspace;
+        return workspace;
     }
 
     /// <summary>
@@ -572,6 +653,9 @@ public sealed partial class MainPage : Page
     private UIElement? CreateWorkspace(string tag) => tag switch
     {
         "people" => CreatePeoplePane(),
+        "screenshots" => CreateScreenshotWorkspace(),
+        "editor" => CreateEditorWorkspace(),
+        "paint" => new PaintWorkspace(),
         _ => null
     };
 
@@ -596,6 +680,71 @@ public sealed partial class MainPage : Page
             await OpenLibraryItemAsync(item);
         };
         return people;
+    }
+
+    /// <summary>
+    /// Screenshots: capture, paste, copy and adding captures to the library, hosted through
+    /// LibraryHosting with the main window kept out of the way of a capture.
+    /// </summary>
+    private ScreenshotWorkspace CreateScreenshotWorkspace()
+    {
+        var screenshots = new ScreenshotWorkspace();
+        LibraryHosting.ConnectScreenshots(screenshots, App.MainWindowInstance!);
+        return screenshots;
+    }
+
+    /// <summary>Shows Screenshots with <paramref name="path"/> (a capture just taken) open in it.</summary>
+    internal async Task ShowCaptureAsync(string path)
+    {
+        ScreenshotsNavItem.IsSelected = true;
+        // Made here too: the switch waits while Paint asks about unsaved work, and the capture
+        // should be waiting in Screenshots once the user gets there.
+        if (WorkspaceFor("screenshots") is ScreenshotWorkspace screenshots)
+            await LibraryHosting.ShowCaptureAsync(screenshots, path);
+    }
+
+    /// <summary>
+    /// An image pasted into the library's viewer, or a capture quick view handed over: recorded
+    /// among the captures (a failed record only loses its saved time) and shown in Screenshots.
+    /// </summary>
+    private async Task ShowNewCaptureAsync(string path)
+    {
+        try { await new CaptureInbox().RecordAsync(path); }
+        catch (Exception error) { InternalDiagnostics.Record("screenshots.record", error); }
+        await ShowCaptureAsync(path);
+    }
+
+    /// <summary>
+    /// The video editor. "Add from library" sends the user to the gallery, where the next item
+    /// clicked goes to this editor (GalleryItemClicked); "Find clips" adds the videos the gallery
+    /// shows.
+    /// </summary>
+    private EditorWorkspace CreateEditorWorkspace()
+    {
+        var editor = new EditorWorkspace();
+        editor.LibraryRequested = () =>
+        {
+            LibraryNavItem.IsSelected = true;
+            _pickForEditor = editor;
+            ShowNotice(InfoBarSeverity.Informational, "Add to the video editor", "Click a photo or video to add it to your video project.");
+            return Task.CompletedTask;
+        };
+        editor.ClipSearchRequested = async () =>
+        {
+            MediaItem[] videos = [.. BrowseItems.Where(item => item.MediaType == "Video")];
+            if (videos.Length == 0) editor.ReportClipSearch("The library shows no videos to add. Choose another folder in the library first.");
+            else await editor.AppendMatchedVideosAsync(videos, keepAudio: true);
+        };
+        editor.StatusChanged = text => ToolTipService.SetToolTip(EditorNavItem, text);
+        return editor;
+    }
+
+    /// <summary>The processing window, one at a time; Processing brings an open one forward.</summary>
+    private void OpenProcessing()
+    {
+        if (_processing is { } open) { open.Show(); return; }
+        _processing = LibraryHosting.OpenProcessingWindow(App.MainWindowInstance!, ActualTheme, _bridge);
+        _processing.Closed += (_, _) => _processing = null;
     }
 
     private static IEnumerable<DependencyObject> Descendants(DependencyObject root)

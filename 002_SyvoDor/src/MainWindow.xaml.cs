@@ -19,6 +19,8 @@ public sealed partial class MainWindow : Window
     private readonly NativeCaptionTint _caption;
     private bool _automaticProcessingSuppressed;
     private bool _closeConfirmed;
+    private TrayIcon? _tray;
+    private ScreenshotHotkey? _hotkey;
 
     public MainWindow(PhotoOpenRequest? request)
     {
@@ -36,11 +38,12 @@ public sealed partial class MainWindow : Window
                 AppWindow.Hide();
                 return;
             }
-            // Unsaved drawing on the photo on screen is the user's to keep or drop before the
-            // window goes; the close is held, asked about, and made again once they agree.
-            if (_closeConfirmed || ViewerForClose() is not { HasPhotoEditSession: true } viewer) return;
+            // Unsaved drawing (the photo on screen, a screenshot, Paint) is the user's to keep or
+            // drop before the window goes; the close is held, asked about, and made again once
+            // they agree.
+            if (_closeConfirmed || DrawingCloseQuestion() is not { } ask) return;
             args.Cancel = true;
-            if (!await viewer.RequestDrawingCloseAsync()) return;
+            if (!await ask()) return;
             _closeConfirmed = true;
             Close();
         };
@@ -51,6 +54,8 @@ public sealed partial class MainWindow : Window
                 case QuickViewPage quick: quick.Shutdown(); break;
                 case MainPage main: main.Shutdown(); break;
             }
+            _hotkey?.Dispose();
+            _tray?.Dispose();
             _caption.Dispose();
         };
 
@@ -103,6 +108,55 @@ public sealed partial class MainWindow : Window
         _automaticProcessingSuppressed |= suppressAutomaticProcessing;
         if (startHidden)
             AppWindow.Hide();
+        // The tray and the capture shortcut belong to the library session; a photo launch or a
+        // self-check gets neither.
+        if (!IsDiagnosticSession && !App.IsFileLaunchSession)
+            StartTrayAndShortcut();
+    }
+
+    private void StartTrayAndShortcut()
+    {
+        try
+        {
+            _tray = new TrayIcon(this, "SyvoDor", ShowFromTray, () => { KeepRunningInTray = false; Close(); },
+                () => _ = CaptureFromShortcutAsync());
+            KeepRunningInTray = true;
+        }
+        catch (InvalidOperationException error)
+        {
+            // Without a tray icon closing the window ends the app (KeepRunningInTray stays false).
+            InternalDiagnostics.Record("tray.start", error);
+        }
+        try
+        {
+            _hotkey = new ScreenshotHotkey(this, () => _ = CaptureFromShortcutAsync());
+            // A shortcut another app holds is not registered; capture still works from the tray
+            // and from Screenshots.
+            _hotkey.Apply(LibraryHosting.ScreenshotSettings);
+        }
+        catch (InvalidOperationException error)
+        {
+            InternalDiagnostics.Record("screenshots.shortcut", error);
+        }
+    }
+
+    /// <summary>
+    /// The capture shortcut or the tray's "Take screenshot": takes one capture as the screenshot
+    /// settings say, then brings the window back with the capture open in Screenshots.
+    /// </summary>
+    private async Task CaptureFromShortcutAsync()
+    {
+        try
+        {
+            if (await LibraryHosting.CaptureAsync(null, LibraryHosting.ScreenshotSettings, new CaptureInbox(), CancellationToken.None)
+                is not { } path) return;
+            ShowFromTray();
+            if (RootFrame.Content is MainPage page) await page.ShowCaptureAsync(path);
+        }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("screenshots.shortcut", error);
+        }
     }
 
     /// <summary>
@@ -146,10 +200,10 @@ public sealed partial class MainWindow : Window
         ((QuickViewPage)RootFrame.Content).AttachWindow(this);
     }
 
-    private CanvasViewer? ViewerForClose() => RootFrame.Content switch
+    private Func<Task<bool>>? DrawingCloseQuestion() => RootFrame.Content switch
     {
-        QuickViewPage quick => quick.PhotoViewerForWindowClose,
-        MainPage main => main.PhotoViewerForWindowClose,
+        QuickViewPage { PhotoViewerForWindowClose: { HasPhotoEditSession: true } viewer } => viewer.RequestDrawingCloseAsync,
+        MainPage { HasUnsavedDrawing: true } main => main.RequestDrawingCloseAsync,
         _ => null
     };
 

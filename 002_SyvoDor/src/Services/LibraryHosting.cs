@@ -57,6 +57,9 @@ internal static class LibraryHosting
             review.Closed += (_, _) => review = null;
         };
         window.StatusRead += status => review?.SetProcessing(status.Running);
+        // The review reads through the same bridge, so it goes with the processing window (which
+        // the page closes when its window closes) rather than outliving the app.
+        window.Closed += (_, _) => review?.Close();
         window.Show();
         return window;
     }
