@@ -124,6 +124,19 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
             engine.ReadWaveformAsync(source with { Kind = SourceKind.Image }, MediaFixture.Settings, 100))).Code);
     }
 
+    [Fact]
+    public void SavesAndReadsTheProjectsFfmpegChoice()
+    {
+        var project = Path.Combine(_work, "project");
+        var folder = Path.GetDirectoryName(FfmpegMediaEngine.DiscoverOptions(_work).FfmpegPath)!;
+        MediaEngineConfiguration.Save(project, folder);
+        var options = MediaEngineConfiguration.ReadOptions(project, Path.Combine(_work, "elsewhere"));
+        Assert.Equal((Path.Combine(folder, "ffprobe"), Path.Combine(_work, "elsewhere")), (options.FfprobePath, options.CacheDirectory));
+        Assert.Equal("ENGINE_UNAVAILABLE", Assert.Throws<MediaEngineException>(() => MediaEngineConfiguration.Save(project, _work)).Code);
+        File.WriteAllText(Path.Combine(project, MediaEngineConfiguration.FileName), "{");
+        Assert.Equal("ENGINE_SETTINGS_INVALID", Assert.Throws<MediaEngineException>(() => MediaEngineConfiguration.ReadOptions(project, _work)).Code);
+    }
+
     /// <summary>Reports on the calling thread, so the list is complete when the render returns.</summary>
     private sealed class SyncProgress(Action<RenderProgress> report) : IProgress<RenderProgress>
     {

@@ -238,16 +238,7 @@ public sealed partial class EditorWorkspace
     /// Saves the chosen FFmpeg folder as the project folder's media-engine.json, the file
     /// MediaEngineConfiguration.ReadOptions reads; the folder must hold both ffmpeg and ffprobe.
     /// </summary>
-    private void SaveMediaEngineChoice(string folder)
-    {
-        var suffix = OperatingSystem.IsWindows() ? ".exe" : "";
-        var options = new MediaEngineOptions(Path.Combine(folder, "ffmpeg" + suffix), Path.Combine(folder, "ffprobe" + suffix),
-            Path.Combine(ProjectDirectory, "cache"));
-        if (!File.Exists(options.FfmpegPath) || !File.Exists(options.FfprobePath))
-            throw new MediaEngineException("ENGINE_UNAVAILABLE", "This folder doesn’t hold both ffmpeg and ffprobe. Choose FFmpeg’s bin folder.");
-        Directory.CreateDirectory(ProjectDirectory);
-        File.WriteAllText(Path.Combine(ProjectDirectory, MediaEngineConfiguration.FileName), JsonSerializer.Serialize(options, JsonSerializerOptions.Web));
-    }
+    private void SaveMediaEngineChoice(string folder) => MediaEngineConfiguration.Save(ProjectDirectory, folder);
 
     /// <summary>
     /// A project position as the lists show it, hh:mm:ss.fff.

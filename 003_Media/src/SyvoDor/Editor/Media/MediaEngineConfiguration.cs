@@ -25,4 +25,19 @@ public static class MediaEngineConfiguration
         // The cache always follows the caller's directory, whatever was saved.
         return options with { CacheDirectory = cacheDirectory };
     }
+
+    /// <summary>
+    /// Saves the FFmpeg installation chosen in editor settings: a folder that holds both ffmpeg
+    /// and ffprobe.
+    /// </summary>
+    public static void Save(string projectDirectory, string ffmpegFolder)
+    {
+        var suffix = OperatingSystem.IsWindows() ? ".exe" : "";
+        var options = new MediaEngineOptions(Path.Combine(ffmpegFolder, "ffmpeg" + suffix),
+            Path.Combine(ffmpegFolder, "ffprobe" + suffix), Path.Combine(projectDirectory, "cache"));
+        if (!File.Exists(options.FfmpegPath) || !File.Exists(options.FfprobePath))
+            throw new MediaEngineException("ENGINE_UNAVAILABLE", "This folder doesn’t hold both ffmpeg and ffprobe. Choose FFmpeg’s bin folder.");
+        Directory.CreateDirectory(projectDirectory);
+        File.WriteAllText(Path.Combine(projectDirectory, FileName), JsonSerializer.Serialize(options, JsonSerializerOptions.Web));
+    }
 }
