@@ -36,10 +36,12 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
         using var engine = media.Engine(Path.Combine(_root, "cache"));
         var source = await engine.RegisterSourceAsync(media.Video, MediaFixture.Settings);
         var manifest = new EditorImportManifest("syvodor-edit-plan", 1, "Trip", "r1", "Trip cut", MediaFixture.Settings,
-            [new ImportSource("clip", media.Video, source.Sha256, SourceKind.Video, source.DurationFrames, "A001")],
+            [new ImportSource("clip", media.Video, source.Sha256, SourceKind.Video, source.DurationFrames, "A001"),
+             new ImportSource("title", "", "", SourceKind.Title, 25, "T1", "End card", "The end")],
             [new ImportTrack("v1", "Video 1", TrackKind.Video), new ImportTrack("music", "Music", TrackKind.Music)],
             [new ImportOccurrence("shot-1", "clip", "v1", 0, 20, 0, 20, "E1", "Opening", Review: new ImportReview(ReviewDecision.Keeper)),
-             new ImportOccurrence("shot-2", "clip", "v1", 30, 50, 20, 40, "E2", "Slow", Review: new ImportReview(ReviewDecision.Unreviewed))],
+             new ImportOccurrence("shot-2", "clip", "v1", 30, 50, 20, 40, "E2", "Slow", Review: new ImportReview(ReviewDecision.Unreviewed)),
+             new ImportOccurrence("end", "title", "v1", 0, 25, 60, 25, "T1", "End card")],
             Cues: [new ImportCue("drop", 20, "Drop")],
             CueBindings: [new ImportCueBinding("bind", "drop", "shot-2", CueAnchor.ClipStart)]);
         var path = Path.Combine(_root, "plan.json");
@@ -56,15 +58,15 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
         var report = await importer.ReadAsync(path);
         Assert.True(report.CanCommit, string.Join("; ", report.Issues.Select(i => i.Message)));
         Assert.Equal(report.ReportHash, (await importer.ReadAsync(path)).ReportHash);
-        Assert.True(report.Sources.Single().Verified);
+        Assert.All(report.Sources, s => Assert.True(s.Verified));
         Assert.Equal(new Rational(1, 1), report.Occurrences[0].Speed);
         Assert.Equal(new Rational(1, 2), report.Occurrences[1].Speed);
 
         var created = await importer.CommitAsync(report, report.ReportHash, _root);
         var saved = new EditorEngine(new EditorProjectStore(EditorConnectionAccess.ProjectPath(_root, report.ProjectId))).Read();
-        Assert.Equal((created.Id, "Trip cut", 2, 1), (saved.Id, saved.Name, saved.Clips.Length, saved.CueBindings.Length));
+        Assert.Equal((created.Id, "Trip cut", 3, 1), (saved.Id, saved.Name, saved.Clips.Length, saved.CueBindings.Length));
         Assert.Equal(ReviewDecision.Keeper, saved.Annotations.Single(a => a.ClipId == report.Occurrences[0].ClipId).Decision);
-        Assert.Equal(["shot-1", "shot-2"], saved.ImportProvenance!.Occurrences.Select(o => o.OccurrenceKey));
+        Assert.Equal(["shot-1", "shot-2", "end"], saved.ImportProvenance!.Occurrences.Select(o => o.OccurrenceKey));
         Assert.Equal("IMPORT_REVIEW_REQUIRED", (await Assert.ThrowsAsync<EditorException>(() => importer.CommitAsync(report, "stale", _root))).Code);
     }
 
@@ -73,12 +75,12 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
     {
         using var engine = media.Engine(Path.Combine(_root, "cache"));
         var importer = new EditorPlanImporter(engine);
-        var changed = await importer.ReadAsync(await ManifestAsync(m => m with { Sources = [m.Sources[0] with { Sha256 = new string('0', 64) }] }));
+        var changed = await importer.ReadAsync(await ManifestAsync(m => m with { Sources = [m.Sources[0] with { Sha256 = new string('0', 64) }, m.Sources[1]] }));
         Assert.False(changed.CanCommit);
         Assert.Null(changed.Snapshot);
         Assert.Equal("SOURCE_CHANGED", changed.Issues.Single().Code);
 
-        var broken = await importer.ReadAsync(await ManifestAsync(m => m with { Occurrences = [m.Occurrences[0] with { TimelineStartFrame = 5 }, m.Occurrences[1]] }));
+        var broken = await importer.ReadAsync(await ManifestAsync(m => m with { Occurrences = [m.Occurrences[0] with { TimelineStartFrame = 5 }, .. m.Occurrences[1..]] }));
         Assert.Equal("TRACK_OVERLAP", Assert.Single(broken.Issues).Code);
 
         var duplicateKey = await ManifestAsync(m => m with { Tracks = [m.Tracks[0], m.Tracks[1] with { Key = "v1" }] });
