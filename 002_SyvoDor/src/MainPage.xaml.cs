@@ -679,6 +679,22 @@ public sealed partial class MainPage : Page
             LibraryNavItem.IsSelected = true;
             await OpenLibraryItemAsync(item);
         };
+        // "View media" steps the viewer through the library photos in which the person's faces
+        // were found.
+        people.PersonMediaRequested += async (_, personId) =>
+        {
+            try
+            {
+                var faces = JsonSerializer.Deserialize<PeopleFacePage>(await _bridge.CallAsync<JsonElement>(
+                    new Dictionary<string, object> { ["command"] = "people", ["action"] = "faces", ["personId"] = personId, ["limit"] = 200 },
+                    _lifetime.Token), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+                MediaItem[] media = [.. (faces?.Items ?? []).Select(face => Items.Find(face.AssetKey)).OfType<MediaItem>().Distinct()];
+                if (media.Length == 0) return;
+                LibraryNavItem.IsSelected = true;
+                await OpenViewerAsync(position => position >= 0 && position < media.Length ? media[position] : null, 0, null);
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException) { InternalDiagnostics.Record("people.media", exception); }
+        };
         return people;
     }
 

@@ -125,6 +125,9 @@ public sealed partial class PhotoAdjustmentsEditor : UserControl
         _lifetime?.Cancel(); _lifetime?.Dispose(); _lifetime = null;
         _render?.Cancel(); _render = null;
         _source = null; _stamp = null; _pixels = null; _bitmap = null;
+        // A save cut off by this close leaves its finally to the next session, so the flag is
+        // cleared here or Save stays disabled for every later photo.
+        _busy = false;
         PreviewImage.Source = null;
         Visibility = Visibility.Collapsed;
         if (wasActive && notify) Closed?.Invoke();
