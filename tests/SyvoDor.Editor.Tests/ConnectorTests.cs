@@ -160,7 +160,7 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
     }
 
     [Fact]
-    public void SavesReadsAndValidatesStatusEndpointSettings()
+    public async Task SavesReadsAndValidatesStatusEndpointSettings()
     {
         var context = Guid.NewGuid();
         Assert.False(StatusEndpointConfiguration.Read(_root, context).Enabled);
@@ -172,6 +172,6 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
         Assert.Equal("INVALID_CONFIGURATION", Assert.Throws<StatusEndpointException>(() =>
             StatusEndpointConfiguration.Save(_root, context, settings with { TaskId = "not-a-task" })).Code);
         Assert.Equal(new StatusDelivery("NotConfigured", false, Code: "PUBLISHER_CREDENTIAL_MISSING"),
-            new StatusEndpointPublisher(_root, context).ReportAsync("r-1", new StatusProgress("investigating", "Looking")).Result);
+            await new StatusEndpointPublisher(_root, context).ReportAsync("r-1", new StatusProgress("investigating", "Looking")));
     }
 }

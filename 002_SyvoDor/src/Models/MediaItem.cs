@@ -16,7 +16,7 @@ public sealed class MediaItem
     public string Path { get; set; } = "";
     /// <summary>Other known copies of the same content; the primary Path may be repeated here.</summary>
     public string[] Paths { get; set; } = [];
-    /// <summary>Name of the library source (folder) the item came from.</summary>
+    /// <summary>Id of the library source (folder) the item came from, as FailedMediaReviewItem fills it.</summary>
     public string Source { get; set; } = "";
     public int Occurrences { get; set; }
     /// <summary>Capture time as the library stored it; shown verbatim when it does not parse.</summary>
