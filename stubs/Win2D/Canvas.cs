@@ -26,9 +26,10 @@ public enum CanvasBitmapFileFormat
     Png = 2,
 }
 
-public sealed class CanvasDevice(bool forceSoftwareRenderer = false) : ICanvasResourceCreator, IDisposable
+public sealed class CanvasDevice : ICanvasResourceCreator, IDisposable
 {
-    internal bool ForceSoftwareRenderer { get; } = forceSoftwareRenderer;
+    // Win2D picks its software renderer here; the stand-in renders with neither.
+    public CanvasDevice(bool forceSoftwareRenderer = false) { }
 
     // 16384 is the texture limit Direct3D feature level 11 guarantees, which is what Win2D reports
     // on the hardware it runs on; callers compare image sizes against it before allocating.

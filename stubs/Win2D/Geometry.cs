@@ -1,5 +1,6 @@
 // Stand-in for Win2D (Microsoft.Graphics.Canvas), which no registry here serves: only the members
-// the app calls. Paths and geometries keep the figures they are given; nothing is rendered.
+// the app calls. Paths are checked as Win2D checks them, but no figures are kept: nothing is
+// rendered.
 using System.Numerics;
 using Microsoft.Graphics.Canvas.Text;
 
@@ -26,9 +27,6 @@ public enum CanvasFigureLoop
     Closed = 1,
 }
 
-/// <summary>One figure of a path: its points in order and whether it closes.</summary>
-internal sealed record CanvasFigure(IReadOnlyList<Vector2> Points, CanvasFigureLoop Loop);
-
 public sealed class CanvasStrokeStyle : IDisposable
 {
     // Defaults as in Win2D, so a style that sets only some members keeps the others Win2D's.
@@ -41,29 +39,28 @@ public sealed class CanvasStrokeStyle : IDisposable
     public void Dispose() { }
 }
 
-public sealed class CanvasPathBuilder(ICanvasResourceCreator resourceCreator) : IDisposable
+public sealed class CanvasPathBuilder : IDisposable
 {
-    private readonly List<CanvasFigure> _figures = [];
-    private List<Vector2>? _open;
+    private bool _figureOpen;
 
-    internal CanvasDevice Device { get; } = resourceCreator.Device;
-
-    internal IReadOnlyList<CanvasFigure> Figures => _figures;
+    public CanvasPathBuilder(ICanvasResourceCreator resourceCreator) { }
 
     // Win2D rejects a figure begun inside another, and lines or ends outside one; so does this.
     public void BeginFigure(Vector2 startPoint)
     {
-        if (_open is not null) throw new InvalidOperationException("A figure is already open.");
-        _open = [startPoint];
+        if (_figureOpen) throw new InvalidOperationException("A figure is already open.");
+        _figureOpen = true;
     }
 
-    public void AddLine(Vector2 endPoint) =>
-        (_open ?? throw new InvalidOperationException("No figure is open.")).Add(endPoint);
+    public void AddLine(Vector2 endPoint)
+    {
+        if (!_figureOpen) throw new InvalidOperationException("No figure is open.");
+    }
 
     public void EndFigure(CanvasFigureLoop figureLoop)
     {
-        _figures.Add(new(_open ?? throw new InvalidOperationException("No figure is open."), figureLoop));
-        _open = null;
+        if (!_figureOpen) throw new InvalidOperationException("No figure is open.");
+        _figureOpen = false;
     }
 
     public void Dispose() { }
@@ -71,30 +68,13 @@ public sealed class CanvasPathBuilder(ICanvasResourceCreator resourceCreator) : 
 
 public sealed class CanvasGeometry : IDisposable
 {
-    private CanvasGeometry(IReadOnlyList<CanvasFigure> figures, CanvasTextLayout? text, Matrix3x2 transform)
-    {
-        Figures = figures;
-        Text = text;
-        TextTransform = transform;
-    }
+    private CanvasGeometry() { }
 
-    /// <summary>The path's figures, already transformed.</summary>
-    internal IReadOnlyList<CanvasFigure> Figures { get; }
+    public static CanvasGeometry CreatePath(CanvasPathBuilder pathBuilder) => new();
 
-    /// <summary>For text geometry: the layout whose glyphs it outlines, and where they are placed.</summary>
-    internal CanvasTextLayout? Text { get; }
-    internal Matrix3x2 TextTransform { get; }
+    public static CanvasGeometry CreateText(CanvasTextLayout textLayout) => new();
 
-    public static CanvasGeometry CreatePath(CanvasPathBuilder pathBuilder) =>
-        new([.. pathBuilder.Figures], null, Matrix3x2.Identity);
-
-    // No glyph outlines without a text engine: the geometry remembers the layout it stands for.
-    public static CanvasGeometry CreateText(CanvasTextLayout textLayout) =>
-        new([], textLayout, Matrix3x2.Identity);
-
-    public CanvasGeometry Transform(Matrix3x2 transformMatrix) =>
-        new([.. Figures.Select(figure => figure with { Points = [.. figure.Points.Select(point => Vector2.Transform(point, transformMatrix))] })],
-            Text, TextTransform * transformMatrix);
+    public CanvasGeometry Transform(Matrix3x2 transformMatrix) => new();
 
     public void Dispose() { }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Win2D (Microsoft.Graphics.Canvas), which no registry here serves: only the members
-// the app calls. Formats and layouts keep what they are given; no text is measured or drawn.
+// the app calls. Formats keep what they are given; no text is laid out, measured or drawn.
 namespace Microsoft.Graphics.Canvas.Text;
 
 public enum CanvasWordWrapping
@@ -17,14 +17,10 @@ public sealed class CanvasTextFormat : IDisposable
     public void Dispose() { }
 }
 
-public sealed class CanvasTextLayout(ICanvasResourceCreator resourceCreator, string textString,
-    CanvasTextFormat textFormat, float requestedWidth, float requestedHeight) : IDisposable
+public sealed class CanvasTextLayout : IDisposable
 {
-    internal CanvasDevice Device { get; } = resourceCreator.Device;
-    internal string Text { get; } = textString;
-    internal CanvasTextFormat Format { get; } = textFormat;
-    internal float RequestedWidth { get; } = requestedWidth;
-    internal float RequestedHeight { get; } = requestedHeight;
+    public CanvasTextLayout(ICanvasResourceCreator resourceCreator, string textString,
+        CanvasTextFormat textFormat, float requestedWidth, float requestedHeight) { }
 
     public void Dispose() { }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Win2D (Microsoft.Graphics.Canvas), which no registry here serves: only the members
-// the app calls. The control never raises Draw or CreateResources by itself, as nothing is
-// rendered; it is a plain UserControl with Win2D's surface.
+// the app calls. Like Win2D's control it raises CreateResources once it is first loaded, then Draw,
+// and Draw again shortly after each Invalidate; its drawing session draws nothing.
 using Microsoft.UI.Xaml.Controls;
 using Windows.Foundation;
 
@@ -9,17 +9,38 @@ namespace Microsoft.Graphics.Canvas.UI.Xaml;
 public sealed partial class CanvasControl : UserControl, ICanvasResourceCreator
 {
     private CanvasDevice? _device;
+    private bool _resourcesCreated, _drawQueued;
 
-    // Nothing raises these: the stand-in renders no frames and creates no device resources.
-#pragma warning disable CS0414
+    public CanvasControl() => Loaded += (_, _) =>
+    {
+        // The stand-in's device is never lost, so resources are created once, not at every load.
+        if (!_resourcesCreated)
+        {
+            _resourcesCreated = true;
+            CreateResources?.Invoke(this, new CanvasCreateResourcesEventArgs());
+        }
+        Invalidate();
+    };
+
     public event TypedEventHandler<CanvasControl, CanvasDrawEventArgs>? Draw;
     public event TypedEventHandler<CanvasControl, CanvasCreateResourcesEventArgs>? CreateResources;
-#pragma warning restore CS0414
 
     public CanvasDevice Device => _device ??= new CanvasDevice();
 
-    /// <summary>Asks for a redraw; with nothing rendered there is no frame to schedule.</summary>
-    public void Invalidate() { }
+    /// <summary>
+    /// Asks for a redraw: Draw follows on the UI thread, once for any number of calls before it.
+    /// Before the control is loaded there is nothing to draw on; loading draws it.
+    /// </summary>
+    public void Invalidate()
+    {
+        if (!_resourcesCreated || _drawQueued || !IsLoaded) return;
+        _drawQueued = DispatcherQueue.TryEnqueue(() =>
+        {
+            _drawQueued = false;
+            using var session = new CanvasDrawingSession(Device);
+            Draw?.Invoke(this, new CanvasDrawEventArgs(session));
+        });
+    }
 
     /// <summary>Lets go of the device and the handlers, as Win2D does when the control is torn down.</summary>
     public void RemoveFromVisualTree()

@@ -8,8 +8,9 @@ public sealed class CanvasCreateResourcesEventArgs
 {
     internal CanvasCreateResourcesEventArgs() { }
 
-    /// <summary>The loading work the control waits for before its first Draw.</summary>
-    internal IAsyncAction? TrackedAction { get; private set; }
-
-    public void TrackAsyncAction(IAsyncAction action) => TrackedAction = action;
+    /// <summary>
+    /// Win2D holds Draw back until the tracked loading work completes. The stand-in's Draw draws
+    /// nothing, so there is no frame to hold back.
+    /// </summary>
+    public void TrackAsyncAction(IAsyncAction action) { }
 }
