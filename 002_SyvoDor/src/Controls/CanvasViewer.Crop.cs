@@ -167,10 +167,10 @@ public sealed partial class CanvasViewer
     /// </summary>
     internal async Task<bool> RequestDrawingCloseAsync()
     {
-        if (Drawing.IsActive)
+        if (_drawingEditor is { IsActive: true } drawing)
         {
-            if (!await Drawing.ConfirmCloseAsync()) return false;
-            Drawing.Close();
+            if (!await drawing.ConfirmCloseAsync()) return false;
+            drawing.Close();
         }
         Adjustments.Close();
         return true;

@@ -17,8 +17,8 @@ namespace SyvoDor.Controls;
 /// <summary>
 /// The photo viewer that quick view, the screenshots workspace and the gallery host. The host
 /// supplies the items through ItemAt; the viewer shows one at a time, fitted, zoomable and
-/// pannable, and hosts crop (CanvasViewer.Crop.cs), the platform layout editor and the
-/// adjustments editor over it.
+/// pannable, and hosts crop (CanvasViewer.Crop.cs), the platform layout editor, the drawing
+/// editor and the adjustments editor over it.
 /// </summary>
 public sealed partial class CanvasViewer : UserControl
 {
@@ -35,7 +35,11 @@ public sealed partial class CanvasViewer : UserControl
     // leaves the newer photo alone.
     private int _version;
     private string? _backDestination;
-    private CancellationTokenSource? _slideshow, _drawing;
+    private CancellationTokenSource? _slideshow;
+    // The drawing editor lets go of its canvases for good when it leaves the window's tree (its
+    // Unloaded handler), and hosts take the viewer out of the tree and back, so each Draw opens a
+    // new one (OpenDrawingEditor); null until the first.
+    private PhotoDrawingEditor? _drawingEditor;
     private bool _settingInfo;
 
     public CanvasViewer()
@@ -44,11 +48,6 @@ public sealed partial class CanvasViewer : UserControl
         PlatformEditor.FreeCropRequested += LayoutFreeCropRequested;
         PlatformEditor.Closed += LayoutClosed;
         Adjustments.Closed += EditorClosed;
-        Drawing.Closed += EditorClosed;
-        // A drawing saved over the original changes the file on screen, so it is read again.
-        Drawing.OriginalSaved += saved => _ = ShowAsync(CurrentIndex, _item);
-        Drawing.CopySavedForExit += path =>
-            ShowCopyNotice($"Saved a copy: {Path.GetFileName(path)}", InfoBarSeverity.Success);
         // The theme is only certain once the viewer is in the window's tree.
         Loaded += (_, _) => ShowThemeArtwork();
         UpdateCommands();
@@ -82,7 +81,7 @@ public sealed partial class CanvasViewer : UserControl
     internal string? UnavailableMessage { get; private set; }
     internal double PhotoZoom => _zoom;
     /// <summary>An editor over the photo that holds work of its own.</summary>
-    internal bool HasPhotoEditSession => Drawing.IsActive || Adjustments.IsActive;
+    internal bool HasPhotoEditSession => _drawingEditor?.IsActive == true || Adjustments.IsActive;
     internal PlatformLayoutEditor PlatformEditorForVerification => PlatformEditor;
 
     internal void SetMinimal(bool minimal)
@@ -114,7 +113,7 @@ public sealed partial class CanvasViewer : UserControl
         StopSlideshow();
         CancelCrop(false);
         // The host has already asked any unsaved drawing to close (RequestDrawingCloseAsync).
-        Drawing.Close();
+        _drawingEditor?.Close();
         Adjustments.Close();
         IsOpen = true;
         Visibility = Visibility.Visible;
@@ -146,7 +145,7 @@ public sealed partial class CanvasViewer : UserControl
     {
         StopSlideshow();
         CancelCrop(false);
-        Drawing.Close();
+        _drawingEditor?.Close();
         Adjustments.Close();
         _version++;
         IsOpen = false;
@@ -459,17 +458,27 @@ public sealed partial class CanvasViewer : UserControl
         if (_file is not { } file || IsEditing) return;
         StopSlideshow();
         double entryScale = CurrentFit.Width * _zoom / _pixelWidth;
-        _drawing?.Cancel();
-        var drawing = _drawing = new CancellationTokenSource();
-        Task opening = Drawing.OpenAsync(file, entryScale, null, drawing.Token);
+        Task opening = OpenDrawingEditor().OpenAsync(file, entryScale, null, CancellationToken.None);
         UpdateCommands();
         await opening;
     }
 
+    /// <summary>Puts a new drawing editor over the photo in place of the last one.</summary>
+    private PhotoDrawingEditor OpenDrawingEditor()
+    {
+        var editor = _drawingEditor = new PhotoDrawingEditor();
+        editor.Closed += EditorClosed;
+        // A drawing saved over the original changes the file on screen, so it is read again.
+        editor.OriginalSaved += saved => _ = ShowAsync(CurrentIndex, _item);
+        editor.CopySavedForExit += path =>
+            ShowCopyNotice($"Saved a copy: {Path.GetFileName(path)}", InfoBarSeverity.Success);
+        DrawingHost.Children.Clear();
+        DrawingHost.Children.Add(editor);
+        return editor;
+    }
+
     private void EditorClosed()
     {
-        _drawing?.Cancel();
-        _drawing = null;
         UpdateCommands();
         if (IsOpen) Focus(FocusState.Programmatic);
     }
