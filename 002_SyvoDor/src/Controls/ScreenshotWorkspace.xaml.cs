@@ -42,6 +42,9 @@ public sealed partial class ScreenshotWorkspace : UserControl
             InfoVisibilityChanged?.Invoke();
         });
         Unloaded += (_, _) => _infoRequest?.Cancel();
+        // The viewer's Info toggle opens and closes this pane, and shows whether it is open.
+        Photo.InfoRequested += open => { if (open != IsInfoOpen) TogglePhotoInfo(); };
+        InfoVisibilityChanged += () => Photo.SetInfoOpen(IsInfoOpen);
     }
 
     internal bool IsInfoOpen => InfoSplit.IsPaneOpen;
