@@ -1,5 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.Windows.Storage.Pickers;
+using SyvoDor.Models;
 using SyvoDor.Services;
 using Windows.Storage;
 
@@ -62,6 +64,18 @@ public sealed partial class PaintWorkspace : UserControl
 
     private async void NewCanvasClicked(object sender, RoutedEventArgs args) => await NewCanvasAsync();
 
+    /// <summary>Opens a photo the user picks to paint on (OpenImageAsync).</summary>
+    private async void OpenImageClicked(object sender, RoutedEventArgs args)
+    {
+        var picker = new FileOpenPicker(XamlRoot.ContentIslandEnvironment.AppWindowId)
+        {
+            SuggestedStartLocation = PickerLocationId.PicturesLibrary,
+        };
+        foreach (var extension in PhotoOpenRequest.Extensions) picker.FileTypeFilter.Add(extension);
+        if (await picker.PickSingleFileAsync() is { Path.Length: > 0 } picked)
+            await OpenImageAsync(picked.Path);
+    }
+
     /// <summary>
     /// Opens a new blank canvas of the size in the boxes (white, or transparent when ticked). Unsaved
     /// work on the current canvas is asked about first; keeping it cancels the new canvas.
@@ -80,14 +94,15 @@ public sealed partial class PaintWorkspace : UserControl
     /// Paints on a PNG copy of an image (PaintCanvasService.FromImageAsync); saving a copy then
     /// refuses the image's own path, so the original is never overwritten from Paint.
     /// </summary>
-    internal Task<bool> OpenImageAsync(StorageFile image) =>
-        OpenAsync(token => _canvases.FromImageAsync(image, token), image.Name, image.Path);
+    internal Task<bool> OpenImageAsync(string path) =>
+        OpenAsync(async token => await _canvases.FromImageAsync(await StorageFile.GetFileFromPathAsync(path), token),
+            Path.GetFileName(path), path);
 
     private async Task<bool> OpenAsync(Func<CancellationToken, Task<string>> create, string label, string? protectedOriginal)
     {
         if (_busy || _editor.IsActive && !await _editor.ConfirmCloseAsync()) return false;
         _busy = true;
-        NewCanvasButton.IsEnabled = false;
+        NewCanvasButton.IsEnabled = OpenImageButton.IsEnabled = false;
         _opening?.Cancel();
         var opening = _opening = new CancellationTokenSource();
         try
@@ -116,7 +131,7 @@ public sealed partial class PaintWorkspace : UserControl
         finally
         {
             _busy = false;
-            NewCanvasButton.IsEnabled = true;
+            NewCanvasButton.IsEnabled = OpenImageButton.IsEnabled = true;
         }
     }
 }
