@@ -1,7 +1,9 @@
 // Stand-in for Win2D (Microsoft.Graphics.Canvas), which no registry here serves: only the members
 // the app calls. Like Win2D's control it raises CreateResources once it is first loaded, then Draw,
 // and Draw again shortly after each Invalidate; its drawing session draws nothing.
+using Microsoft.UI;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
 using Windows.Foundation;
 
 namespace Microsoft.Graphics.Canvas.UI.Xaml;
@@ -11,16 +13,22 @@ public sealed partial class CanvasControl : UserControl, ICanvasResourceCreator
     private CanvasDevice? _device;
     private bool _resourcesCreated, _drawQueued;
 
-    public CanvasControl() => Loaded += (_, _) =>
+    public CanvasControl()
     {
-        // The stand-in's device is never lost, so resources are created once, not at every load.
-        if (!_resourcesCreated)
+        // Win2D's surface covers the control and takes pointer input even where nothing is drawn;
+        // a transparent panel stands for it.
+        Content = new Grid { Background = new SolidColorBrush(Colors.Transparent) };
+        Loaded += (_, _) =>
         {
-            _resourcesCreated = true;
-            CreateResources?.Invoke(this, new CanvasCreateResourcesEventArgs());
-        }
-        Invalidate();
-    };
+            // The stand-in's device is never lost, so resources are created once, not at every load.
+            if (!_resourcesCreated)
+            {
+                _resourcesCreated = true;
+                CreateResources?.Invoke(this, new CanvasCreateResourcesEventArgs());
+            }
+            Invalidate();
+        };
+    }
 
     public event TypedEventHandler<CanvasControl, CanvasDrawEventArgs>? Draw;
     public event TypedEventHandler<CanvasControl, CanvasCreateResourcesEventArgs>? CreateResources;
