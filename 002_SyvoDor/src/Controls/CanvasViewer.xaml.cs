@@ -38,7 +38,7 @@ public sealed partial class CanvasViewer : UserControl
     private CancellationTokenSource? _slideshow;
     // The drawing editor lets go of its canvases for good when it leaves the window's tree (its
     // Unloaded handler), and hosts take the viewer out of the tree and back, so each Draw opens a
-    // new one (OpenDrawingEditor); null until the first.
+    // new one (NewDrawingEditor); null until the first.
     private PhotoDrawingEditor? _drawingEditor;
     private bool _settingInfo;
 
@@ -458,13 +458,13 @@ public sealed partial class CanvasViewer : UserControl
         if (_file is not { } file || IsEditing) return;
         StopSlideshow();
         double entryScale = CurrentFit.Width * _zoom / _pixelWidth;
-        Task opening = OpenDrawingEditor().OpenAsync(file, entryScale, null, CancellationToken.None);
+        Task opening = NewDrawingEditor().OpenAsync(file, entryScale, null, CancellationToken.None);
         UpdateCommands();
         await opening;
     }
 
     /// <summary>Puts a new drawing editor over the photo in place of the last one.</summary>
-    private PhotoDrawingEditor OpenDrawingEditor()
+    private PhotoDrawingEditor NewDrawingEditor()
     {
         var editor = _drawingEditor = new PhotoDrawingEditor();
         editor.Closed += EditorClosed;
