@@ -136,6 +136,26 @@ public sealed partial class MainPage : Page
             await OpenExternalAsync(photo);
         await ShowStartupSnapshotAsync();
         await RefreshAsync();
+        if (!AutomaticProcessingIsDisabled) await ReadNewFilesAsync();
+    }
+
+    /// <summary>
+    /// A library opened normally reads its sources' new files on its own, the processing window's
+    /// "Read new files" (file metadata only), and shows what they added.
+    /// </summary>
+    private async Task ReadNewFilesAsync()
+    {
+        var token = _lifetime.Token;
+        try
+        {
+            if (await LibraryProcessing.ReadNewFilesAsync(_bridge, token) > 0 && !_closed) await RefreshAsync();
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested) { }
+        catch (Exception error)
+        {
+            InternalDiagnostics.Record("library.startup-processing", error);
+            if (!_closed) ShowNotice(InfoBarSeverity.Warning, "New files could not be read", error.Message, "library");
+        }
     }
 
     /// <summary>Ends the page's work when its window closes: reads, the back end, the workspaces.</summary>
@@ -316,7 +336,8 @@ public sealed partial class MainPage : Page
     {
         if (_updatingSources) return;
         ApplyBrowse();
-        LoadMoreIfNearEnd();
+        // Layout first, so the check sees the gallery with the folder's items only.
+        DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, LoadMoreIfNearEnd);
     }
 
     private void AttachGalleryScroller()
@@ -393,7 +414,8 @@ public sealed partial class MainPage : Page
                 expected,
                 () => LibraryIdAsync(token),
                 arguments => _bridge.RunCliAsync(arguments,
-                    line => DispatcherQueue.TryEnqueue(() => { if (!_closed && line.Length > 0) Notice.Message = line; }),
+                    // Progress lines only: "source add" answers with its {"sourceId": …} line.
+                    line => DispatcherQueue.TryEnqueue(() => { if (!_closed && line.Length > 0 && line[0] != '{') Notice.Message = line; }),
                     token));
             if (_closed) return;
             Notice.IsOpen = false;
@@ -445,22 +467,22 @@ public sealed partial class MainPage : Page
     {
         var index = BrowseItems.IndexOf(item);
         return index >= 0
-            ? OpenViewerAsync(position => position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null, index, null)
-            : OpenViewerAsync(position => position == 0 ? item : null, 0, null);
+            ? OpenViewerAsync(position => Task.FromResult(position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null), index, null)
+            : OpenViewerAsync(position => Task.FromResult(position == 0 ? item : null), 0, null);
     }
 
     /// <summary>
     /// Shows the photo quick view had on screen, stepping through its folder as quick view did.
     /// </summary>
     private Task<bool> OpenExternalAsync(ExternalPhotoState state) =>
-        OpenViewerAsync(state.Photos.ItemAt, state.Photos.IndexOf(state.CurrentPath), state);
+        OpenViewerAsync(position => Task.FromResult(state.Photos.ItemAt(position)), state.Photos.IndexOf(state.CurrentPath), state);
 
-    private async Task<bool> OpenViewerAsync(Func<int, MediaItem?> itemAt, int index, ExternalPhotoState? external)
+    private async Task<bool> OpenViewerAsync(Func<int, Task<MediaItem?>> itemAt, int index, ExternalPhotoState? external)
     {
         // Unsaved drawing on the photo now open is the user's to keep or drop first.
         if (Photo.HasPhotoEditSession && !await Photo.RequestDrawingCloseAsync()) return false;
         _external = external;
-        Photo.ItemAt = position => Task.FromResult(itemAt(position));
+        Photo.ItemAt = itemAt;
         await Photo.OpenAsync(index);
         Photo.Focus(FocusState.Programmatic);
         return Photo.HasPhoto;
@@ -505,6 +527,12 @@ public sealed partial class MainPage : Page
 
     private async void NextInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e) =>
         await ArrowAsync(e, VirtualKey.Right, 1);
+
+    /// <summary>Up and Down pan a zoomed photo, as in quick view; they change no photo.</summary>
+    private void PanInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
+    {
+        if (Photo.IsOpen && !Photo.IsEditing) e.Handled = Photo.TryPanPhoto(sender.Key);
+    }
 
     /// <summary>
     /// Arrows pan a zoomed photo first and change photo only when nothing pans; while editing they
@@ -675,27 +703,53 @@ public sealed partial class MainPage : Page
         // A face's photo opens in the library's viewer.
         people.AssetRequested += async (_, key) =>
         {
-            if (Items.Find(key) is not { } item) return;
+            if (await FindItemAsync(key) is not { } item) return;
             LibraryNavItem.IsSelected = true;
             await OpenLibraryItemAsync(item);
         };
         // "View media" steps the viewer through the library photos in which the person's faces
-        // were found.
+        // were found, each found as the viewer reaches it.
         people.PersonMediaRequested += async (_, personId) =>
         {
             try
             {
-                var faces = JsonSerializer.Deserialize<PeopleFacePage>(await _bridge.CallAsync<JsonElement>(
-                    new Dictionary<string, object> { ["command"] = "people", ["action"] = "faces", ["personId"] = personId, ["limit"] = 200 },
-                    _lifetime.Token), new JsonSerializerOptions(JsonSerializerDefaults.Web));
-                MediaItem[] media = [.. (faces?.Items ?? []).Select(face => Items.Find(face.AssetKey)).OfType<MediaItem>().Distinct()];
-                if (media.Length == 0) return;
+                var keys = await PersonMediaKeysAsync(personId, _lifetime.Token);
+                if (keys.Count == 0) return;
                 LibraryNavItem.IsSelected = true;
-                await OpenViewerAsync(position => position >= 0 && position < media.Length ? media[position] : null, 0, null);
+                await OpenViewerAsync(position => position >= 0 && position < keys.Count ? FindItemAsync(keys[position]) : Task.FromResult<MediaItem?>(null), 0, null);
             }
             catch (Exception exception) when (exception is not OperationCanceledException) { InternalDiagnostics.Record("people.media", exception); }
         };
         return people;
+    }
+
+    /// <summary>The library items in which a person's faces were found, every page of faces read.</summary>
+    private async Task<List<string>> PersonMediaKeysAsync(string personId, CancellationToken token)
+    {
+        List<string> keys = [];
+        for (var offset = 0; ;)
+        {
+            var faces = await RequestAsync<PeopleFacePage>(new { command = "people", action = "faces", personId, offset, limit = PageSize }, token);
+            keys.AddRange(faces.Items.Select(face => face.AssetKey));
+            if (!faces.HasMore || faces.NextOffset <= offset) return [.. keys.Distinct()];
+            offset = faces.NextOffset;
+        }
+    }
+
+    /// <summary>
+    /// The library item with <paramref name="key"/>: the gallery reads on, page by page, until it
+    /// has it (a face's photo may lie beyond the pages read so far); null when the library has none.
+    /// </summary>
+    private async Task<MediaItem?> FindItemAsync(string key)
+    {
+        while (Items.Find(key) is null && _hasMore && !_closed)
+        {
+            var offset = _nextOffset;
+            await LoadMoreAsync();
+            // A page that failed (its notice shows) or a refresh that started over ends the search.
+            if (_nextOffset == offset) break;
+        }
+        return Items.Find(key);
     }
 
     /// <summary>
@@ -705,7 +759,7 @@ public sealed partial class MainPage : Page
     private ScreenshotWorkspace CreateScreenshotWorkspace()
     {
         var screenshots = new ScreenshotWorkspace();
-        LibraryHosting.ConnectScreenshots(screenshots, App.MainWindowInstance!);
+        LibraryHosting.ConnectScreenshots(screenshots, App.MainWindowInstance!, RefreshAsync);
         return screenshots;
     }
 
@@ -759,7 +813,7 @@ public sealed partial class MainPage : Page
     private void OpenProcessing()
     {
         if (_processing is { } open) { open.Show(); return; }
-        _processing = LibraryHosting.OpenProcessingWindow(App.MainWindowInstance!, ActualTheme, _bridge);
+        _processing = LibraryHosting.OpenProcessingWindow(App.MainWindowInstance!, ActualTheme, _bridge, RefreshAsync);
         _processing.Closed += (_, _) => _processing = null;
     }
 

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace SyvoDor.Models;
 
@@ -35,4 +37,21 @@ public sealed class MediaItem
     public bool IsFavorite { get; set; }
     public string SearchMatch { get; set; } = "";
     public string SearchExcerpt { get; set; } = "";
+
+    /// <summary>The capture day as a gallery cell shows it; Captured verbatim when it does not parse.</summary>
+    [JsonIgnore]
+    public string DateLabel => Captured.Length == 0
+        ? ""
+        : DateTime.TryParse(Captured, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+            ? date.ToString("d MMM yyyy", CultureInfo.CurrentCulture)
+            : Captured;
+
+    /// <summary>The kind and the day, e.g. "Video · 3 Dec 2026"; a file time stands in for an unknown capture day.</summary>
+    [JsonIgnore]
+    public string Subtitle => string.Join(" · ", new[] { MediaType, DateLabel.Length > 0 && DateSource == "FileMtime" ? "file date " + DateLabel : DateLabel }
+        .Where(part => part.Length > 0));
+
+    /// <summary>What a screen reader says for a gallery cell: the name, then the subtitle.</summary>
+    [JsonIgnore]
+    public string AccessibleName => Subtitle.Length == 0 ? Name : $"{Name}, {Subtitle}";
 }

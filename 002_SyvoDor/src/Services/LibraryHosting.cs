@@ -16,8 +16,7 @@ internal static class LibraryHosting
 {
     /// <summary>
     /// Opens the failed-media review with reads, retries and exclusions going to the library back
-    /// end. Retrying results that may already have been billed ("Include unconfirmed results")
-    /// starts unticked, so it is only ever done on the user's own tick and click.
+    /// end. "Include unconfirmed results" starts as the review's own default has it.
     /// </summary>
     internal static ProcessingStatusWindow OpenProcessingStatus(Window owner, ElementTheme theme, LibraryBridge bridge,
         bool excludeVideos, ProcessingSnapshot? snapshot, bool processing)
@@ -31,8 +30,7 @@ internal static class LibraryHosting
                 // The list is read again so it shows what is still left after the retry.
                 if (window is not null) await window.LoadAsync($"Retried {items.Length:N0} files. Any that still need attention are listed below.");
             },
-            items => LibraryProcessing.ExcludeAsync(bridge, items, CancellationToken.None),
-            includeUnconfirmed: false);
+            items => LibraryProcessing.ExcludeAsync(bridge, items, CancellationToken.None));
         window.Present(snapshot, processing);
         return window;
     }
@@ -40,14 +38,20 @@ internal static class LibraryHosting
     /// <summary>
     /// Opens the processing window, fed from the back end's processing state. Its "Read new files"
     /// runs only the file-metadata steps (nothing billed); its "Review issues" opens the failed-media
-    /// review, which then follows whether processing runs while both are open.
+    /// review, which then follows whether processing runs while both are open. Once files were read,
+    /// <paramref name="libraryChanged"/> reads the gallery again.
     /// </summary>
-    internal static ProcessingWindow OpenProcessingWindow(Window owner, ElementTheme theme, LibraryBridge bridge, bool excludeVideos = false)
+    internal static ProcessingWindow OpenProcessingWindow(Window owner, ElementTheme theme, LibraryBridge bridge,
+        Func<Task> libraryChanged, bool excludeVideos = false)
     {
         var window = new ProcessingWindow(owner, theme, cancellation => LibraryProcessing.ReadStatusAsync(bridge, cancellation))
         {
-            ProcessPending = cancellation => LibraryProcessing.RunPendingAsync(bridge, StartupProcessingMode.FileMetadata,
-                LibraryProcessing.WithoutAi, _ => { }, cancellation)
+            ProcessPending = async cancellation =>
+            {
+                var steps = await LibraryProcessing.ReadNewFilesAsync(bridge, cancellation);
+                if (steps > 0) await libraryChanged();
+                return steps;
+            }
         };
         ProcessingStatusWindow? review = null;
         window.ReviewRequested += status =>
@@ -118,13 +122,14 @@ internal static class LibraryHosting
     /// Gives the screenshot workspace its host: the folder it lists, capture (with
     /// <paramref name="window"/> out of the way), paste and copy, and adding captures to the library.
     /// A capture or paste is recorded in the inbox and opened in the workspace (an image pasted into
-    /// its viewer the workspace records itself).
+    /// its viewer the workspace records itself). Captures added, <paramref name="libraryChanged"/>
+    /// reads the gallery again.
     /// </summary>
-    internal static void ConnectScreenshots(ScreenshotWorkspace workspace, Window window)
+    internal static void ConnectScreenshots(ScreenshotWorkspace workspace, Window window, Func<Task> libraryChanged)
     {
         var inbox = new CaptureInbox();
         workspace.CaptureFolders = () => [ScreenshotSettings.Folder];
-        workspace.AddRequested = AddCaptures(inbox);
+        workspace.AddRequested = AddCaptures(inbox, libraryChanged);
         workspace.CaptureRequested = () => GuardAsync(workspace, "capture", async () =>
             await ShowCaptureAsync(workspace, await CaptureAsync(window, ScreenshotSettings, inbox, CancellationToken.None)));
         workspace.PasteRequested = () => GuardAsync(workspace, "paste", async () =>
@@ -171,6 +176,11 @@ internal static class LibraryHosting
         Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "SyvoDor", "Library screenshots");
 
     /// <summary>The screenshot workspace's AddRequested: copies into the library folder, then adds it.</summary>
-    internal static Func<IReadOnlyList<CaptureEntry>, Task<int>> AddCaptures(CaptureInbox inbox) =>
-        captures => inbox.AddToLibraryAsync(captures, LibraryScreenshotsFolder, ScreenshotLibraryImport.AddLocalFolderAsync, CancellationToken.None);
+    internal static Func<IReadOnlyList<CaptureEntry>, Task<int>> AddCaptures(CaptureInbox inbox, Func<Task> libraryChanged) =>
+        async captures =>
+        {
+            var added = await inbox.AddToLibraryAsync(captures, LibraryScreenshotsFolder, ScreenshotLibraryImport.AddLocalFolderAsync, CancellationToken.None);
+            if (added > 0) await libraryChanged();
+            return added;
+        };
 }

@@ -63,6 +63,13 @@ public static class LibraryProcessing
     }
 
     /// <summary>
+    /// "Read new files": the pending file-metadata steps (nothing billed; the app stores no AI
+    /// choice). The processing window runs it on request, the library page when the library opens.
+    /// </summary>
+    public static Task<int> ReadNewFilesAsync(LibraryBridge bridge, CancellationToken cancellation) =>
+        RunPendingAsync(bridge, StartupProcessingMode.FileMetadata, WithoutAi, _ => { }, cancellation);
+
+    /// <summary>
     /// A refused request comes back as {"error": …}; read as a page or a result it would look like an
     /// empty one, so it is turned into an exception first.
     /// </summary>

@@ -15,19 +15,28 @@ public sealed class ThumbnailService
     /// <summary>A shell thumbnail larger than this is not read into memory.</summary>
     private const ulong MaxThumbnailBytes = 64UL * 1024 * 1024;
     private readonly SharedThumbnailPreparation<byte[]> _preparation = new();
+    // Background reads (e.g. the editor's clip pictures) keep out of the way of what is on screen.
+    private readonly ThumbnailWorkGate _gate = new();
 
     private ThumbnailService() { }
 
     /// <summary>
     /// Image bytes for the item at about size pixels on the long side, or an empty array when no
     /// copy of the file gives one. Requests for the same item and size share one read; cancelling
-    /// ends only this caller's wait. foreground marks a thumbnail the user is looking at.
+    /// ends only this caller's wait. foreground marks a thumbnail the user is looking at: each one
+    /// holds background reads back for a moment, and a background read asked for again in the
+    /// foreground goes at once.
     /// </summary>
     public Task<byte[]> LoadAsync(MediaItem item, uint size, CancellationToken token, bool foreground = true)
     {
         ArgumentNullException.ThrowIfNull(item);
         ArgumentOutOfRangeException.ThrowIfZero(size);
-        return _preparation.GetAsync($"{size}|{item.Key}|{item.Path}", foreground, _ => ReadAsync(item, size), token);
+        if (foreground) _gate.Pulse();
+        return _preparation.GetAsync($"{size}|{item.Key}|{item.Path}", foreground, async promoted =>
+        {
+            await _gate.WaitAsync(promoted);
+            return await ReadAsync(item, size);
+        }, token);
     }
 
     /// <summary>
