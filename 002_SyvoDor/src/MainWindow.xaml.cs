@@ -118,7 +118,7 @@ public sealed partial class MainWindow : Window
     {
         try
         {
-            _tray = new TrayIcon(this, "SyvoDor", ShowFromTray, () => { KeepRunningInTray = false; Close(); },
+            _tray = new TrayIcon(this, "SyvoDor", ShowFromTray, () => _ = QuitAsync(),
                 () => _ = CaptureFromShortcutAsync());
             KeepRunningInTray = true;
         }
@@ -138,6 +138,23 @@ public sealed partial class MainWindow : Window
         {
             InternalDiagnostics.Record("screenshots.shortcut", error);
         }
+    }
+
+    /// <summary>
+    /// The tray's Quit. Window.Close raises no AppWindow.Closing, so the unsaved-drawing question a
+    /// close asks is asked here, with the window brought back to ask it; a drawing the user keeps
+    /// keeps the app running.
+    /// </summary>
+    private async Task QuitAsync()
+    {
+        if (DrawingCloseQuestion() is { } ask)
+        {
+            ShowFromTray();
+            if (!await ask()) return;
+        }
+        KeepRunningInTray = false;
+        _closeConfirmed = true;
+        Close();
     }
 
     /// <summary>
@@ -192,13 +209,17 @@ public sealed partial class MainWindow : Window
         RectInt32 area = DisplayArea.GetFromWindowId(AppWindow.Id, DisplayAreaFallback.Nearest).WorkArea;
         QuickViewWindowBounds bounds = QuickViewWindowPolicy.InitialBounds(area.X, area.Y, area.Width, area.Height);
         AppWindow.MoveAndResize(new RectInt32(bounds.X, bounds.Y, bounds.Width, bounds.Height));
-        Title = request.Path is { } path ? Path.GetFileName(path) + " — SyvoDor · Esc for full app" : "SyvoDor";
+        Title = request.Path is { } path ? QuickViewTitle(path) : "SyvoDor";
         // Explorer's "Open with" may have moved the foreground on while the photo decoded.
         QuickPhotoReady = () => AppWindow.MoveInZOrderAtTop();
+        // An image pasted into quick view is the photo shown from then on.
+        QuickPhotoImagePasted = pasted => Title = QuickViewTitle(pasted);
         // The page shows the photo, or the request's error, and calls back through AttachWindow.
         RootFrame.Navigate(typeof(QuickViewPage), request);
         ((QuickViewPage)RootFrame.Content).AttachWindow(this);
     }
+
+    private static string QuickViewTitle(string path) => Path.GetFileName(path) + " — SyvoDor · Esc for full app";
 
     private Func<Task<bool>>? DrawingCloseQuestion() => RootFrame.Content switch
     {
