@@ -336,7 +336,8 @@ def people(value, request):
                 for face_id, face in faces.items()
                 if (bool(face.get("excluded")) == bool(request.get("excluded")))
                 and (not request.get("personId") or face.get("personId") == request["personId"])
-                and (not request.get("groupId") or face.get("groupId") == request["groupId"])]
+                # A group holds the faces not yet named, as the overview counts them.
+                and (not request.get("groupId") or face.get("groupId") == request["groupId"] and not face.get("personId"))]
         return page(rows, request)
     if action == "context":
         face = faces.get(request.get("faceId", ""))
