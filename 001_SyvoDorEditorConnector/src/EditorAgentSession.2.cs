@@ -74,13 +74,10 @@ public sealed partial class EditorAgentSession(string root, Guid projectId, stri
         var preset = Need(request.Preset, "preset");
         if (preset is not ("review" or "high-quality"))
             throw new EditorException("INVALID_FIELD", "preset must be \"review\" or \"high-quality\".");
-        // The job journals the snapshot it renders, so that snapshot must be the revision the
-        // agent named, not whatever revision the project has moved on to.
-        var project = _engine.Read();
-        if (project.Revision != request.BaseRevision)
-            throw new EditorException("REVISION_CONFLICT", $"The export names revision {request.BaseRevision}; the project is now {project.Revision}.");
+        // ExportAsync looks the request's job up first, then refuses a new job whose revision the
+        // project has moved on from (REVISION_CONFLICT).
         var jobs = new EditorExportJobs(_root, projectId);
-        var job = await jobs.ExportAsync(project, request.BaseRevision, Need(request.RequestId, "requestId"), preset, cancellation);
+        var job = await jobs.ExportAsync(_engine.Read(), request.BaseRevision, Need(request.RequestId, "requestId"), preset, cancellation);
         return await jobs.RenderAsync(job.JobId, cancellation);
     }
 

@@ -10,11 +10,13 @@ public sealed partial class EditorAgentSession
 {
     /// <summary>
     /// The JSON shape agents, artifacts and the app share: camelCase names and enums as strings,
-    /// like the project store's.
+    /// like the project store's. An agent may write an operation's "operation" name anywhere in
+    /// its object, as JSON objects have no order.
     /// </summary>
     public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web)
     {
         Converters = { new JsonStringEnumConverter() },
         MaxDepth = 64,
+        AllowOutOfOrderMetadataProperties = true,
     };
 }

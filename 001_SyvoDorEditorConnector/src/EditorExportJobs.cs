@@ -72,7 +72,8 @@ public sealed partial class EditorExportJobs
         ExportJournal? job;
         if (File.Exists(path))
         {
-            job = JsonSerializer.Deserialize<ExportJournal>(await File.ReadAllBytesAsync(path, cancellation), Json);
+            // Load answers a journal it can't read as EXPORT_JOB_DAMAGED.
+            job = Load(jobId);
             // A journal whose request id differs from the one that hashed to its name is not
             // trusted. The call throws without rewriting the journal, so it stays as it was found.
             if (job is null || !string.Equals(job.RequestId, requestId, StringComparison.Ordinal))
@@ -180,7 +181,11 @@ public sealed partial class EditorExportJobs
             }
 
             // This is a new request. It is journalled as queued, and nothing is rendered in this
-            // method.
+            // method. The job journals the snapshot it renders, so that snapshot must be the
+            // revision the request named; a resent request found above answers from its job even
+            // after the project has moved on.
+            if (project.Revision != expectedRevision)
+                throw new EditorException("REVISION_CONFLICT", $"The export names revision {expectedRevision}; the project is now {project.Revision}.");
             job = new ExportJournal
             {
                 JobId = jobId,

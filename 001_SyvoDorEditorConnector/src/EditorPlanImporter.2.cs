@@ -118,9 +118,11 @@ public sealed partial class EditorPlanImporter
         Dictionary<String, EditorClip> clips = new(StringComparer.Ordinal);
         List<ImportOccurrenceReport> occurrenceReports = new();
         List<ReviewAnnotation> annotations = new();
+        // A reference key a plan leaves out reads as "", which names nothing (keys are never blank),
+        // so it ends as IMPORT_REFERENCE_MISSING like a key the plan does not define.
         foreach (ImportOccurrence occurrence in manifest.Occurrences)
         {
-            if (!sources.TryGetValue(occurrence.SourceKey, out SourceReference? source) || !tracks.TryGetValue(occurrence.TrackKey, out EditorTrack? track))
+            if (!sources.TryGetValue(occurrence.SourceKey ?? "", out SourceReference? source) || !tracks.TryGetValue(occurrence.TrackKey ?? "", out EditorTrack? track))
             {
                 issues.Add(new("IMPORT_REFERENCE_MISSING", occurrence.Key, "This occurrence names a source or track the plan does not define."));
                 continue;
@@ -147,13 +149,13 @@ public sealed partial class EditorPlanImporter
             c => new MusicCue(StableId(manifestHash, c.Key), c.Frame, c.Label, c.Locked, c.Origin, c.Confidence), StringComparer.Ordinal);
         List<SourceProtection> sourceProtections = new();
         foreach (ImportProtection protection in protections)
-            if (sources.TryGetValue(protection.SourceKey, out SourceReference? source))
+            if (sources.TryGetValue(protection.SourceKey ?? "", out SourceReference? source))
                 sourceProtections.Add(new(StableId(manifestHash, protection.Key), source.Id, protection.InFrame, protection.OutFrameExclusive, protection.Reason, "Imported"));
             else
                 issues.Add(new("IMPORT_REFERENCE_MISSING", protection.Key, "This protection names a source the plan does not define."));
         List<CueBinding> cueBindings = new();
         foreach (ImportCueBinding binding in bindings)
-            if (musicCues.TryGetValue(binding.CueKey, out MusicCue? cue) && clips.TryGetValue(binding.OccurrenceKey, out EditorClip? clip))
+            if (musicCues.TryGetValue(binding.CueKey ?? "", out MusicCue? cue) && clips.TryGetValue(binding.OccurrenceKey ?? "", out EditorClip? clip))
                 cueBindings.Add(new(StableId(manifestHash, binding.Key), cue.Id, clip.Id, binding.Anchor, binding.Strength,
                     binding.SourceFrame, binding.OffsetFrames, binding.Reason));
             else

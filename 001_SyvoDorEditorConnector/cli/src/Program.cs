@@ -13,14 +13,20 @@ var session = new EditorAgentSession(root, projectId, Environment.GetEnvironment
 while (Console.ReadLine() is { } line)
 {
     if (string.IsNullOrWhiteSpace(line)) continue;
-    EditorAgentReply reply;
-    try
-    {
-        reply = JsonSerializer.Deserialize<EditorAgentRequest>(line, EditorAgentSession.Json) is { Command: not null } request
-            ? await session.ServeAsync(request)
-            : new(Code: "FIELD_REQUIRED", Message: "A request needs protocol and command.");
-    }
-    catch (JsonException) { reply = new(Code: "INVALID_REQUEST", Message: "Send one JSON request object a line."); }
-    Console.WriteLine(JsonSerializer.Serialize(reply, EditorAgentSession.Json));
+    Console.WriteLine(JsonSerializer.Serialize(await AnswerAsync(line), EditorAgentSession.Json));
 }
 return 0;
+
+// Only reading the line can answer INVALID_REQUEST: a JsonException inside a command is that
+// command's own failure, which the session answers with its code.
+async Task<EditorAgentReply> AnswerAsync(string line)
+{
+    EditorAgentRequest? request;
+    try { request = JsonSerializer.Deserialize<EditorAgentRequest>(line, EditorAgentSession.Json); }
+    catch (JsonException) { return new(Code: "INVALID_REQUEST", Message: "Send one JSON request object a line."); }
+    // The serializer's way of refusing an operation that has no "operation" name.
+    catch (NotSupportedException e) { return new(Code: "INVALID_FIELD", Message: e.Message); }
+    return request is { Command: not null }
+        ? await session.ServeAsync(request)
+        : new(Code: "FIELD_REQUIRED", Message: "A request needs protocol and command.");
+}
