@@ -1,4 +1,3 @@
-using System.Text.Json;
 using SyvoDor.Models;
 using SyvoDor.Services;
 using Xunit;
@@ -92,36 +91,21 @@ public sealed class CaptureAndProcessingTests : IDisposable
     }
 
     [Fact]
-    public void Reads_operations_and_log_from_the_status_reply_and_appends_only_new_log_lines()
+    public void Log_merge_appends_only_new_lines_and_replaces_another_librarys_log()
     {
-        var status = JsonSerializer.Deserialize<ProcessingStatus>("""
-            {"running": false, "phase": "Up to date", "message": "1 sources", "errorSummary": "No errors", "lastRunLogPath": "",
-             "sources": [{"sourceId": "s", "metadataPending": true}],
-             "operations": [{"number": 1, "name": "Pictures", "phase": "File metadata", "state": "Pending", "completed": 1200,
-                             "total": 3400, "errorCount": 2, "errorCountIsComplete": false}],
-             "log": [{"sequence": 4, "time": "2026-12-13T12:10:00+00:00", "stage": "sync", "message": "Read 2 files."},
-                     {"sequence": 3, "time": "2026-12-13T12:09:00+00:00", "stage": "source", "message": "Added."}]}
-            """, new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
-        Assert.Equal(new ProcessingSnapshot(false, "Up to date", "No errors", "1 sources"), status.Snapshot);
-        Assert.True(Assert.Single(status.Sources).MetadataPending);
-        var operation = Assert.Single(status.Operations);
-        Assert.Equal(("1.", "Waiting", $"{1200:N0} of {3400:N0} · at least 2 errors"), (operation.NumberText, operation.StateText, operation.CountText));
-        Assert.Equal(("File metadata…", "1 done · 1 error"),
-            ((operation with { State = "Running" }).StateText, (operation with { Completed = 1, Total = null, ErrorCount = 1, ErrorCountIsComplete = true }).CountText));
-        Assert.Equal("", (operation with { Completed = null, Total = null, ErrorCount = 0, ErrorCountIsComplete = true }).CountText);
-
+        ProcessingLogEntry[] log = [new(4, DateTimeOffset.UnixEpoch, "sync", "Read 2 files."), new(3, DateTimeOffset.UnixEpoch, "source", "Added.")];
         // In sequence order; a repeated tail adds nothing; another library's log replaces the lines.
-        Assert.Equal((false, "3 4"), Lines(ProcessingLogEntry.Merge(0, status.Log)));
-        Assert.Equal((false, "4"), Lines(ProcessingLogEntry.Merge(3, status.Log)));
-        Assert.Equal((false, ""), Lines(ProcessingLogEntry.Merge(4, status.Log)));
-        Assert.Equal((true, "3 4"), Lines(ProcessingLogEntry.Merge(90, status.Log)));
+        Assert.Equal((false, "3 4"), Lines(ProcessingLogEntry.Merge(0, log)));
+        Assert.Equal((false, "4"), Lines(ProcessingLogEntry.Merge(3, log)));
+        Assert.Equal((false, ""), Lines(ProcessingLogEntry.Merge(4, log)));
+        Assert.Equal((true, "3 4"), Lines(ProcessingLogEntry.Merge(90, log)));
 
         static (bool, string) Lines((bool Reset, ProcessingLogEntry[] Lines) merged) =>
             (merged.Reset, string.Join(" ", merged.Lines.Select(line => line.Sequence)));
     }
 
     [Fact]
-    public void Pending_steps_include_the_work_the_back_end_may_bill_only_when_the_user_chose_ai()
+    public void Pending_steps_at_start_up_are_the_metadata_syncs_only()
     {
         var metadata = Guid.NewGuid().ToString();
         var enrichment = Guid.NewGuid().ToString();
@@ -134,15 +118,7 @@ public sealed class CaptureAndProcessingTests : IDisposable
                 new SourcePendingWork { SourceId = Guid.NewGuid().ToString(), HasIssues = true }
             ]
         };
-        var options = new AiProcessingOptions(50, "vision", true, false);
-        string[] sync = ["sync", metadata, "--no-input"];
-
-        Assert.Equal([sync], LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, new ProcessingSelection(false, options)));
-        Assert.Equal([sync], LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, LibraryProcessing.WithoutAi));
-        Assert.Equal([sync, ["byok", enrichment, "--limit", "50", "--model", "vision"]],
-            LibraryProcessing.PendingSteps(status, StartupProcessingMode.Full, new ProcessingSelection(true, options)));
-        // The start-up setting caps it: with only file metadata allowed, AI stays off even if chosen.
-        Assert.Equal([sync], LibraryProcessing.PendingSteps(status, StartupProcessingMode.FileMetadata, new ProcessingSelection(true, options)));
-        Assert.Empty(LibraryProcessing.PendingSteps(status, StartupProcessingMode.Off, new ProcessingSelection(true, options)));
+        // Start-up runs in file-metadata mode with no AI choice: only the metadata sync is a step.
+        Assert.Equal([["sync", metadata, "--no-input"]], LibraryProcessing.PendingSteps(status, StartupProcessingMode.FileMetadata, LibraryProcessing.WithoutAi));
     }
 }

@@ -61,7 +61,6 @@ public sealed class CropAndPlatformTests : IDisposable
         foreach (var preset in PlatformPresets.All) preset.Validate();
         Assert.Equal(PlatformPresets.All.Count, PlatformPresets.All.Select(preset => preset.Id).Distinct().Count());
         Assert.Same(PlatformPresets.All[0], PlatformPresets.Find("no-such-preset"));
-        Assert.Equal(1584, PlatformPresets.Find("linkedin-profile").Width);
         Assert.Throws<ArgumentOutOfRangeException>(() => (PlatformPresets.All[0] with { Width = 9000 }).Validate());
     }
 

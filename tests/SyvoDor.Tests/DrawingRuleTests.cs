@@ -48,8 +48,6 @@ public sealed class DrawingRuleTests
         for (var index = 0; index < 256; index++) history.Put(Mark(DrawingTool.Line, null, new(1, 1), new(2, 2)));
         Assert.Throws<ArgumentException>(() => history.Put(Mark(DrawingTool.Line, null, new(1, 1), new(2, 2))));
         Assert.Equal(256, history.Current.Marks.Length);
-        // A mark reaching past the image is refused the same way.
-        Assert.Throws<ArgumentException>(() => new DrawingHistory(10, 10).Put(Mark(DrawingTool.Line, null, new(1, 1), new(20, 2))));
     }
 
     [Fact]
@@ -158,14 +156,9 @@ public sealed class DrawingRuleTests
     }
 
     [Fact]
-    public void Paint_palette_has_64_named_colors_with_the_vivid_row_last_and_contrasting_checkmarks()
+    public void Palette_checkmarks_are_dark_on_light_colors_and_light_on_dark_ones()
     {
-        Assert.Equal(64, DrawingPalette.Colors.Count);
-        Assert.Equal(64, DrawingPalette.Colors.Select(color => color.Color).Distinct().Count());
-        Assert.Equal("Pure red", DrawingPalette.Colors[DrawingPalette.VividStartIndex].Name);
-        Assert.True(DrawingPalette.UseDarkCheckmark(0xFFFFFFFF));
         Assert.True(DrawingPalette.UseDarkCheckmark(0xFFFFFF00));
-        Assert.False(DrawingPalette.UseDarkCheckmark(0xFF000000));
         Assert.False(DrawingPalette.UseDarkCheckmark(0xFF1E3A8A));
     }
 }

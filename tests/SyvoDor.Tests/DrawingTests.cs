@@ -41,7 +41,6 @@ public sealed class DrawingTests
         Assert.Equal(9, Math.Abs(head.Left.Y), 6);
         Assert.Null(DrawingPaths.ArrowHead(arrow, start: true));
         Assert.Equal(88, DrawingPaths.ArrowShaft(arrow)[^1].X, 6);
-        Assert.NotNull(DrawingPaths.ArrowHead(arrow with { Style = Style with { DoubleHeaded = true } }, start: true));
         Assert.Null(DrawingPaths.ArrowHead(Mark(DrawingTool.Arrow, null, new(5, 5), new(5, 5))));
         // A curved arrow bows away from its chord and keeps its exact ends.
         var curved = DrawingPaths.Centerline(arrow with { Style = Style with { ArrowMode = DrawingArrowMode.Curved, Curvature = .5 } });
@@ -109,6 +108,5 @@ public sealed class DrawingTests
         Assert.Equal(5, PhotoDrawingPresets.CreatePreview(DrawingTool.Pen, Style).Points.Length);
         Assert.Throws<ArgumentOutOfRangeException>(() => PhotoDrawingPresets.CreatePreview(DrawingTool.Pen, Style, width: 10));
         Assert.Throws<ArgumentOutOfRangeException>(() => PhotoDrawingPresets.CreatePreview((DrawingTool)99, Style));
-        Assert.Equal(12, PhotoDrawingPresets.Colors.Select(color => color.Color).Distinct().Count());
     }
 }

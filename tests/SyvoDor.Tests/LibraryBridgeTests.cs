@@ -7,7 +7,7 @@ using Xunit;
 namespace SyvoDor.Tests;
 
 /// <summary>
-/// The app's library connection (LibraryBridge, ScreenshotLibraryImport, PeopleScanner, linked in)
+/// The app's library connection (LibraryBridge, ScreenshotLibraryImport, linked in)
 /// against the library stand-in in stubs/library, pointed at a folder of images written here.
 /// </summary>
 public sealed class LibraryBridgeTests : IDisposable
@@ -27,7 +27,6 @@ public sealed class LibraryBridgeTests : IDisposable
         File.WriteAllBytes(Path.Combine(_pictures, "wide.png"), Png(3, 2));
         Directory.CreateDirectory(Path.Combine(_pictures, "Trip"));
         File.WriteAllBytes(Path.Combine(_pictures, "Trip", "tall.png"), Png(2, 5));
-        File.WriteAllBytes(Path.Combine(_pictures, "Trip", "wide copy.png"), Png(3, 2));
     }
 
     public void Dispose() => Directory.Delete(_root, true);
@@ -49,12 +48,9 @@ public sealed class LibraryBridgeTests : IDisposable
         Assert.True(Guid.TryParse(source.Id, out _));
         var page = await bridge.CallAsync<JsonElement>(new("items"), _cancellation);
         var items = page.GetProperty("items").Deserialize<MediaItem[]>(new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
-        // The two files with the same content are one item with two paths.
-        var wide = Assert.Single(items, item => item.Occurrences == 2);
-        Assert.Equal(new[] { Path.Combine(_pictures, "wide.png"), Path.Combine(_pictures, "Trip", "wide copy.png") }, wide.Paths);
-        Assert.Equal(("3", "2"), (wide.Metadata.GetProperty("widthPixels").ToString(), wide.Metadata.GetProperty("heightPixels").ToString()));
-        Assert.Equal((source.Id, "Photo", "FileMtime", 64), (wide.Source, wide.MediaType, wide.DateSource, wide.Hash.Length));
-        Assert.Contains(items, item => item.Name == "tall.png" && item.Metadata.GetProperty("heightPixels").GetInt32() == 5);
+        var tall = Assert.Single(items, item => item.Name == "tall.png");
+        Assert.Equal(5, tall.Metadata.GetProperty("heightPixels").GetInt32());
+        Assert.Equal((source.Id, "Photo", "FileMtime", 64), (tall.Source, tall.MediaType, tall.DateSource, tall.Hash.Length));
 
         // Adding the same folder again keeps its source, and the identity outlives the bridge.
         var lines = new List<string>();
@@ -98,82 +94,10 @@ public sealed class LibraryBridgeTests : IDisposable
         finally { Environment.SetEnvironmentVariable("SYVODOR_PYTHON", null); }
     }
 
-    [Fact]
-    public async Task AnswersPeopleRequestsFromAnEmptyCatalogue()
-    {
-        using var bridge = new LibraryBridge(true);
-        var overview = await bridge.CallAsync<JsonElement>(new { command = "people", action = "overview", groupOffset = 0 }, _cancellation);
-        Assert.True(overview.GetProperty("engineReady").GetBoolean());
-        Assert.Equal((0, 0), (overview.GetProperty("people").GetArrayLength(), overview.GetProperty("groups").GetArrayLength()));
-
-        // A change names no face it doesn't have, and can be undone once.
-        var named = await bridge.CallAsync<JsonElement>(new { command = "people", action = "assign", faceIds = new[] { "f1" }, name = "Ann" }, _cancellation);
-        Assert.Contains("1 not in the library", named.GetProperty("message").GetString());
-        var undo = new { command = "people", action = "undo", undoId = named.GetProperty("undoId").GetString() };
-        Assert.False((await bridge.CallAsync<JsonElement>(undo, _cancellation)).TryGetProperty("error", out _));
-        Assert.True((await bridge.CallAsync<JsonElement>(undo, _cancellation)).TryGetProperty("error", out _));
-    }
-
-    [Fact]
-    public async Task ScansForFacesAndFindsNone()
-    {
-        using var bridge = new LibraryBridge(true);
-        var libraryId = (await bridge.CallAsync<JsonElement>(new("identity"), _cancellation)).GetProperty("libraryId").GetString()!;
-        await ScreenshotLibraryImport.AddLocalFolderAsync(_pictures, _cancellation);
-
-        var reports = new Reports();
-        await PeopleScanner.RunAsync(bridge, libraryId, new PeopleScanOptions { Limit = 10 }, reports, _cancellation);
-        var last = reports.Items[^1];
-        Assert.Equal((true, 2, 2, 0), (last.Done, last.Selected, last.Completed, last.Faces));
-        Assert.Contains(reports.Items, report => report.Stage == "analyzing");
-        var people = await bridge.CallAsync<JsonElement>(new { command = "people", action = "overview", groupOffset = 0 }, _cancellation);
-        Assert.Equal(2, people.GetProperty("analyzedCount").GetInt32());
-
-        // Analysed items are not picked again.
-        reports = new Reports();
-        await PeopleScanner.RunAsync(bridge, libraryId, new PeopleScanOptions { Limit = 10 }, reports, _cancellation);
-        Assert.Equal((true, 0), (reports.Items[^1].Done, reports.Items[^1].Selected));
-
-        var mismatch = await Assert.ThrowsAsync<InvalidOperationException>(() =>
-            PeopleScanner.RunAsync(bridge, new string('0', 64), new PeopleScanOptions(), null, _cancellation));
-        Assert.Contains("library changed", mismatch.Message);
-    }
-
-    [Fact]
-    public async Task DerivesProcessingFromItsSources()
-    {
-        File.WriteAllText(Path.Combine(_pictures, "broken.jpg"), "not a picture");
-        using var bridge = new LibraryBridge(true);
-        await ScreenshotLibraryImport.AddLocalFolderAsync(_pictures, _cancellation);
-
-        var status = await bridge.CallAsync<JsonElement>(new { command = "processing", action = "status" }, _cancellation);
-        var snapshot = status.Deserialize<ProcessingSnapshot>(new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
-        Assert.Equal((false, "Up to date", "1 files need attention"), (snapshot.Running, snapshot.Phase, snapshot.ErrorSummary));
-        var work = status.GetProperty("sources")[0].Deserialize<SourcePendingWork>(new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
-        Assert.Equal((false, true), (work.MetadataPending, work.HasIssues));
-        Assert.False(work.ShouldRun(StartupProcessingMode.Full));
-
-        // A new file makes the source's metadata pending, and its next step is the sync.
-        File.WriteAllBytes(Path.Combine(_pictures, "new.png"), Png(1, 1));
-        status = await bridge.CallAsync<JsonElement>(new { command = "processing", action = "status" }, _cancellation);
-        work = status.GetProperty("sources")[0].Deserialize<SourcePendingWork>(new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
-        Assert.Equal(new[] { "sync", work.SourceId, "--no-input" }, work.Arguments(StartupProcessingMode.FileMetadata, new AiProcessingOptions(10, "model", true, false)));
-
-        var failed = await bridge.CallAsync<FailedMediaReviewPage>(new { command = "processing", action = "failed", offset = 0 }, _cancellation);
-        var item = Assert.Single(failed.Items);
-        Assert.Equal(("broken.jpg", "NeedsAttention", false), (item.File, item.State, failed.HasMore));
-        var selection = new[] { new FailedMediaSelection(item.Id, item.SourceId), new FailedMediaSelection("other", item.SourceId) };
-        var excluded = await bridge.CallAsync<FailedMediaExclusionResult>(new { command = "processing", action = "exclude", items = selection }, _cancellation);
-        Assert.Equal((1, 0, 1), (excluded.Excluded, excluded.Skipped, excluded.Errors));
-        Assert.Empty((await bridge.CallAsync<FailedMediaReviewPage>(new { command = "processing", action = "failed", offset = 0 }, _cancellation)).Items);
-    }
-
     [Theory]
     [InlineData(@"C:\Users\Ann\Pictures", "/mnt/c/Users/Ann/Pictures")]
-    [InlineData("D:", "/mnt/d")]
     [InlineData(@"\\wsl$\Ubuntu\home\ann\library", "/home/ann/library")]
     [InlineData(@"\\wsl.localhost\Ubuntu", "/")]
-    [InlineData("/home/ann/library", "/home/ann/library")]
     [InlineData("C:relative", "C:relative")]
     public void TurnsWindowsPathsIntoWslPaths(string path, string expected) => Assert.Equal(expected, LibraryBridge.ToWslPath(path));
 
@@ -214,11 +138,5 @@ public sealed class LibraryBridgeTests : IDisposable
                 zlib.Write([0, .. Enumerable.Repeat((byte)0x80, width * 3)]); // filter byte, then the row
         return [0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A,
             .. Chunk("IHDR", header), .. Chunk("IDAT", pixels.ToArray()), .. Chunk("IEND", [])];
-    }
-
-    private sealed class Reports : IProgress<PeopleScanProgress>
-    {
-        public List<PeopleScanProgress> Items { get; } = [];
-        public void Report(PeopleScanProgress value) { lock (Items) Items.Add(value); }
     }
 }

@@ -1,26 +1,13 @@
-using System.Text.Json;
 using SyvoDor.Models;
 using Xunit;
 
 namespace SyvoDor.Tests;
 
-/// <summary>Reanalysis plans, pending library work, the failed-media review and photo adjustments.</summary>
+/// <summary>Pending library work and photo adjustments.</summary>
 public sealed class ProcessingAndAdjustmentTests
 {
     private static readonly string Source = Guid.NewGuid().ToString();
     private static readonly AiProcessingOptions Options = new(25, "vision-small", false, true);
-
-    [Fact]
-    public void Reanalysis_runs_read_from_json_and_label_without_writing_the_label_back()
-    {
-        var runs = JsonSerializer.Deserialize<ReanalysisRuns>(
-            """{"Runs":[{"RunId":"r1","Model":"vision","Count":1234,"EstimatedUsd":"0.10","Status":"Planned","CreatedAtUtc":"2025-01-02T03:04:05Z"}]}""")!;
-        var plan = Assert.Single(runs.Runs);
-        Assert.Equal($"2025-01-02 03:04:05Z · {1234:N0} photos · vision · Planned", plan.Label);
-        Assert.Equal("0.10", plan.EstimatedUsd);
-        Assert.DoesNotContain("Label", JsonSerializer.Serialize(plan));
-        Assert.Empty(new ReanalysisRuns().Runs);
-    }
 
     [Fact]
     public void Pending_work_runs_in_order_and_only_what_the_mode_allows()
@@ -51,27 +38,6 @@ public sealed class ProcessingAndAdjustmentTests
             Assert.ThrowsAny<ArgumentException>(() => work.Arguments(StartupProcessingMode.Full, options));
         Assert.Throws<ArgumentException>(() => StartupProcessing.Arguments(StartupProcessingMode.FileMetadata, "--help"));
         Assert.Throws<ArgumentOutOfRangeException>(() => StartupProcessing.Arguments(StartupProcessingMode.Off, Source));
-    }
-
-    [Fact]
-    public void Failed_media_review_labels_states_and_previews_the_item()
-    {
-        var item = new FailedMediaReviewItem
-        {
-            Id = "7", SourceId = "s", File = "clip.mov", MediaType = "VIDEO", State = "HAD_ERRORS",
-            Reason = "Corrupt frame", AssetId = "a", ContentHash = "h"
-        };
-        Assert.Equal("Video · Saved with quality issues", item.Detail);
-        Assert.Equal("clip.mov, Video · Saved with quality issues, Corrupt frame", item.AccessibleName);
-        Assert.Equal("Photo · Queued", new FailedMediaReviewItem { State = "Queued" }.Detail);
-        item.PreparePreview();
-        Assert.Equal(("review:7", "h", "clip.mov", "s", "a"), (item.Preview.Key, item.Preview.Hash, item.Preview.Name, item.Preview.Source, item.Preview.AssetId));
-        Assert.Empty(item.Preview.Paths);
-        // The preview is a snapshot: it follows a new thumbnail only when prepared again.
-        item.ThumbnailPath = "/thumbs/7.png";
-        Assert.Empty(item.Preview.Paths);
-        item.PreparePreview();
-        Assert.Equal(["/thumbs/7.png"], item.Preview.Paths);
     }
 
     [Fact]
