@@ -72,8 +72,10 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
         var session = Session(EditorPermissions.Undo);
         await Run<CommitReceipt>(session, Ask("undo") with { BaseRevision = 1, RequestId = "undo-1" });
         Assert.Empty(_engine.Read().Clips);
+        Assert.Equal("NOTHING_TO_UNDO", (await session.ServeAsync(Ask("undo") with { BaseRevision = 2, RequestId = "undo-2" })).Code);
         Assert.Equal(3, (await Run<CommitReceipt>(session, Ask("redo") with { BaseRevision = 2, RequestId = "redo-1" })).Revision);
         Assert.Single(_engine.Read().Clips);
+        Assert.Equal("NOTHING_TO_REDO", (await session.ServeAsync(Ask("redo") with { BaseRevision = 3, RequestId = "redo-2" })).Code);
     }
 
     [Fact]
@@ -87,7 +89,12 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
         // Resending the request answers from the verified delivery instead of rendering again.
         Assert.Equal(done.OutputSha256, (await Run<EditorExportStatus>(session, export)).OutputSha256);
         Assert.Equal("Completed", (await Run<EditorExportStatus>(session, Ask("export-status") with { JobId = done.JobId })).Status);
-        Assert.Equal("REVISION_CONFLICT", (await session.ServeAsync(export with { BaseRevision = 0, RequestId = "export-2" })).Code);
+        // Once the project has moved on, the resent request still answers from its finished job;
+        // a new request for the old revision is refused.
+        _engine.CommitManual(1, "trim", [new TrimClip(_clip.Id, 10, 50)]);
+        var resent = await Run<EditorExportStatus>(session, export);
+        Assert.Equal((done.JobId, "Completed", done.OutputSha256), (resent.JobId, resent.Status, resent.OutputSha256));
+        Assert.Equal("REVISION_CONFLICT", (await session.ServeAsync(export with { RequestId = "export-2" })).Code);
     }
 
     [Fact]
@@ -100,6 +107,7 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
         });
         var content = await Run<EditorArtifactContent>(session, Ask("read-artifact") with { ArtifactId = artifact.ArtifactId });
         Assert.Equal(("image/png", artifact.ByteLength), (content.Artifact.MimeType, (long)Convert.FromBase64String(content.Data).Length));
+        Assert.Equal("INSPECTION_ARTIFACT_UNAVAILABLE", (await session.ServeAsync(Ask("read-artifact") with { ArtifactId = new string('0', 64) })).Code);
     }
 
     [Fact]

@@ -8,8 +8,8 @@ using Xunit;
 namespace SyvoDor.Editor.Tests;
 
 /// <summary>
-/// The connector's jobs: plan import, export jobs, inspection artifacts, session context, agent
-/// grants and status endpoint settings.
+/// The connector's jobs: plan import, export jobs, session context, agent grants and status endpoint
+/// settings (inspection artifacts are published and read through the session in AgentSessionTests).
 /// </summary>
 public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixture>, IDisposable
 {
@@ -17,18 +17,10 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
 
     public void Dispose() => Directory.Delete(_root, true);
 
-    private EditorEngine NewProject(out ProjectSnapshot project, SourceReference? source = null)
+    private void NewProject(out ProjectSnapshot project)
     {
         project = ProjectSnapshot.Create("Connected", MediaFixture.Settings);
-        var engine = new EditorEngine(new EditorProjectStore(EditorConnectionAccess.ProjectPath(_root, project.Id)));
-        engine.Create(project);
-        if (source is not null)
-        {
-            engine.CommitManual(0, "source", [new AddSource(source),
-                new AddClip(new EditorClip(Guid.NewGuid(), source.Id, project.Tracks[0].Id, 0, 50, 0, 50))]);
-            project = engine.Read();
-        }
-        return engine;
+        new EditorEngine(new EditorProjectStore(EditorConnectionAccess.ProjectPath(_root, project.Id))).Create(project);
     }
 
     private async Task<string> ManifestAsync(Func<EditorImportManifest, EditorImportManifest>? change = null)
@@ -90,9 +82,93 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
         File.WriteAllBytes(oversized, new byte[EditorPlanImporter.MaximumManifestBytes + 1]);
         Assert.Equal("IMPORT_TOO_LARGE", (await Assert.ThrowsAsync<EditorException>(() => importer.ReadAsync(oversized))).Code);
 
+        // A reference key the plan leaves out is a missing reference, like one it does not define.
+        var unnamed = await importer.ReadAsync(await ManifestAsync(m => m with
+        {
+            Occurrences = [m.Occurrences[0] with { SourceKey = null! }, m.Occurrences[1], m.Occurrences[2] with { TrackKey = null! }],
+            Protections = [new ImportProtection("keep", null!, 0, 10, "Hold")],
+            CueBindings = [m.CueBindings![0] with { CueKey = null! }],
+        }));
+        Assert.Equal(["shot-1", "end", "keep", "bind"], unnamed.Issues.Select(i => i.Subject));
+        Assert.All(unnamed.Issues, i => Assert.Equal("IMPORT_REFERENCE_MISSING", i.Code));
+
         var unknown = Path.Combine(_root, "other.json");
         File.WriteAllText(unknown, """{"format":"syvodor-edit-plan","version":2}""");
         Assert.Equal("IMPORT_VERSION_UNSUPPORTED", (await Assert.ThrowsAsync<EditorException>(() => importer.ReadAsync(unknown))).Code);
+    }
+
+    [Fact]
+    public async Task CommitRefusesAReportWhosePlanChangedSinceItWasRead()
+    {
+        using var engine = media.Engine(Path.Combine(_root, "cache"));
+        var importer = new EditorPlanImporter(engine);
+        var report = await importer.ReadAsync(await ManifestAsync());
+        await ManifestAsync(m => m with { Name = "Another cut" });
+        Assert.Equal("IMPORT_REVIEW_STALE", (await Assert.ThrowsAsync<EditorException>(() => importer.CommitAsync(report, report.ReportHash, _root))).Code);
+        Assert.False(File.Exists(EditorConnectionAccess.ProjectPath(_root, report.ProjectId)));
+    }
+
+    [Fact]
+    public async Task ImportsTheLegacyV58PlanThroughItsAdapter()
+    {
+        var music = Path.Combine(_root, "music.wav");
+        MediaFixture.Ffmpeg("-f", "lavfi", "-i", "sine=frequency=220:duration=2:sample_rate=48000", "-ac", "2", music);
+        var plan = LegacyPlan(media.Video, music);
+        using var engine = media.Engine(Path.Combine(_root, "cache"));
+        var importer = new EditorPlanImporter(engine);
+        var report = await importer.ReadAsync(plan);
+        Assert.True(report.CanCommit, string.Join("; ", report.Issues.Select(i => i.Message)));
+        Assert.Equal(71, report.Occurrences.Length);
+
+        var created = await importer.CommitAsync(report, report.ReportHash, _root);
+        var saved = new EditorEngine(new EditorProjectStore(EditorConnectionAccess.ProjectPath(_root, created.Id))).Read();
+        Assert.Equal(("Vanishing Moments", "V58"), (saved.ImportProvenance!.PlanIdentity, saved.ImportProvenance.PlanRevision));
+        Assert.Equal([SourceKind.Video, SourceKind.Audio], saved.Sources.Select(s => s.Kind));
+        var track = saved.Tracks.ToDictionary(t => t.Id, t => t.Kind);
+        Assert.Equal((70, 1), (saved.Clips.Count(c => track[c.TrackId] == TrackKind.Video), saved.Clips.Count(c => track[c.TrackId] == TrackKind.Music)));
+        Assert.Equal(700, saved.DurationFrames);
+
+        // The adapter takes only that plan: a CSV that disagrees with the JSON stops it.
+        var csv = Path.Combine(Path.GetDirectoryName(plan)!, "Show_Clip_Map.csv");
+        File.WriteAllText(csv, File.ReadAllText(csv).Replace("Shot note 7", "Other note"));
+        Assert.Equal("IMPORT_LEGACY_MISMATCH", (await Assert.ThrowsAsync<EditorException>(() => importer.ReadAsync(plan))).Code);
+    }
+
+    /// <summary>
+    /// The V58 plan the legacy adapter reads: Show_Edit_Plan.json with 70 ten-frame shots on video
+    /// track 1, its Show_Clip_Map.csv beside it and Show_Editable.xml one folder up, whose stereo
+    /// soundtrack is the music file.
+    /// </summary>
+    private string LegacyPlan(string video, string music)
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(_root, "plan")).FullName;
+        string[] fields = ["shot", "id", "source_path", "full_edit_media", "source_in", "source_in_frame", "start_frame", "end_frame",
+            "duration_frames", "timeline_in", "timeline_out", "note", "capture_evidence", "search_asset_id", "video_track",
+            "render_start_frame", "render_end_frame", "render_source_in_frame", "opacity_keyframes", "new_cut_label", "v35_clip",
+            "v36_clip", "v37_clip", "v38_clip", "v39_clip", "v40_clip", "v41_clip", "v42_clip", "v43_clip", "v44_clip", "v45_clip", "v52_clip"];
+        var shots = Enumerable.Range(1, 70).Select(n => new Dictionary<string, object?>
+        {
+            ["shot"] = n, ["source_path"] = "camera/A001.mov", ["full_edit_media"] = video, ["note"] = $"Shot note {n}",
+            ["video_track"] = 1, ["render_start_frame"] = (n - 1) * 10, ["render_end_frame"] = n * 10, ["render_source_in_frame"] = 0,
+            ["opacity_keyframes"] = null,
+        }).ToArray();
+        File.WriteAllText(Path.Combine(folder, "Show_Edit_Plan.json"), JsonSerializer.Serialize(new Dictionary<string, object>
+        {
+            ["title"] = "Vanishing Moments V58 test", ["fps"] = "30000/1001", ["duration_frames"] = 10_257, ["audio"] = music,
+            ["shots"] = shots, ["revision"] = "r58",
+        }));
+        File.WriteAllLines(Path.Combine(folder, "Show_Clip_Map.csv"), [string.Join(",", fields),
+            .. shots.Select(shot => string.Join(",", fields.Select(f => shot.TryGetValue(f, out var value) ? $"{value}" : "")))]);
+        string Clip(int start, int end, string file, string kind, int index) =>
+            $"<clipitem><start>{start}</start><end>{end}</end><in>0</in><out>{end - start}</out><rate><timebase>30</timebase><ntsc>TRUE</ntsc></rate>" +
+            $"<file><pathurl>{new Uri(file).AbsoluteUri}</pathurl></file><enabled>TRUE</enabled><sourcetrack><mediatype>{kind}</mediatype><trackindex>{index}</trackindex></sourcetrack></clipitem>";
+        File.WriteAllText(Path.Combine(_root, "Show_Editable.xml"),
+            "<xmeml><sequence><duration>10257</duration><rate><timebase>30</timebase><ntsc>TRUE</ntsc></rate><media><video><format><samplecharacteristics>" +
+            "<width>1920</width><height>1080</height><anamorphic>FALSE</anamorphic><pixelaspectratio>square</pixelaspectratio><fielddominance>none</fielddominance>" +
+            "</samplecharacteristics></format><track><enabled>TRUE</enabled>" + string.Concat(Enumerable.Range(0, 70).Select(i => Clip(i * 10, i * 10 + 10, video, "video", 1))) +
+            "</track><track><enabled>TRUE</enabled></track></video><audio>" + string.Concat(new[] { 1, 2 }.Select(channel =>
+                $"<track><enabled>TRUE</enabled>{Clip(0, 50, music, "audio", channel)}</track>")) + "</audio></media></sequence></xmeml>");
+        return Path.Combine(folder, "Show_Edit_Plan.json");
     }
 
     [Fact]
@@ -106,22 +182,6 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
         Assert.Equal("IDEMPOTENCY_CONFLICT", (await Assert.ThrowsAsync<EditorException>(() => jobs.ExportAsync(project, project.Revision, "request-1", "high-quality"))).Code);
         Assert.Equal("Queued", (await jobs.StatusAsync(queued.JobId)).Status);
         Assert.Equal("EXPORT_JOB_MISSING", (await Assert.ThrowsAsync<EditorException>(() => jobs.StatusAsync(new string('A', 64)))).Code);
-    }
-
-    [Fact]
-    public async Task PublishesAndReadsAnInspectionArtifact()
-    {
-        using var engine = media.Engine(Path.Combine(_root, "cache"));
-        var source = await engine.RegisterSourceAsync(media.Video, MediaFixture.Settings);
-        NewProject(out var project, source);
-        var inspected = await engine.InspectSourceAsync(source, project.Settings, new InspectionRequest(InspectionKind.Frame, 5, 6, 128));
-        var artifacts = new EditorInspectionArtifacts(_root, project.Id);
-        var artifact = await artifacts.PublishAsync(project, inspected, CancellationToken.None);
-        var content = await artifacts.ReadAsync(project, artifact.ArtifactId, CancellationToken.None);
-        Assert.Equal("image/png", content.Artifact.MimeType);
-        Assert.Equal(File.ReadAllBytes(inspected.Path), Convert.FromBase64String(content.Data));
-        Assert.Equal("INSPECTION_ARTIFACT_UNAVAILABLE", (await Assert.ThrowsAsync<EditorException>(() =>
-            new EditorInspectionArtifacts(_root, Guid.NewGuid()).ReadAsync(project, artifact.ArtifactId, CancellationToken.None))).Code);
     }
 
     [Fact]
@@ -146,10 +206,9 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
     {
         NewProject(out var project);
         var token = EditorConnectionAccess.Enable(_root, project.Id, EditorPermissions.Propose);
+        // A wrong token and a missing permission are refused in AgentSessionTests.
         var grant = EditorConnectionAccess.Authenticate(_root, project.Id, token, EditorPermissions.Read | EditorPermissions.Propose);
         Assert.Equal(EditorPermissions.Read | EditorPermissions.Propose, grant.Permissions);
-        Assert.Equal("ACCESS_DENIED", Assert.Throws<EditorException>(() => EditorConnectionAccess.Authenticate(_root, project.Id, token, EditorPermissions.Render)).Code);
-        Assert.Equal("ACCESS_DENIED", Assert.Throws<EditorException>(() => EditorConnectionAccess.Authenticate(_root, project.Id, new string('A', 64), EditorPermissions.Read)).Code);
         Assert.Equal("INSPECTION_GRANT_REQUIRED", Assert.Throws<EditorException>(() => EditorConnectionAccess.Enable(_root, project.Id, EditorPermissions.DeliverMedia)).Code);
         EditorConnectionAccess.Revoke(_root, project.Id);
         Assert.Equal("ACCESS_DENIED", Assert.Throws<EditorException>(() => EditorConnectionAccess.Authenticate(_root, project.Id, token, EditorPermissions.Read)).Code);
@@ -164,7 +223,9 @@ public sealed class ConnectorTests(MediaFixture media) : IClassFixture<MediaFixt
     {
         var context = Guid.NewGuid();
         Assert.False(StatusEndpointConfiguration.Read(_root, context).Enabled);
-        var settings = new StatusEndpointConfiguration(true, "https://status.localhost", Guid.NewGuid().ToString("D"), "item-1");
+        // A token variable no environment sets, so the delivery below never depends on the caller's.
+        var settings = new StatusEndpointConfiguration(true, "https://status.localhost", Guid.NewGuid().ToString("D"), "item-1",
+            "SYVODOR_UNSET_" + Guid.NewGuid().ToString("N").ToUpperInvariant());
         StatusEndpointConfiguration.Save(_root, context, settings);
         Assert.Equal(settings, StatusEndpointConfiguration.Read(_root, context));
         Assert.Equal("INVALID_ORIGIN", Assert.Throws<StatusEndpointException>(() =>

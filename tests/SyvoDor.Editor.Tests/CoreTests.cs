@@ -77,7 +77,7 @@ public sealed class CoreTests : IDisposable
         var proposal = _engine.CreateProposal(1, [new TrimClip(clips[0].Id, 10, 100)], "Tighten the opening", "Agent", "p-1");
         Assert.Equal(proposal.Id, _engine.CreateProposal(1, [new TrimClip(clips[0].Id, 10, 100)], "Tighten the opening", "Agent", "p-1").Id);
         Assert.Equal(90, Assert.Single(proposal.Impact).AfterDuration);
-        Assert.Equal("APPROVAL_REQUIRED", Assert.Throws<EditorException>(() => _engine.ApplyProposal(proposal.Id, "apply-1")).Code);
+        // Applying before approval is refused through the agent session in AgentSessionTests.
         Assert.Equal("APPROVAL_MISMATCH", Assert.Throws<EditorException>(() => _engine.ApproveProposal(proposal.Id, new string('0', 64), "Ana")).Code);
         _engine.ApproveProposal(proposal.Id, proposal.Hash, "Ana");
         var receipt = _engine.ApplyProposal(proposal.Id, "apply-1");
@@ -94,18 +94,63 @@ public sealed class CoreTests : IDisposable
     }
 
     [Fact]
-    public void UndoAndRedoStepThroughHistory()
+    public void SplitsRemovesRestoresAndStylesClipsAndALockedTrackRefusesEdits()
     {
         var clips = Timeline();
-        _engine.CommitManual(1, "remove", [new RemoveClip(clips[1].Id)]);
-        _engine.Undo(2, "undo-1");
-        Assert.Equal(3, _engine.Clips());
-        _engine.Redo(3, "redo-1");
-        Assert.Equal(2, _engine.Clips());
-        _engine.Undo(4, "undo-2");
-        _engine.Undo(5, "undo-3");
-        Assert.Empty(_engine.Read().Clips);
-        Assert.Equal("NOTHING_TO_UNDO", Assert.Throws<EditorException>(() => _engine.Undo(6, "undo-4")).Code);
+        Guid left = Guid.NewGuid(), right = Guid.NewGuid();
+        _engine.CommitManual(1, "split", [new SplitClip(clips[0].Id, 40, left, right)]);
+        var split = _engine.Read();
+        var (l, r) = (split.Clips.Single(c => c.Id == left), split.Clips.Single(c => c.Id == right));
+        Assert.Equal((0L, 40L, 40L, 100L, 40L), (l.SourceInFrame, l.SourceOutFrameExclusive, r.SourceInFrame, r.SourceOutFrameExclusive, r.TimelineStartFrame));
+        Assert.Equal(clips[0].Id, Assert.Single(split.RemovedMoments).Clip.Id);
+
+        _engine.CommitManual(2, "remove", [new RemoveClip(clips[1].Id)]);
+        var moment = _engine.Read().RemovedMoments.Single(r => r.Clip.Id == clips[1].Id);
+        _engine.CommitManual(3, "restore", [new RestoreClip(moment.Id)]);
+        Assert.Equal(clips[1], _engine.Read().Clips.Single(c => c.Id == clips[1].Id));
+        Assert.Equal("REMOVED_MOMENT_MISSING", Assert.Throws<EditorException>(() => _engine.CommitManual(4, "restore-2", [new RestoreClip(moment.Id)])).Code);
+
+        var style = new SetClipStyle(clips[2].Id, new ClipAppearance(Opacity: .5, FadeInFrames: 10), new ClipAudio(true, .5));
+        _engine.CommitManual(4, "style", [style]);
+        var styled = _engine.Read().Clips.Single(c => c.Id == clips[2].Id);
+        Assert.Equal((style.Appearance, style.Audio), (styled.Appearance, styled.Audio));
+
+        var locked = Video with { Muted = true, Solo = true, Locked = true };
+        _engine.CommitManual(5, "lock", [new SetTrack(locked)]);
+        Assert.Equal(locked, Video);
+        Assert.Equal("TRACK_LOCKED", Assert.Throws<EditorException>(() => _engine.CommitManual(6, "move", [new MoveClip(clips[2].Id, locked.Id, 400)])).Code);
+    }
+
+    [Fact]
+    public void AProtectionRefusesATrimInsideItCuesUnbindTheBriefIsTheUsersAndSourcesRelink()
+    {
+        var clips = Timeline();
+        _engine.CommitManual(1, "protect", [new AddProtection(new SourceProtection(Guid.NewGuid(), _source.Id, 20, 60, "Gesture", "User"))]);
+        Assert.Equal("PROTECTED_MOMENT", Assert.Throws<EditorException>(() => _engine.CommitManual(2, "trim", [new TrimClip(clips[0].Id, 30, 100)])).Code);
+
+        var cue = new MusicCue(Guid.NewGuid(), 100, "Drop");
+        var binding = new CueBinding(Guid.NewGuid(), cue.Id, clips[1].Id, CueAnchor.ClipStart);
+        _engine.CommitManual(2, "cue", [new SetCue(cue), new SetCueBinding(binding)]);
+        _engine.CommitManual(3, "unbind", [new RemoveCueBinding(binding.Id)]);
+        Assert.Empty(_engine.Read().CueBindings);
+        Assert.Equal("CUE_BINDING_MISSING", Assert.Throws<EditorException>(() => _engine.CommitManual(4, "unbind-2", [new RemoveCueBinding(binding.Id)])).Code);
+
+        _engine.CommitManual(4, "brief", [new SetBrief("Keep the drop on the beat.")]);
+        Assert.Equal("Keep the drop on the beat.", _engine.Read().Brief);
+        // Only the person in the editor writes the brief; an assistant can't propose it.
+        Assert.Equal("UNSUPPORTED_OPERATION", Assert.Throws<EditorException>(() => _engine.CreateProposal(5, [new SetBrief("Faster")], "Pace")).Code);
+
+        // A moved original relinks to its new place; a file with other content is refused.
+        var original = Path.Combine(_directory, "take.mp4");
+        File.WriteAllText(original, "take one");
+        var take = EditorEngine.RegisterLocalSource(original, SourceKind.Video, 100);
+        _engine.CommitManual(5, "take", [new AddSource(take)]);
+        var moved = Path.Combine(_directory, "moved.mp4");
+        File.Move(original, moved);
+        _engine.CommitManual(6, "relink", [new RelinkSource(take.Id, moved, take.Sha256)]);
+        Assert.Equal(moved, _engine.Read().Sources.Single(s => s.Id == take.Id).LocalPath);
+        File.WriteAllText(original, "take two");
+        Assert.Equal("SOURCE_CHANGED", Assert.Throws<EditorException>(() => _engine.CommitManual(7, "relink-2", [new RelinkSource(take.Id, original, take.Sha256)])).Code);
     }
 
     [Fact]
@@ -167,9 +212,4 @@ public sealed class CoreTests : IDisposable
         _engine.CommitManual(3, "soften", [new SetCueBinding(binding with { Strength = CueStrength.Soft })]);
         Assert.Equal("UNSUPPORTED_DONOR_BOUNDARY", _engine.PlanCueTrim(4, new CueTrimPlanRequest(clips[0].Id, 5, binding.Id, [clips[1].Id])).FailureCode);
     }
-}
-
-internal static class EngineReading
-{
-    internal static int Clips(this EditorEngine engine) => engine.Read().Clips.Length;
 }

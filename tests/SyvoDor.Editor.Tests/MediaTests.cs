@@ -67,6 +67,30 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
     }
 
     [Fact]
+    public async Task ExportsATitleAStillImageAndAMusicTrackIntoOneMovie()
+    {
+        using var engine = media.Engine(Path.Combine(_work, "cache"));
+        var music = Path.Combine(_work, "music.wav");
+        MediaFixture.Ffmpeg("-f", "lavfi", "-i", "sine=frequency=220:duration=2:sample_rate=48000", "-ac", "2", music);
+        var still = await engine.RegisterSourceAsync(media.Still, MediaFixture.Settings);
+        var song = await engine.RegisterSourceAsync(music, MediaFixture.Settings);
+        var title = new SourceReference(Guid.NewGuid(), "Opening", SourceKind.Title, "", "", 25, TitleText: "Summer");
+        var project = ProjectSnapshot.Create("Titles", MediaFixture.Settings);
+        var (picture, soundtrack) = (project.Tracks[0].Id, project.Tracks.Single(t => t.Kind == TrackKind.Music).Id);
+        project = project with
+        {
+            Sources = [title, still, song],
+            // One second of title, then the still held for a second, over two seconds of music.
+            Clips = [new(Guid.NewGuid(), title.Id, picture, 0, 25, 0, 25, "Title"), new(Guid.NewGuid(), still.Id, picture, 0, 1, 25, 25, "Still"),
+                new(Guid.NewGuid(), song.Id, soundtrack, 0, 50, 0, 50, "Song", Audio: new ClipAudio(true))],
+        };
+        var export = await engine.ExportAsync(project, Path.Combine(_work, "titles.mp4"), ExportPreset.Review);
+        var probe = await engine.ProbeAsync(export.Path);
+        Assert.Equal((true, true, 320, 240, (long?)50), (probe.HasVideo, probe.HasAudio, probe.Width, probe.Height, probe.FrameCount));
+        Assert.Equal(2, probe.DurationSeconds, 1);
+    }
+
+    [Fact]
     public async Task RefusesToRenderASourceWhoseContentChanged()
     {
         var (engine, project, source) = await ProjectAsync();
@@ -119,7 +143,12 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
         Assert.Equal(100, waveform.Peaks.Length);
         Assert.All(waveform.Peaks, peak => Assert.InRange(peak, 0.05f, 1f));
         Assert.Single(Directory.GetFiles(Path.Combine(_work, "cache"), "waveform-*.json"));
-        Assert.Equal(waveform.Peaks, (await engine.ReadWaveformAsync(source, MediaFixture.Settings, 100)).Peaks);
+        // The second read comes from the cache: the file is not read again, so a changed copy at the
+        // source's path goes unnoticed (a fresh read would refuse it as SOURCE_CHANGED).
+        var changed = Path.Combine(_work, "changed.mp4");
+        File.Copy(media.Video, changed);
+        File.AppendAllText(changed, "changed");
+        Assert.Equal(waveform.Peaks, (await engine.ReadWaveformAsync(source with { LocalPath = changed }, MediaFixture.Settings, 100)).Peaks);
         Assert.Equal("INVALID_WAVEFORM", (await Assert.ThrowsAsync<MediaEngineException>(() =>
             engine.ReadWaveformAsync(source with { Kind = SourceKind.Image }, MediaFixture.Settings, 100))).Code);
     }
