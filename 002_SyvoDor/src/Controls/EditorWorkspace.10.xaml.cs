@@ -181,6 +181,7 @@ public sealed partial class EditorWorkspace : UserControl
         }
     }
 
+    private void RestoreCheckpoint_Click(object sender, RoutedEventArgs e) => RestoreCheckpoint();
     private async void RestoreCheckpoint()
     {
         if (_engine is null || _project is null) return;

@@ -6,6 +6,9 @@ using WinRT;
 
 namespace SyvoDor.Controls;
 
+// Hand-copied XAML compiler output. A Windows build leaves this file out (SyvoDor.csproj): there the
+// XAML compiler writes Connect from EditorWorkspace.xaml, whose event attributes and x:Names wire the
+// page. The Linux build keeps it; its ids are not relied on.
 public sealed partial class EditorWorkspace : UserControl, IComponentConnector
 {
     /// <summary>
@@ -116,7 +119,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
             case 69: DissolveValue = target.As<NumberBox>(); break;
             case 70:
                 DissolveButton = target.As<Button>();
-                DissolveButton.Click += (_, _) => DissolveSelectedMoments();
+                DissolveButton.Click += DissolveMoments_Click;
                 break;
             case 71: OpacityCurveSummary = target.As<TextBlock>(); break;
             case 72: OnClick(target, ProtectClip_Click); break;
@@ -126,7 +129,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 break;
             case 74:
                 PlanCueExtensionButton = target.As<Button>();
-                PlanCueExtensionButton.Click += (_, _) => ShowTrimWithCueDialog();
+                PlanCueExtensionButton.Click += TrimWithCue_Click;
                 break;
             case 75: CueBindingSummary = target.As<TextBlock>(); break;
             case 76: OnClick(target, ImportMedia_Click); break;
@@ -222,23 +225,23 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
                 break;
             case 124:
                 ExportButton = target.As<AppBarButton>();
-                ExportButton.Click += (_, _) => ShowExportDialog();
+                ExportButton.Click += Export_Click;
                 break;
-            // NewProject_Click, OpenProject_Click, RecoverProject_Click, ImportPlan and
+            // NewProject_Click, OpenProject_Click, RecoverProject_Click, ImportPlan_Click and
             // FindClipsClicked each also serve a landing-page button further down.
             case 125: OnClick(target, NewProject_Click); break;
             case 126: OnClick(target, OpenProject_Click); break;
             case 127: OnClick(target, CheckpointClicked); break;
             // RemovedMomentsClicked and RemoveClicked at id 77 are separate handlers.
             case 128: OnClick(target, RemovedMomentsClicked); break;
-            case 129: OnClick(target, (_, _) => RestoreCheckpoint()); break;
+            case 129: OnClick(target, RestoreCheckpoint_Click); break;
             case 130: OnClick(target, RecoverProject_Click); break;
-            case 131: OnClick(target, (_, _) => ImportPlan()); break;
+            case 131: OnClick(target, ImportPlan_Click); break;
             case 132: OnClick(target, ConnectAgentClicked); break;
             case 133: OnClick(target, EditBrief_Click); break;
             case 134: OnClick(target, AddTitleButton_Click); break;
             case 135: OnClick(target, AddCue); break;
-            case 136: OnClick(target, (_, _) => ConfigureLocalMedia()); break;
+            case 136: OnClick(target, ConfigureLocalMedia_Click); break;
             case 137: ProjectName = target.As<TextBlock>(); break;
             case 138: SaveState = target.As<TextBlock>(); break;
             case 139:
@@ -253,7 +256,7 @@ public sealed partial class EditorWorkspace : UserControl, IComponentConnector
             case 143: OnClick(target, OpenProject_Click); break;
             case 144:
                 ImportPlanLandingButton = target.As<Button>();
-                ImportPlanLandingButton.Click += (_, _) => ImportPlan();
+                ImportPlanLandingButton.Click += ImportPlan_Click;
                 break;
             case 145: OnClick(target, RecoverProject_Click); break;
         }

@@ -8,6 +8,11 @@ namespace SyvoDor.Controls;
 
 public sealed partial class EditorWorkspace : UserControl
 {
+    private void DissolveMoments_Click(object sender, RoutedEventArgs e) => DissolveSelectedMoments();
+    private void Export_Click(object sender, RoutedEventArgs e) => ShowExportDialog();
+    private void ImportPlan_Click(object sender, RoutedEventArgs e) => ImportPlan();
+    private void ConfigureLocalMedia_Click(object sender, RoutedEventArgs e) => ConfigureLocalMedia();
+
     private async void DissolveSelectedMoments()
     {
         if (_project is not { } project || SelectedClip is not { } incoming) return;

@@ -16,6 +16,7 @@ public sealed partial class EditorWorkspace : UserControl
     /// Lets the editor lengthen the selected clip's tail while a later hard timeline cue stays put,
     /// by shortening donor clips chosen between them.
     /// </summary>
+    private void TrimWithCue_Click(object sender, RoutedEventArgs e) => ShowTrimWithCueDialog();
     private async void ShowTrimWithCueDialog()
     {
         var project = _project; var engine = _engine; var clip = SelectedClip;
