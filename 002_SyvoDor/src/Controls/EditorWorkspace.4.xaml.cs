@@ -37,25 +37,12 @@ public sealed partial class EditorWorkspace
         internal TextBlock Error { get; } = new() { TextWrapping = TextWrapping.Wrap };
 
         /// <summary>
-        /// Checks the edited settings before they are saved: reporting that is switched on must
-        /// name an HTTPS origin, a task, a work item and a credential variable the library
-        /// accepts. False keeps the dialog open with the reason on the form.
+        /// Takes the edits as the form's settings: each box keeps the trimmed text Value reads, so
+        /// the form shows what is saved. Save checks the settings (a refusal shows as a notice).
         /// </summary>
-        internal bool Commit()
+        internal void Commit()
         {
-            try
-            {
-                if (Value.Enabled) Value.Validate();
-                Error.Text = "";
-                return true;
-            }
-            catch (StatusEndpointException exception)
-            {
-                Error.Text = exception.Code == "INVALID_ORIGIN"
-                    ? "Enter the service origin as https://host, with no path, port or query."
-                    : "Check the task ID (a GUID), the work item and the credential variable name (capital letters, digits and _).";
-                return false;
-            }
+            foreach (var box in new[] { Origin, TaskId, WorkItem, CredentialName }) box.Text = box.Text.Trim();
         }
 
         internal ProgressSettingsForm(StatusEndpointConfiguration configuration)

@@ -171,9 +171,9 @@ public sealed partial class EditorWorkspace : UserControl
                 PrimaryButtonText = "Save settings",
                 CloseButtonText = "Cancel"
             };
-            // The form is checked on the primary button, before the dialog closes: settings that
-            // don't validate keep the dialog open with the reason shown on the form.
-            dialog.PrimaryButtonClick += (_, click) => click.Cancel = !form.Commit();
+            // The form commits on the primary button, before the dialog closes, so form.Value
+            // holds the edited settings afterwards.
+            dialog.PrimaryButtonClick += (_, _) => form.Commit();
             if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
             var replacement = form.Value;
             await Task.Run(() => SyvoDor.Editor.Connector.StatusEndpoint.StatusEndpointConfiguration.Save(directory, id, replacement));
