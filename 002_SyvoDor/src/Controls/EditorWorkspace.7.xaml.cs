@@ -131,10 +131,12 @@ public sealed partial class EditorWorkspace : UserControl
         var file = await picker.PickSingleFileAsync();
         if (file is null) return;
         // The importer reads the plan and every source into a report first; nothing is written
-        // until the user confirms that exact report, and CommitAsync checks its hash again.
-        var importer = new EditorPlanImporter(Media);
+        // until the user confirms that exact report, and CommitAsync checks its hash again. The
+        // importer is made inside the try: with no FFmpeg found, Media refuses (ENGINE_UNAVAILABLE)
+        // and the notice says so.
+        EditorPlanImporter importer;
         EditorImportReport report;
-        try { report = await importer.ReadAsync(file.Path, _editorLifetime.Token); }
+        try { importer = new EditorPlanImporter(Media); report = await importer.ReadAsync(file.Path, _editorLifetime.Token); }
         catch (Exception exception) { ShowFailure(exception); return; }
         var review = new ContentDialog
         {
