@@ -34,11 +34,11 @@ public sealed partial class EditorWorkspace
             EditorClip? nativeClip = NativePreviewClip(project);
             if (nativeClip is not null)
             {
-                if (await OpenSourcePreviewAsync(source, cancellation.Token, nativeClip)) return;
+                if (await OpenImmediateSourceAsync(source, nativeClip, cancellation.Token)) return;
             }
             else if (project.Clips.Length == 0)
             {
-                if (await OpenSourcePreviewAsync(source, cancellation.Token, null)) return;
+                if (await OpenImmediateSourceAsync(source, null, cancellation.Token)) return;
                 await OpenCompatibleSourceAsync(source, cancellation.Token); return;
             }
             else { Pause(); await PreviewSourceAsync(source, cancellation.Token); PreviewLabel.Text = "Preparing timeline preview…"; }
@@ -112,6 +112,7 @@ public sealed partial class EditorWorkspace
             if (token.IsCancellationRequested || _project?.Id != project.Id) return;
             _directClip = null;
             _sourcePlayback = true;
+            _previewStartFrame = 0; _previewEndFrame = source.DurationFrames;
             // _seeking is set while the range changes, so code that checks it can tell these
             // changes apart from user seeks.
             _seeking = true;

@@ -370,9 +370,8 @@ public sealed partial class EditorWorkspace
         cancellationToken.ThrowIfCancellationRequested();
         _player = new MediaPlayer { Source = _playerSource };
         ProjectPlayer.SetMediaPlayer(_player);
-        // Source playback means a whole file shown from its start with no clip; in that mode the
-        // timeline playhead is not moved and the timecode is prefixed with "Source · ".
-        _sourcePlayback = directClip is null && seek == 0;
+        // Source playback (a whole file with no clip, set by the caller) leaves the timeline
+        // playhead where it is and prefixes the timecode with "Source · ".
         _directClip = directClip;
         if (directClip is not null)
         {
@@ -385,7 +384,9 @@ public sealed partial class EditorWorkspace
         }
         ((Control)PlayButton).IsEnabled = true;
         _player.PlaybackSession.NaturalDurationChanged += (_, _) => SetPreviewState(_player?.PlaybackSession.NaturalDuration > TimeSpan.Zero ? PreviewState.Ready : PreviewState.Empty);
-        _player.PlaybackSession.Position = FrameTime(_project!.Settings.FrameRate, seek);
+        // seek is a project frame: a rendered passage starts at _previewStartFrame, so the player
+        // seeks within the passage.
+        _player.PlaybackSession.Position = ProjectFrameToPosition(seek);
         // _seeking guards the SeekBar range changes so they do not trigger SeekFrame.
         _seeking = true;
         SeekBar.Minimum = _previewStartFrame;

@@ -31,7 +31,7 @@ public sealed partial class EditorWorkspace : UserControl
         {
             // The immediate path is tried first; the compatible path runs only when it returns
             // false, not when it throws.
-            if (!await OpenSourcePreviewAsync(source, cancellation.Token, null)) await OpenCompatibleSourceAsync(source, cancellation.Token);
+            if (!await OpenImmediateSourceAsync(source, null, cancellation.Token)) await OpenCompatibleSourceAsync(source, cancellation.Token);
         }
         catch (OperationCanceledException) { }
         catch (Exception x) { if (!cancellation.IsCancellationRequested) { SetPreviewUnavailable(); ShowFailure(x); } }

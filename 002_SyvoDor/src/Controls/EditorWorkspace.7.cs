@@ -33,8 +33,9 @@ public sealed partial class EditorWorkspace
     private PreviewState _renderedState;
 
     /// <summary>
-    /// The media player raises its session events off the UI thread; the state is announced to
-    /// screen readers on the player element, so it is set on the UI thread.
+    /// The media player raises its session events off the UI thread, so the state is taken on the
+    /// UI thread: it is announced to screen readers on the player element, and the seek bar,
+    /// timecode, timeline playhead and Play/Pause follow the player (UpdatePlaybackState).
     /// </summary>
     private void SetPreviewState(PreviewState state) => MarshalToUiThread(() =>
     {
@@ -46,6 +47,7 @@ public sealed partial class EditorWorkspace
             PreviewState.Ready => "Paused",
             _ => "No preview"
         });
+        UpdatePlaybackState();
     });
 
     private void MarshalToUiThread(Action action)

@@ -101,6 +101,15 @@ public sealed partial class EditorWorkspace : UserControl
     }
 
     /// <summary>
+    /// Opens a source in the preview with no render, from the playhead: a photo as a still
+    /// (OpenSourcePreviewAsync), anything else in the player (TryPlayDirectDayCutAsync).
+    /// </summary>
+    private Task<bool> OpenImmediateSourceAsync(SourceReference source, EditorClip? clip, CancellationToken token) =>
+        source.Kind == SourceKind.Image
+            ? OpenSourcePreviewAsync(source, token, clip)
+            : TryPlayDirectDayCutAsync(clip, source.LocalPath, token, source, clip is null ? 0 : Timeline.PlayheadFrame);
+
+    /// <summary>
     /// Starts direct playback of a file or, when directClip is set, of that clip's source range
     /// only; returns true once the player reports the media opened, false on failure, timeout or a
     /// newer playback request.
@@ -121,6 +130,17 @@ public sealed partial class EditorWorkspace : UserControl
         _nativeMediaOpened = false;
         _frameSource = frameSource;
         _seekAfterOpen = seek;
+        // The seek bar, timecode and playhead run over the clip's place on the timeline, or over
+        // the whole file as source playback.
+        _sourcePlayback = directClip is null;
+        _renderedRevision = directClip is null ? -1 : _project!.Revision;
+        _previewStartFrame = directClip?.TimelineStartFrame ?? 0;
+        _previewEndFrame = directClip?.TimelineEndFrame ?? frameSource.DurationFrames;
+        _seeking = true;
+        SeekBar.Minimum = 0; SeekBar.Maximum = Math.Max(1, _previewEndFrame - 1); SeekBar.Minimum = _previewStartFrame;
+        _seeking = false;
+        ResetLoopRange();
+        PreviewLabel.Text = directClip is null ? "FULL SOURCE · " + frameSource.DisplayName : CutDisplayName(directClip);
         _playerSource = MediaSource.CreateFromStorageFile(file);
         _player = new MediaPlayer { AutoPlay = false };
         // Continuations run asynchronously so completing the task from inside a UI-thread handler
@@ -135,6 +155,9 @@ public sealed partial class EditorWorkspace : UserControl
             if (version != _playbackVersion) { opened.TrySetResult(false); return; }
             _nativeMediaOpened = true;
             PlayButton.IsEnabled = true;
+            // Shows the frame at the playhead: the player seeks there, and while paused its exact
+            // frame is decoded as a still.
+            SeekFrame(_seekAfterOpen);
             UpdatePlaybackState();
             opened.TrySetResult(true);
         });
@@ -153,7 +176,7 @@ public sealed partial class EditorWorkspace : UserControl
         _player.PlaybackSession.PlaybackStateChanged += (_, _) => MarshalToUiThread(UpdatePlaybackState);
         _player.MediaEnded += (_, _) => MarshalToUiThread(UpdatePlaybackState);
         ProjectPlayer.SetMediaPlayer(_player);
-        ProjectPlayer.Visibility = Visibility.Visible; PreviewEmpty.Visibility = Visibility.Collapsed;
+        ProjectPlayer.Visibility = Visibility.Visible; PreviewEmpty.Visibility = Visibility.Collapsed; SourceImage.Visibility = Visibility.Collapsed;
         if (directClip is not null)
         {
             var fps = _project!.Settings.FrameRate;
