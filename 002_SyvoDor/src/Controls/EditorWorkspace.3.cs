@@ -346,13 +346,14 @@ public sealed partial class EditorWorkspace
         // before the player is replaced.
         Interlocked.Increment(ref _playbackVersion);
         CancelPausedFrame();
-        _renderedState = PreviewState.Ready;
-        SetPreviewState(PreviewState.Ready);
         _displayedStillFrame = -1;
         var file = await StorageFile.GetFileFromPathAsync(path);
         cancellationToken.ThrowIfCancellationRequested();
         _frameSource = frameSource;
         DisposePlayer();
+        // Announced once the old player is gone, so the playhead doesn't follow it any more.
+        _renderedState = PreviewState.Ready;
+        SetPreviewState(PreviewState.Ready);
         _playerSource = MediaSource.CreateFromStorageFile(file);
         // Session handlers are attached only once the source has opened and only if a player
         // exists by then; the player is created just below, after this handler is registered.
