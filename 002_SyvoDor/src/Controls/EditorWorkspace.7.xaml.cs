@@ -8,6 +8,11 @@ namespace SyvoDor.Controls;
 
 public sealed partial class EditorWorkspace : UserControl
 {
+    private void DissolveMoments_Click(object sender, RoutedEventArgs e) => DissolveSelectedMoments();
+    private void Export_Click(object sender, RoutedEventArgs e) => ShowExportDialog();
+    private void ImportPlan_Click(object sender, RoutedEventArgs e) => ImportPlan();
+    private void ConfigureLocalMedia_Click(object sender, RoutedEventArgs e) => ConfigureLocalMedia();
+
     private async void DissolveSelectedMoments()
     {
         if (_project is not { } project || SelectedClip is not { } incoming) return;
@@ -126,10 +131,12 @@ public sealed partial class EditorWorkspace : UserControl
         var file = await picker.PickSingleFileAsync();
         if (file is null) return;
         // The importer reads the plan and every source into a report first; nothing is written
-        // until the user confirms that exact report, and CommitAsync checks its hash again.
-        var importer = new EditorPlanImporter(Media);
+        // until the user confirms that exact report, and CommitAsync checks its hash again. The
+        // importer is made inside the try: with no FFmpeg found, Media refuses (ENGINE_UNAVAILABLE)
+        // and the notice says so.
+        EditorPlanImporter importer;
         EditorImportReport report;
-        try { report = await importer.ReadAsync(file.Path, _editorLifetime.Token); }
+        try { importer = new EditorPlanImporter(Media); report = await importer.ReadAsync(file.Path, _editorLifetime.Token); }
         catch (Exception exception) { ShowFailure(exception); return; }
         var review = new ContentDialog
         {
