@@ -16,26 +16,16 @@ public sealed class ProcessingAndAdjustmentTests
         Assert.False(work.ShouldRun(StartupProcessingMode.Off));
         Assert.Equal(["sync", Source, "--no-input"], work.Arguments(StartupProcessingMode.FileMetadata, Options));
         work.MetadataPending = false;
-        // Enrichment and transcription wait for Full; saved results are flushed in any mode.
+        // Enrichment and transcription wait for Full, which the app never runs; saved results are
+        // flushed in any mode.
         Assert.False(work.ShouldRun(StartupProcessingMode.FileMetadata));
-        Assert.Equal(["byok", Source, "--limit", "25", "--model", "vision-small", "--include-videos", "--transcribe-audio"],
-            work.Arguments(StartupProcessingMode.Full, Options));
-        Assert.Equal(["byok", Source, "--limit", "25", "--model", "vision-small"],
-            work.Arguments(StartupProcessingMode.Full, Options with { ExcludeVideos = true }));
-        work.EnrichmentPending = false;
-        Assert.Equal(["transcribe-videos", Source, "--limit", "25"], work.Arguments(StartupProcessingMode.Full, Options));
-        Assert.Equal(["flush-byok", Source], work.Arguments(StartupProcessingMode.Full, Options with { TranscribeAudio = false }));
-        Assert.Throws<InvalidOperationException>(() => new SourcePendingWork { SourceId = Source }.Arguments(StartupProcessingMode.Full, Options));
         Assert.Equal(["flush-byok", Source], new SourcePendingWork { SourceId = Source, SavedResultsPending = true }
             .Arguments(StartupProcessingMode.FileMetadata, Options));
     }
 
     [Fact]
-    public void Processing_options_and_source_ids_cannot_become_command_line_options()
+    public void Source_ids_cannot_become_command_line_options()
     {
-        var work = new SourcePendingWork { SourceId = Source, EnrichmentPending = true };
-        foreach (var options in new[] { Options with { Limit = 0 }, Options with { Model = " " }, Options with { Model = "--all" }, Options with { Model = "a b" } })
-            Assert.ThrowsAny<ArgumentException>(() => work.Arguments(StartupProcessingMode.Full, options));
         Assert.Throws<ArgumentException>(() => StartupProcessing.Arguments(StartupProcessingMode.FileMetadata, "--help"));
         Assert.Throws<ArgumentOutOfRangeException>(() => StartupProcessing.Arguments(StartupProcessingMode.Off, Source));
     }
