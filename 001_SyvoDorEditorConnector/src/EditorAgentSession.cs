@@ -19,4 +19,14 @@ public sealed partial class EditorAgentSession
         MaxDepth = 64,
         AllowOutOfOrderMetadataProperties = true,
     };
+
+    /// <summary>
+    /// Json under the records' own declarations: a part an agent's request leaves missing or null
+    /// where its record (at any depth) declares it required and non-null is refused while reading.
+    /// </summary>
+    public static readonly JsonSerializerOptions RequestJson = new(Json)
+    {
+        RespectNullableAnnotations = true,
+        RespectRequiredConstructorParameters = true,
+    };
 }

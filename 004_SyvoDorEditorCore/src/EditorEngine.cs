@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
@@ -371,14 +370,6 @@ public sealed class EditorEngine
         // Operations are cloned so later changes by the caller cannot alter what was hashed and
         // committed.
         EditorOperation[] result = EditorProjectStore.Clone(operations.ToArray());
-        // An operation read from JSON may lack a part its record needs (a set-cue without its cue):
-        // it is refused by code here rather than failing where that part is used.
-        NullabilityInfoContext nullability = new();
-        foreach (EditorOperation operation in result)
-            if (operation?.GetType().GetProperties().FirstOrDefault(p => p.GetValue(operation) is null
-                    && nullability.Create(p).ReadState == NullabilityState.NotNull) is { } missing)
-                throw new EditorException("FIELD_REQUIRED",
-                    $"{operation.GetType().Name} needs {JsonNamingPolicy.CamelCase.ConvertName(missing.Name)}.");
         // The size limit applies to the serialized form, 8 × 1024 × 1024 = 8,388,608 bytes.
         if (JsonSerializer.SerializeToUtf8Bytes(result, EditorProjectStore.Json).Length > 8 * 1024 * 1024)
             throw new EditorException("BATCH_TOO_LARGE", "An edit batch must be at most 8 MB.");

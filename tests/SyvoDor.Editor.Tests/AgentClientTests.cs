@@ -44,6 +44,8 @@ public sealed class AgentClientTests : IDisposable
             Propose("cue-1", $$"""{"cue":{{cue}},"operation":"set-cue"}"""),
             Propose("cue-2", """{"operation":"set-cue"}"""),
             Propose("cue-3", $$"""{"cue":{{cue}}}"""),
+            // A part missing one level down: a review without its notes.
+            Propose("review-1", """{"operation":"set-review","annotation":{"id":"6f1c2a52-3d0e-4c1a-9a57-2b8f0f7f2a11","clipId":"6f1c2a52-3d0e-4c1a-9a57-2b8f0f7f2a12","decision":"Keeper","notes":null}}"""),
             """{"protocol":1,"command":"export","baseRevision":0,"requestId":"export-1","preset":"review"}""",
             """{"protocol":1,"command":"read-changes","afterCursor":0}""",
         ];
@@ -56,7 +58,7 @@ public sealed class AgentClientTests : IDisposable
         await client.WaitForExitAsync(timeout.Token);
 
         Assert.Equal(0, client.ExitCode);
-        Assert.Equal([null, "INVALID_REQUEST", null, "FIELD_REQUIRED", "INVALID_FIELD", "EXPORT_JOB_DAMAGED", null],
+        Assert.Equal([null, "INVALID_REQUEST", null, "FIELD_REQUIRED", "INVALID_FIELD", "FIELD_REQUIRED", "EXPORT_JOB_DAMAGED", null],
             replies.Select(reply => reply.TryGetProperty("code", out var code) ? code.GetString() : null));
         Assert.Equal(0, replies[0].GetProperty("result").GetProperty("revision").GetInt32());
         Assert.Equal("set-cue", replies[2].GetProperty("result").GetProperty("operations")[0].GetProperty("operation").GetString());

@@ -26,6 +26,10 @@ async Task<EditorAgentReply> AnswerAsync(string line)
     catch (JsonException) { return new(Code: "INVALID_REQUEST", Message: "Send one JSON request object a line."); }
     // The serializer's way of refusing an operation that has no "operation" name.
     catch (NotSupportedException e) { return new(Code: "INVALID_FIELD", Message: e.Message); }
+    // A line that reads is read again under the records' declarations: what fails now is a part
+    // missing or null, which the serializer's message names with its path.
+    try { request = JsonSerializer.Deserialize<EditorAgentRequest>(line, EditorAgentSession.RequestJson); }
+    catch (JsonException e) { return new(Code: "FIELD_REQUIRED", Message: e.Message); }
     return request is { Command: not null }
         ? await session.ServeAsync(request)
         : new(Code: "FIELD_REQUIRED", Message: "A request needs protocol and command.");
