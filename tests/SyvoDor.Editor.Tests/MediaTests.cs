@@ -88,6 +88,21 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
         var probe = await engine.ProbeAsync(export.Path);
         Assert.Equal((true, true, 320, 240, (long?)50), (probe.HasVideo, probe.HasAudio, probe.Width, probe.Height, probe.FrameCount));
         Assert.Equal(2, probe.DurationSeconds, 1);
+        // The pictures: in the first second the title's white text in the middle of black, in the
+        // second the still filling the frame as the image itself shows.
+        var (opening, held, image) = (Gray(export.Path, 0.5), Gray(export.Path, 1.5), Gray(media.Still, 0));
+        Assert.Contains(opening[(100 * 320)..(140 * 320)], pixel => pixel > 200);
+        Assert.All(opening[..(80 * 320)], pixel => Assert.True(pixel < 32));
+        Assert.True(held.Zip(image, (a, b) => Math.Abs(a - b)).Average() < 16);
+    }
+
+    /// <summary>One picture at that second, as 320x240 gray bytes.</summary>
+    private byte[] Gray(string path, double seconds)
+    {
+        var output = Path.Combine(_work, $"{Guid.NewGuid()}.gray");
+        MediaFixture.Ffmpeg("-ss", seconds.ToString(System.Globalization.CultureInfo.InvariantCulture), "-i", path,
+            "-frames:v", "1", "-s", "320x240", "-pix_fmt", "gray", "-f", "rawvideo", output);
+        return File.ReadAllBytes(output);
     }
 
     [Fact]
