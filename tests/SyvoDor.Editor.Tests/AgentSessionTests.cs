@@ -64,6 +64,7 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
         _engine.ApproveProposal(proposal.Id, proposal.Hash, "Ana");
         Assert.Equal(2, (await Run<CommitReceipt>(session, apply)).Revision);
         Assert.Equal(10, _engine.Read().Clips.Single().SourceInFrame);
+        Assert.Equal("PROPOSAL_APPLIED", Assert.Throws<EditorException>(() => _engine.RejectProposal(proposal.Id)).Code);
     }
 
     [Fact]

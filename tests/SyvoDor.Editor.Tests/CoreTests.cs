@@ -77,16 +77,10 @@ public sealed class CoreTests : IDisposable
         var proposal = _engine.CreateProposal(1, [new TrimClip(clips[0].Id, 10, 100)], "Tighten the opening", "Agent", "p-1");
         Assert.Equal(proposal.Id, _engine.CreateProposal(1, [new TrimClip(clips[0].Id, 10, 100)], "Tighten the opening", "Agent", "p-1").Id);
         Assert.Equal(90, Assert.Single(proposal.Impact).AfterDuration);
-        // Applying before approval is refused through the agent session in AgentSessionTests.
+        // Applying before and after approval is in AgentSessionTests, through the agent session.
         Assert.Equal("APPROVAL_MISMATCH", Assert.Throws<EditorException>(() => _engine.ApproveProposal(proposal.Id, new string('0', 64), "Ana")).Code);
-        _engine.ApproveProposal(proposal.Id, proposal.Hash, "Ana");
-        var receipt = _engine.ApplyProposal(proposal.Id, "apply-1");
-        Assert.Equal(2, receipt.Revision);
-        Assert.Equal(10, _engine.Read().Clips.Single(c => c.Id == clips[0].Id).SourceInFrame);
-        Assert.Equal("Applied", _engine.ReadProposals().Single().Status);
-        Assert.Equal("PROPOSAL_APPLIED", Assert.Throws<EditorException>(() => _engine.RejectProposal(proposal.Id)).Code);
 
-        var other = _engine.CreateProposal(2, [new RemoveClip(clips[1].Id)], "Drop B");
+        var other = _engine.CreateProposal(1, [new RemoveClip(clips[1].Id)], "Drop B");
         _engine.RejectProposal(other.Id, "Keep B");
         var rejected = _engine.ReadProposals().Single(p => p.Proposal.Id == other.Id);
         Assert.Equal(("Rejected", "Keep B"), (rejected.Status, rejected.RejectionReason));

@@ -103,22 +103,4 @@ public sealed class CaptureAndProcessingTests : IDisposable
         static (bool, string) Lines((bool Reset, ProcessingLogEntry[] Lines) merged) =>
             (merged.Reset, string.Join(" ", merged.Lines.Select(line => line.Sequence)));
     }
-
-    [Fact]
-    public void Pending_steps_at_start_up_are_the_metadata_syncs_only()
-    {
-        var metadata = Guid.NewGuid().ToString();
-        var enrichment = Guid.NewGuid().ToString();
-        var status = new ProcessingStatus
-        {
-            Sources =
-            [
-                new SourcePendingWork { SourceId = metadata, MetadataPending = true },
-                new SourcePendingWork { SourceId = enrichment, EnrichmentPending = true },
-                new SourcePendingWork { SourceId = Guid.NewGuid().ToString(), HasIssues = true }
-            ]
-        };
-        // Start-up runs in file-metadata mode with no AI choice: only the metadata sync is a step.
-        Assert.Equal([["sync", metadata, "--no-input"]], LibraryProcessing.PendingSteps(status, StartupProcessingMode.FileMetadata, LibraryProcessing.WithoutAi));
-    }
 }

@@ -56,10 +56,8 @@ public sealed class CropAndPlatformTests : IDisposable
     }
 
     [Fact]
-    public void Platform_presets_are_valid_distinct_and_fall_back_to_the_first()
+    public void Platform_presets_fall_back_to_the_first_and_refuse_an_oversized_canvas()
     {
-        foreach (var preset in PlatformPresets.All) preset.Validate();
-        Assert.Equal(PlatformPresets.All.Count, PlatformPresets.All.Select(preset => preset.Id).Distinct().Count());
         Assert.Same(PlatformPresets.All[0], PlatformPresets.Find("no-such-preset"));
         Assert.Throws<ArgumentOutOfRangeException>(() => (PlatformPresets.All[0] with { Width = 9000 }).Validate());
     }

@@ -94,12 +94,34 @@ public sealed class LibraryBridgeTests : IDisposable
         finally { Environment.SetEnvironmentVariable("SYVODOR_PYTHON", null); }
     }
 
+    [Fact]
+    public async Task ScansForFacesToTheEndAndRefusesAnotherLibrary()
+    {
+        using var bridge = new LibraryBridge(true);
+        var libraryId = (await bridge.CallAsync<JsonElement>(new("identity"), _cancellation)).GetProperty("libraryId").GetString()!;
+        await ScreenshotLibraryImport.AddLocalFolderAsync(_pictures, _cancellation);
+
+        var reports = new Reports();
+        await PeopleScanner.RunAsync(bridge, libraryId, new PeopleScanOptions { Limit = 10 }, reports, _cancellation);
+        Assert.Equal((true, 2, 2), (reports.Items[^1].Done, reports.Items[^1].Selected, reports.Items[^1].Completed));
+
+        var mismatch = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            PeopleScanner.RunAsync(bridge, new string('0', 64), new PeopleScanOptions(), null, _cancellation));
+        Assert.Contains("library changed", mismatch.Message);
+    }
+
     [Theory]
     [InlineData(@"C:\Users\Ann\Pictures", "/mnt/c/Users/Ann/Pictures")]
     [InlineData(@"\\wsl$\Ubuntu\home\ann\library", "/home/ann/library")]
     [InlineData(@"\\wsl.localhost\Ubuntu", "/")]
     [InlineData("C:relative", "C:relative")]
     public void TurnsWindowsPathsIntoWslPaths(string path, string expected) => Assert.Equal(expected, LibraryBridge.ToWslPath(path));
+
+    private sealed class Reports : IProgress<PeopleScanProgress>
+    {
+        public List<PeopleScanProgress> Items { get; } = [];
+        public void Report(PeopleScanProgress value) { lock (Items) Items.Add(value); }
+    }
 
     /// <summary>The folder that holds SyvoDor.sln, found upwards from the test assembly.</summary>
     private static string RepositoryRoot()
