@@ -136,7 +136,8 @@ public sealed partial class MainPage : Page
             await OpenExternalAsync(photo);
         await ShowStartupSnapshotAsync();
         await RefreshAsync();
-        if (!AutomaticProcessingIsDisabled) await ReadNewFilesAsync();
+        // Only a library that was read reads its new files; one that wasn't keeps its notice.
+        if (!AutomaticProcessingIsDisabled && _libraryId is not null) await ReadNewFilesAsync();
     }
 
     /// <summary>
@@ -154,6 +155,9 @@ public sealed partial class MainPage : Page
         catch (Exception error)
         {
             InternalDiagnostics.Record("library.startup-processing", error);
+            if (_closed) return;
+            // The other sources' steps ran, so what they read shows; the notice names what failed.
+            if (error is InvalidOperationException) await RefreshAsync();
             if (!_closed) ShowNotice(InfoBarSeverity.Warning, "New files could not be read", error.Message, "library");
         }
     }
@@ -190,8 +194,6 @@ public sealed partial class MainPage : Page
         }
         return true;
     }
-
-    // ---- the library -------------------------------------------------------------------------
 
     /// <summary>
     /// Shows the snapshot saved by the last refresh of the library last shown, before the back end
@@ -321,9 +323,9 @@ public sealed partial class MainPage : Page
     private void ApplyBrowse()
     {
         BrowseItems.ReplaceAll(Items.Where(Shows));
-        // A gallery item open in the viewer keeps its place in the new list (found by key, as a
-        // refresh brings new item objects).
-        if (Photo.IsOpen && _external is null && Photo.CurrentInfoItem is { } open
+        // A viewer stepping through the gallery keeps its item's place in the new list (found by
+        // key, as a refresh brings new item objects); one opened on other items keeps its own.
+        if (Photo.IsOpen && Photo.ItemAt == (Func<int, Task<MediaItem?>>)GalleryItemAt && Photo.CurrentInfoItem is { } open
             && BrowseItems.Select((item, index) => (item, index)).FirstOrDefault(entry => entry.item.Key == open.Key) is { item: not null } found)
             Photo.RebaseIndex(found.index);
         EmptyText.Text = Items.Count == 0
@@ -443,8 +445,6 @@ public sealed partial class MainPage : Page
         Notice.IsOpen = true;
     }
 
-    // ---- the viewer --------------------------------------------------------------------------
-
     private async void GalleryItemClicked(object sender, ItemClickEventArgs e)
     {
         if (e.ClickedItem is not MediaItem item) return;
@@ -467,9 +467,12 @@ public sealed partial class MainPage : Page
     {
         var index = BrowseItems.IndexOf(item);
         return index >= 0
-            ? OpenViewerAsync(position => Task.FromResult(position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null), index, null)
+            ? OpenViewerAsync(GalleryItemAt, index, null)
             : OpenViewerAsync(position => Task.FromResult(position == 0 ? item : null), 0, null);
     }
+
+    private Task<MediaItem?> GalleryItemAt(int position) =>
+        Task.FromResult(position >= 0 && position < BrowseItems.Count ? BrowseItems[position] : null);
 
     /// <summary>
     /// Shows the photo quick view had on screen, stepping through its folder as quick view did.
@@ -511,8 +514,12 @@ public sealed partial class MainPage : Page
         Gallery.Focus(FocusState.Programmatic);
     }
 
+    /// <summary>The page's keys act on the gallery's viewer and info only while the library shows.</summary>
+    private bool LibraryShows => LibraryView.Visibility == Visibility.Visible;
+
     private async void EscapeInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
     {
+        if (!LibraryShows) return;
         // Escape ends a crop first, then closes the info pane, then the viewer.
         if (Photo.IsOpen && Photo.HandleCropEscape()) { e.Handled = true; return; }
         if (Photo.IsOpen && Photo.IsEditing) return;
@@ -531,7 +538,7 @@ public sealed partial class MainPage : Page
     /// <summary>Up and Down pan a zoomed photo, as in quick view; they change no photo.</summary>
     private void PanInvoked(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs e)
     {
-        if (Photo.IsOpen && !Photo.IsEditing) e.Handled = Photo.TryPanPhoto(sender.Key);
+        if (LibraryShows && Photo.IsOpen && !Photo.IsEditing) e.Handled = Photo.TryPanPhoto(sender.Key);
     }
 
     /// <summary>
@@ -540,12 +547,10 @@ public sealed partial class MainPage : Page
     /// </summary>
     private async Task ArrowAsync(KeyboardAcceleratorInvokedEventArgs e, VirtualKey key, int direction)
     {
-        if (!Photo.IsOpen || Photo.IsEditing) return;
+        if (!LibraryShows || !Photo.IsOpen || Photo.IsEditing) return;
         e.Handled = true;
         if (!Photo.TryPanPhoto(key)) await MoveViewerAsync(direction);
     }
-
-    // ---- photo info --------------------------------------------------------------------------
 
     private void SetInfoOpen(bool open)
     {
@@ -613,8 +618,6 @@ public sealed partial class MainPage : Page
             InternalDiagnostics.Record("photo-info.reveal", error);
         }
     }
-
-    // ---- workspaces --------------------------------------------------------------------------
 
     private async void NavigationChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args)
     {
@@ -826,8 +829,6 @@ public sealed partial class MainPage : Page
             foreach (var descendant in Descendants(child)) yield return descendant;
         }
     }
-
-    // ---- self-check support (QuickViewPage's check, SYVODOR_QUICKVIEW_CHECK_DIR) --------------
 
     /// <summary>
     /// Opens the info pane on the photo from outside the library and tells whether it shows that

@@ -45,6 +45,23 @@ public sealed class LibraryJoinTests : IDisposable
     }
 
     [Fact]
+    public async Task ASourceWhoseFolderIsGoneKeepsNoOtherSourceFromBeingRead()
+    {
+        string[] folders = [Path.Combine(_root, "Gone"), Path.Combine(_root, "Kept")];
+        using var bridge = new LibraryBridge(true);
+        foreach (var folder in folders)
+        {
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(folder).FullName, "a.gif"), [.. "GIF89a"u8, 3, 0, 2, 0]);
+            await bridge.RunCliAsync(["source", "add", folder, "--json"], _ => { }, _cancellation);
+        }
+        Directory.Delete(folders[0], true);
+
+        var failure = await Assert.ThrowsAsync<InvalidOperationException>(() => LibraryProcessing.ReadNewFilesAsync(bridge, _cancellation));
+        Assert.Contains(folders[0], failure.Message);
+        Assert.Equal(1, (await bridge.CallAsync<LibraryOverview>(new("overview"), _cancellation)).Total);
+    }
+
+    [Fact]
     public async Task ACancelledRequestDropsOnlyItsOwnReply()
     {
         using var bridge = new LibraryBridge(true);

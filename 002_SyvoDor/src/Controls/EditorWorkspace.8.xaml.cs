@@ -12,11 +12,12 @@ namespace SyvoDor.Controls;
 
 public sealed partial class EditorWorkspace : UserControl
 {
+    private void TrimWithCue_Click(object sender, RoutedEventArgs e) => ShowTrimWithCueDialog();
+
     /// <summary>
     /// Lets the editor lengthen the selected clip's tail while a later hard timeline cue stays put,
     /// by shortening donor clips chosen between them.
     /// </summary>
-    private void TrimWithCue_Click(object sender, RoutedEventArgs e) => ShowTrimWithCueDialog();
     private async void ShowTrimWithCueDialog()
     {
         var project = _project; var engine = _engine; var clip = SelectedClip;
@@ -139,6 +140,7 @@ public sealed partial class EditorWorkspace : UserControl
         _seeking = true;
         SeekBar.Minimum = 0; SeekBar.Maximum = Math.Max(1, _previewEndFrame - 1); SeekBar.Minimum = _previewStartFrame;
         _seeking = false;
+        ResizeMediaPresentation();
         ResetLoopRange();
         PreviewLabel.Text = directClip is null ? "FULL SOURCE · " + frameSource.DisplayName : CutDisplayName(directClip);
         _playerSource = MediaSource.CreateFromStorageFile(file);
@@ -148,12 +150,14 @@ public sealed partial class EditorWorkspace : UserControl
         var opened = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         PlayButton.IsEnabled = false; PlayButton.Icon = new SymbolIcon(Symbol.Play);
         EnsurePlaybackClock();
-        _player.MediaOpened += (_, _) => MarshalToUiThread(() =>
+        _player.MediaOpened += (player, _) => MarshalToUiThread(() =>
         {
             // A stale player still completes its waiter with false so the awaiting call returns
             // instead of timing out.
             if (version != _playbackVersion) { opened.TrySetResult(false); return; }
             _nativeMediaOpened = true;
+            // A clip plays at its own speed, as PositionToProjectFrame counts its frames.
+            if (directClip is not null) player.PlaybackSession.PlaybackRate = directClip.Speed.Value;
             PlayButton.IsEnabled = true;
             // Shows the frame at the playhead: the player seeks there, and while paused its exact
             // frame is decoded as a still.

@@ -14,7 +14,7 @@ namespace SyvoDor.Controls;
 /// </summary>
 public sealed partial class PaintWorkspace : UserControl
 {
-    private readonly PaintCanvasService _canvases;
+    private readonly PaintCanvasService _canvases = new();
     private PhotoDrawingEditor _editor;
     // The editor closes itself and lets go of its canvas when it leaves the visual tree (its
     // Unloaded handler), so Paint takes a new one when it is shown again.
@@ -22,19 +22,12 @@ public sealed partial class PaintWorkspace : UserControl
     private CancellationTokenSource? _opening;
     private bool _busy;
 
-    public PaintWorkspace() : this(new PaintCanvasService())
+    public PaintWorkspace()
     {
-    }
-
-    internal PaintWorkspace(PaintCanvasService canvases)
-    {
-        _canvases = canvases;
         InitializeComponent();
         _editor = CreateEditor();
         Unloaded += (_, _) => _opening?.Cancel();
     }
-
-    internal PhotoDrawingEditor DrawingEditor => _editor;
 
     internal bool HasUnsavedChanges => _editor.HasUnsavedChanges;
 
@@ -67,13 +60,22 @@ public sealed partial class PaintWorkspace : UserControl
     /// <summary>Opens a photo the user picks to paint on (OpenImageAsync).</summary>
     private async void OpenImageClicked(object sender, RoutedEventArgs args)
     {
-        var picker = new FileOpenPicker(XamlRoot.ContentIslandEnvironment.AppWindowId)
+        try
         {
-            SuggestedStartLocation = PickerLocationId.PicturesLibrary,
-        };
-        foreach (var extension in PhotoOpenRequest.Extensions) picker.FileTypeFilter.Add(extension);
-        if (await picker.PickSingleFileAsync() is { Path.Length: > 0 } picked)
-            await OpenImageAsync(picked.Path);
+            var picker = new FileOpenPicker(XamlRoot.ContentIslandEnvironment.AppWindowId)
+            {
+                SuggestedStartLocation = PickerLocationId.PicturesLibrary,
+            };
+            foreach (var extension in PhotoOpenRequest.Extensions) picker.FileTypeFilter.Add(extension);
+            if (await picker.PickSingleFileAsync() is { Path.Length: > 0 } picked)
+                await OpenImageAsync(picked.Path);
+        }
+        catch (Exception error)
+        {
+            // OpenImageAsync reports its own failures; what reaches here is the picker's.
+            PaintNotice.Message = "The image could not be opened. " + error.Message;
+            PaintNotice.IsOpen = true;
+        }
     }
 
     /// <summary>
@@ -124,7 +126,8 @@ public sealed partial class PaintWorkspace : UserControl
         catch (Exception error)
         {
             // The service's size rule reads as it is; anything else gets its reason appended.
-            PaintNotice.Message = error is ArgumentException ? error.Message : "A new canvas could not be made. " + error.Message;
+            PaintNotice.Message = error is ArgumentException ? error.Message
+                : (protectedOriginal is null ? "A new canvas could not be made. " : "The image could not be opened. ") + error.Message;
             PaintNotice.IsOpen = true;
             return false;
         }

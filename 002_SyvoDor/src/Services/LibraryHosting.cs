@@ -16,10 +16,11 @@ internal static class LibraryHosting
 {
     /// <summary>
     /// Opens the failed-media review with reads, retries and exclusions going to the library back
-    /// end. "Include unconfirmed results" starts as the review's own default has it.
+    /// end. "Include unconfirmed results" starts as the review's own default has it. After a retry,
+    /// <paramref name="libraryChanged"/> reads the gallery again.
     /// </summary>
     internal static ProcessingStatusWindow OpenProcessingStatus(Window owner, ElementTheme theme, LibraryBridge bridge,
-        bool excludeVideos, ProcessingSnapshot? snapshot, bool processing)
+        bool excludeVideos, ProcessingSnapshot? snapshot, bool processing, Func<Task> libraryChanged)
     {
         ProcessingStatusWindow? window = null;
         window = new ProcessingStatusWindow(owner, theme, excludeVideos,
@@ -27,6 +28,7 @@ internal static class LibraryHosting
             async (items, includeUnconfirmed, withoutVideos) =>
             {
                 await LibraryProcessing.RetryAsync(bridge, items, includeUnconfirmed, withoutVideos, CancellationToken.None);
+                await libraryChanged();
                 // The list is read again so it shows what is still left after the retry.
                 if (window is not null) await window.LoadAsync($"Retried {items.Length:N0} files. Any that still need attention are listed below.");
             },
@@ -48,16 +50,25 @@ internal static class LibraryHosting
         {
             ProcessPending = async cancellation =>
             {
-                var steps = await LibraryProcessing.ReadNewFilesAsync(bridge, cancellation);
-                if (steps > 0) await libraryChanged();
-                return steps;
+                try
+                {
+                    var steps = await LibraryProcessing.ReadNewFilesAsync(bridge, cancellation);
+                    if (steps > 0) await libraryChanged();
+                    return steps;
+                }
+                catch (InvalidOperationException)
+                {
+                    // The other sources' steps ran, so what they read shows with the failure.
+                    await libraryChanged();
+                    throw;
+                }
             }
         };
         ProcessingStatusWindow? review = null;
         window.ReviewRequested += status =>
         {
             if (review is not null) { review.Present(status.Snapshot, status.Running); return; }
-            review = OpenProcessingStatus(owner, theme, bridge, excludeVideos, status.Snapshot, status.Running);
+            review = OpenProcessingStatus(owner, theme, bridge, excludeVideos, status.Snapshot, status.Running, libraryChanged);
             review.Closed += (_, _) => review = null;
         };
         window.StatusRead += status => review?.SetProcessing(status.Running);

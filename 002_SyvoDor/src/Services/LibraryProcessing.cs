@@ -51,14 +51,21 @@ public static class LibraryProcessing
 
     /// <summary>
     /// Runs the pending steps one after another (see <see cref="PendingSteps"/>), each output line to
-    /// <paramref name="onLine"/>, and returns how many ran. One failing step stops the rest.
+    /// <paramref name="onLine"/>, and returns how many ran. A failing step (one source's folder gone,
+    /// say) doesn't keep the other sources' steps from running; once all ran, the failures are
+    /// thrown together, each with the back end's own words.
     /// </summary>
     public static async Task<int> RunPendingAsync(LibraryBridge bridge, StartupProcessingMode allowed, ProcessingSelection selection,
         Action<string> onLine, CancellationToken cancellation)
     {
         var steps = PendingSteps(await ReadStatusAsync(bridge, cancellation), allowed, selection);
+        var failures = new List<string>();
         foreach (var step in steps)
-            await bridge.RunCliAsync(step, onLine, cancellation);
+        {
+            try { await bridge.RunCliAsync(step, onLine, cancellation); }
+            catch (InvalidOperationException failure) { failures.Add(failure.Message); }
+        }
+        if (failures.Count > 0) throw new InvalidOperationException(string.Join(" ", failures.Distinct()));
         return steps.Count;
     }
 
