@@ -75,9 +75,9 @@ public sealed partial class EditorWorkspace : UserControl
 
     private async void ShowSelectedPreview()
     {
-        // First throws if the clip's source is no longer in the project; the surrounding async
-        // void method would then raise the exception on the UI thread.
-        var selected = SelectedClip is { } clip ? _project?.Sources.First(item => item.Id == clip.SourceId) : SourceList.SelectedItem as SourceReference;
+        // If the clip's source is no longer in the project, the lookup yields null and nothing
+        // is shown.
+        var selected = SelectedClip is { } clip ? _project?.Sources.FirstOrDefault(item => item.Id == clip.SourceId) : SourceList.SelectedItem as SourceReference;
         if (selected is null || selected.Kind == SourceKind.Title) return;
         await PreviewSourceAsync(selected);
     }
