@@ -87,8 +87,12 @@ namespace SyvoDor.Controls
             {
                 // Revoke runs off the UI thread. Cancel falls through to the return below without
                 // any change.
-                await Task.Run(() => EditorConnectionAccess.Revoke(ProjectDirectory, _project.Id));
-                Notice("Agent access disabled for this project.", InfoBarSeverity.Informational);
+                try
+                {
+                    await Task.Run(() => EditorConnectionAccess.Revoke(ProjectDirectory, _project.Id));
+                    Notice("Agent access disabled for this project.", InfoBarSeverity.Informational);
+                }
+                catch (Exception ex) { ShowFailure(ex); }
                 return false;
             }
             if (choice != ContentDialogResult.Primary) return false;
