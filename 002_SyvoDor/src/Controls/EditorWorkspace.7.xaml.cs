@@ -19,9 +19,10 @@ public sealed partial class EditorWorkspace : UserControl
         try
         {
             long frames = Whole(DissolveValue);
-            // The outgoing clip ends exactly where the incoming one starts. SingleOrDefault throws
-            // if two clips end at that frame, and the exception goes to ShowFailure.
-            var outgoing = project.Clips.Where(clip => clip.TimelineStartFrame + clip.TimelineDurationFrames == incoming.TimelineStartFrame).SingleOrDefault();
+            // The outgoing clip is on the same track and ends exactly where the incoming one starts.
+            // SingleOrDefault throws if two clips on that track end at that frame, and the exception
+            // goes to ShowFailure.
+            var outgoing = project.Clips.Where(clip => clip.TrackId == incoming.TrackId && clip.TimelineStartFrame + clip.TimelineDurationFrames == incoming.TimelineStartFrame).SingleOrDefault();
             if (outgoing is null || project.Tracks.First(track => track.Id == incoming.TrackId).Kind != TrackKind.Video) { Notice("Select a video-layer moment immediately after another moment. A dissolve needs an adjacent outgoing moment.", InfoBarSeverity.Informational); return; }
             var source = project.Sources.First(item => item.Id == outgoing.SourceId);
             // Source frames consumed by the dissolve scale with clip speed: 12 timeline frames at
