@@ -99,6 +99,7 @@ public sealed partial class PeoplePane : UserControl, IDisposable
         {
             ShowError(exception);
         }
+        catch (Exception) { }
         finally
         {
             // Only the newest request clears the loading flag; an older one finishing first must
@@ -278,6 +279,7 @@ public sealed partial class PeoplePane : UserControl, IDisposable
         {
             ShowError(exception);
         }
+        catch (Exception) { }
         finally
         {
             if (!_disposed && version == _faceVersion)
@@ -718,6 +720,7 @@ public sealed partial class PeoplePane : UserControl, IDisposable
             ContextError.Visibility = Visibility.Visible;
             ContextNotice.Text = "No context image is shown. Your names and selected faces are unchanged.";
         }
+        catch (Exception) { }
         finally
         {
             if (ContextIsCurrent(version))
