@@ -90,7 +90,7 @@ public sealed class StartupLibraryCache
         // so Validate rejects them instead of them being silently dropped.
         var safeOverview = new LibraryOverview
         {
-            LibraryId = overview.LibraryId,
+            LibraryId = overview.LibraryId?.ToLowerInvariant(),
             Total = overview.Total,
             Photos = overview.Photos,
             Videos = overview.Videos,
