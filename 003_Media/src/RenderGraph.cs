@@ -51,7 +51,7 @@ internal static class RenderGraph{
         // speed.
         if(source.Kind!=SourceKind.Image){visual+=$",trim=start_frame={clip.SourceInFrame}:end_frame={clip.SourceOutFrameExclusive},setpts=PTS-STARTPTS";visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",setpts=PTS*{clip.TimelineDurationFrames}/{clip.SourceOutFrameExclusive-clip.SourceInFrame},fps=fps={fpsExpression}:round=near:start_time=0";}
     }
-    if(source.Kind is SourceKind.Image or SourceKind.Title)visual+=OpacityFilter(app.OpacityKeyframes,"0");visual+=$",trim=end_frame={clip.TimelineDurationFrames},setpts=PTS-STARTPTS,settb=expr={resetExpression}";
+    if(source.Kind is SourceKind.Image or SourceKind.Title)visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",trim=end_frame={clip.TimelineDurationFrames},setpts=PTS-STARTPTS,settb=expr={resetExpression}";
     int targetWidth=Math.Max(2,(int)Math.Round(width*app.Scale/2.0)*2),targetHeight=Math.Max(2,(int)Math.Round(height*app.Scale/2.0)*2);
     visual+=app.Fit==FitMode.Fill?$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=increase,crop={targetWidth}:{targetHeight}":$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=decrease";visual+=",setsar=1,format=rgba";
     if(app.RotationDegrees!=0){string radians=D(app.RotationDegrees*Math.PI/180.0);visual+=$",rotate={radians}:ow=rotw({radians}):oh=roth({radians}):c=none";}

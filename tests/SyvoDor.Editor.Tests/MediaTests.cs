@@ -80,8 +80,9 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
         project = project with
         {
             Sources = [title, still, song],
-            // One second of title, then the still held for a second, over two seconds of music.
-            Clips = [new(Guid.NewGuid(), title.Id, picture, 0, 25, 0, 25, "Title"), new(Guid.NewGuid(), still.Id, picture, 0, 1, 25, 25, "Still"),
+            // One second of title fading in over its first five frames, then the still held for a
+            // second, over two seconds of music.
+            Clips = [new(Guid.NewGuid(), title.Id, picture, 0, 25, 0, 25, "Title", new() { OpacityKeyframes = [new(0, 0), new(5, 1)] }), new(Guid.NewGuid(), still.Id, picture, 0, 1, 25, 25, "Still"),
                 new(Guid.NewGuid(), song.Id, soundtrack, 0, 50, 0, 50, "Song", Audio: new ClipAudio(true))],
         };
         var export = await engine.ExportAsync(project, Path.Combine(_work, "titles.mp4"), ExportPreset.Review);
