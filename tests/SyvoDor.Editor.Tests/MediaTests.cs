@@ -50,6 +50,13 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
         Assert.Equal((50L, 320, 240, true, false), (preview.FrameCount, preview.Width, preview.Height, preview.HasAudio, preview.FromCache));
         Assert.Equal(1, progress[^1].Fraction);
         Assert.True((await engine.RenderPreviewAsync(project)).FromCache);
+        // An engine whose first version query failed (no ffmpeg at its path yet) asks again on
+        // the next render.
+        var later = Path.Combine(_work, "ffmpeg");
+        using var waiting = new FfmpegMediaEngine(FfmpegMediaEngine.DiscoverOptions(Path.Combine(_work, "later")) with { FfmpegPath = later });
+        await Assert.ThrowsAsync<MediaEngineException>(() => waiting.RenderPreviewAsync(project));
+        File.CreateSymbolicLink(later, FfmpegMediaEngine.DiscoverOptions(_work).FfmpegPath);
+        Assert.Equal(50L, (await waiting.RenderPreviewAsync(project)).FrameCount);
     }
 
     [Fact]

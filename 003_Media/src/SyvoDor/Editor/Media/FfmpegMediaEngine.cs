@@ -11,7 +11,7 @@ public sealed class FfmpegMediaEngine : IDisposable
     private readonly MediaEngineOptions _options;
     private readonly MediaProbeReader _probe;
     private readonly SemaphoreSlim _renders;
-    private readonly Lazy<Task<string>> _engineVersion;
+    private Lazy<Task<string>> _engineVersion;
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true };
     private const string WaveformVersion = "source-peak-windows-1";
     private readonly SemaphoreSlim _waveforms = new(1);
@@ -27,15 +27,28 @@ public sealed class FfmpegMediaEngine : IDisposable
         _options = options with { CacheDirectory = Path.GetFullPath(options.CacheDirectory) };
         _probe = new MediaProbeReader(options);
         _renders = new SemaphoreSlim(options.ConcurrentRenders);
-        // The version is read once per engine, on first use, and the Lazy caches the task. The
+        // The version is read on first use, and the Lazy caches the task until a query fails. The
         // first output line is part of every cache key, so changing the FFmpeg binary invalidates
         // earlier artifacts.
-        _engineVersion = new(async () => (await MediaProcess.RunAsync(
-            options.FfmpegPath,
-            ["-version"],
-            CancellationToken.None,
-            timeout: TimeSpan.FromSeconds(10)).ConfigureAwait(false))
-            .Split('\n')[0].Trim());
+        _engineVersion = NewEngineVersion();
+    }
+
+    private Lazy<Task<string>> NewEngineVersion() => new(async () => (await MediaProcess.RunAsync(
+        _options.FfmpegPath,
+        ["-version"],
+        CancellationToken.None,
+        timeout: TimeSpan.FromSeconds(10)).ConfigureAwait(false))
+        .Split('\n')[0].Trim());
+
+    private async Task<string> EngineVersionAsync(CancellationToken token)
+    {
+        var current = _engineVersion;
+        try { return await current.Value.WaitAsync(token).ConfigureAwait(false); }
+        finally
+        {
+            if (current.Value.IsFaulted || current.Value.IsCanceled)
+                Interlocked.CompareExchange(ref _engineVersion, NewEngineVersion(), current);
+        }
     }
 
     public static MediaEngineOptions DiscoverOptions(string cacheDirectory)
@@ -182,7 +195,7 @@ public sealed class FfmpegMediaEngine : IDisposable
         // window start is excluded.
         var renderClips = pinned.Clips.Where(c =>
             c.TimelineStartFrame < window.EndFrameExclusive && c.TimelineEndFrame > window.StartFrame).ToArray();
-        var engine = await _engineVersion.Value.WaitAsync(token).ConfigureAwait(false);
+        var engine = await EngineVersionAsync(token).ConfigureAwait(false);
         var rendererVersion = "ffmpeg-sdr-cfr-6-partial-audio-grid-tail | " + engine;
         // The cache key covers the renderer identity, FFmpeg's version line, the preset, the
         // window and the full pinned snapshot. Any edit, preset change or FFmpeg upgrade therefore
@@ -389,17 +402,20 @@ public sealed class FfmpegMediaEngine : IDisposable
         }
         finally
         {
-            foreach (var stream in readLocks) stream.Dispose();
-            // The unpublished temporary file and its manifest are removed on failure or
-            // cancellation. After a successful move only the manifest temporary could remain, and
-            // it was handled above.
-            if (temporary is not null) { File.Delete(temporary); File.Delete(temporary + ".provenance.json"); }
-            if (work is not null)
+            try
             {
-                foreach (var file in Directory.EnumerateFiles(work)) File.Delete(file);
-                Directory.Delete(work);
+                foreach (var stream in readLocks) stream.Dispose();
+                // The unpublished temporary file and its manifest are removed on failure or
+                // cancellation. After a successful move only the manifest temporary could remain, and
+                // it was handled above.
+                if (temporary is not null) { File.Delete(temporary); File.Delete(temporary + ".provenance.json"); }
+                if (work is not null)
+                {
+                    foreach (var file in Directory.EnumerateFiles(work)) File.Delete(file);
+                    Directory.Delete(work);
+                }
             }
-            _renders.Release();
+            finally { _renders.Release(); }
         }
     }
 
@@ -590,8 +606,8 @@ public sealed class FfmpegMediaEngine : IDisposable
         }
         finally
         {
-            if (samples is not null) File.Delete(samples);
-            _waveforms.Release();
+            try { if (samples is not null) File.Delete(samples); }
+            finally { _waveforms.Release(); }
         }
     }
 
@@ -658,7 +674,7 @@ public sealed class FfmpegMediaEngine : IDisposable
                     request.SourceOutFrameExclusive))
                 throw new MediaEngineException("INSUFFICIENT_SOURCE",
                     "The source does not contain this interval. No frames or sound will be invented.");
-            var engine = await _engineVersion.Value.WaitAsync(cancellationToken).ConfigureAwait(false);
+            var engine = await EngineVersionAsync(cancellationToken).ConfigureAwait(false);
             var identity = "ffmpeg-sdr-cfr-6-partial-audio-grid-tail | " + engine;
             // The key hashes the renderer identity, the source, the rate and the whole request, so
             // a change in size or interval produces a separate artifact.
@@ -790,8 +806,8 @@ public sealed class FfmpegMediaEngine : IDisposable
         }
         finally
         {
-            if (temporary is not null) { File.Delete(temporary); File.Delete(temporary + ".provenance.json"); }
-            _renders.Release();
+            try { if (temporary is not null) { File.Delete(temporary); File.Delete(temporary + ".provenance.json"); } }
+            finally { _renders.Release(); }
         }
     }
 }
