@@ -40,10 +40,10 @@ public static class CueConstraints {
    // For a source-action anchor the position is kept as a fraction over the clip's source span to
    // avoid rounding. Example: source 10..30 (span 20), timeline start 100, duration 40, action
    // frame 15: units = 100*20 + 5*40 = 2200, which is 110 frames.
-   toFrame=clip.SourceOutFrameExclusive-clip.SourceInFrame;actualUnits=(decimal)clip.TimelineStartFrame*toFrame+(decimal)(source.Value-clip.SourceInFrame)*clip.TimelineDurationFrames;break;}
+   toFrame=clip.SourceOutFrameExclusive-clip.SourceInFrame;actualUnits=clip.TimelineStartFrame*toFrame+(decimal)(source.Value-clip.SourceInFrame)*clip.TimelineDurationFrames;break;}
   // Comparing the scaled numerator to zero gives exact alignment; the delta is only the fractional
   // frame distance for the message.
-  var numerator=actualUnits-(decimal)target*toFrame;var delta=numerator/toFrame;
+  var numerator=actualUnits-target*toFrame;var delta=numerator/toFrame;
   // ActualFrame is set only when the scaled position lands on a whole frame; otherwise it stays
   // null while the delta is still reported.
   return new(binding,cue.Frame,actualUnits%toFrame==0?(long)(actualUnits/toFrame):null,delta,numerator==0,numerator==0?$"Aligned to ‘{cue.Label}’ at frame {target}.":$"‘{cue.Label}’ must stay at frame {target}; this edit moves its bound {binding.Anchor} by {delta:0.###} frames. Change the binding explicitly or fund the timing with safe donor trims.");

@@ -64,10 +64,10 @@ public static class CueTrimPlanner
                 return Unavailable("SOURCE_HANDLE_UNAVAILABLE", "The requested extension runs past the actual source. No padding, retiming or substitution will be invented.");
             }
 
-            var capacities = new List<(EditorClip Clip, long Frames, long Gcd)>();
+            var capacities = new List<(EditorClip Clip, long Frames, long Grain)>();
             foreach (var donor in candidates.Where(c => donorIds.Contains(c.Id)))
             {
-                if (project.Annotations.Where(a => a.ClipId == donor.Id).ToArray().Any(a => !a.TrimAllowed || a.Protected || a.Decision == ReviewDecision.Exclude) || project.CueBindings.Any(b => b.ClipId == donor.Id && b.Strength == CueStrength.Hard))
+                if (project.Annotations.Where(a => a.ClipId == donor.Id).Any(a => !a.TrimAllowed || a.Protected || a.Decision == ReviewDecision.Exclude) || project.CueBindings.Any(b => b.ClipId == donor.Id && b.Strength == CueStrength.Hard))
                 {
                     warnings.Add("Skipped ‘" + donor.Label + "’: protected, excluded, trimming disabled, or hard cue bound.");
                     continue;
@@ -82,9 +82,9 @@ public static class CueTrimPlanner
                 var removable = donor.TimelineDurationFrames - request.MinimumDonorFrames;
                 var appearance = donor.Appearance ?? new ClipAppearance(FitMode.Fit, 1, 0, 0, 0, 1, 0, 0, 0);
                 var donorAudio = donor.Audio ?? new ClipAudio(false, 1.0, 0, 0);
-                var finalDissolve = Math.Max(Math.Max(appearance.FadeInFrames, appearance.FadeOutFrames), Math.Max(donorAudio.FadeInFrames, donorAudio.FadeOutFrames));
+                var longestFade = Math.Max(Math.Max(appearance.FadeInFrames, appearance.FadeOutFrames), Math.Max(donorAudio.FadeInFrames, donorAudio.FadeOutFrames));
                 // The remaining duration must still cover the longest picture or audio fade.
-                removable = Math.Min(removable, donor.TimelineDurationFrames - finalDissolve);
+                removable = Math.Min(removable, donor.TimelineDurationFrames - longestFade);
                 var sourceDuration = donor.SourceOutFrameExclusive - donor.SourceInFrame;
                 // grain is the smallest timeline trim that maps to whole source frames; e.g. 48
                 // source frames over 96 timeline frames gives 96 / gcd(48, 96) = 2, so only even
@@ -114,14 +114,13 @@ public static class CueTrimPlanner
                 // Greedy pass in chain order, each donor giving as much whole-grain tail as still
                 // needed.
                 var amount = Math.Min(donor.Frames, request.ExtraFrames - funded);
-                amount -= amount % donor.Gcd;
+                amount -= amount % donor.Grain;
                 if (amount > 0) { donations.Add(donor.Clip.Id, amount); funded += amount; }
             }
 
             // The greedy pass can stop short when grains leave awkward remainders, e.g. capacities
-            // 4 (grain 4) and 3 (grain 3) for 6 frames: greedy takes 4 and cannot fund 2, while 0
-            // and... fails too, but 3 and 3 across other donors could succeed; the exact search
-            // retries all splits.
+            // 4 (grain 2) and 3 (grain 3) for 5 frames: greedy takes 4 and cannot fund 1, while 2
+            // and 3 succeed; the exact search retries all splits.
             if (funded != request.ExtraFrames && capacities.Count > 0)
             {
                 var suffixCapacity = new long[capacities.Count + 1];
@@ -131,7 +130,7 @@ public static class CueTrimPlanner
                     // Checked so an overflowing sum of capacities reaches the range handler
                     // instead of wrapping.
                     suffixCapacity[index] = checked(suffixCapacity[index + 1] + capacities[index].Frames);
-                    suffixGcd[index] = Gcd(capacities[index].Gcd, suffixGcd[index + 1]);
+                    suffixGcd[index] = Gcd(capacities[index].Grain, suffixGcd[index + 1]);
                 }
 
                 var allocation = new long[capacities.Count];
@@ -155,17 +154,17 @@ public static class CueTrimPlanner
                     if (index == capacities.Count || remaining > suffixCapacity[index] || remaining % suffixGcd[index] != 0 || !visited.Add((index, remaining))) return false;
                     var donor = capacities[index];
                     var maximum = Math.Min(donor.Frames, remaining);
-                    maximum -= maximum % donor.Gcd;
+                    maximum -= maximum % donor.Grain;
                     if (index == capacities.Count - 1)
                     {
-                        if (remaining > maximum || remaining % donor.Gcd != 0) return false;
+                        if (remaining > maximum || remaining % donor.Grain != 0) return false;
                         allocation[index] = remaining;
                         return true;
                     }
                     // The lower bound keeps enough for later donors to cover the rest, so no
                     // branch starts that later capacity cannot finish.
                     var minimum = Math.Max(0, remaining - suffixCapacity[index + 1]);
-                    for (var candidate = maximum; candidate >= minimum; candidate -= donor.Gcd)
+                    for (var candidate = maximum; candidate >= minimum; candidate -= donor.Grain)
                     {
                         allocation[index] = candidate;
                         if (Search(index + 1, remaining - candidate)) return true;

@@ -9,30 +9,30 @@ namespace SyvoDor.Editor.Core;
 /// </summary>
 public sealed class EditorEngine
 {
-    private readonly EditorProjectStore s;
+    private readonly EditorProjectStore _store;
 
-    public EditorEngine(EditorProjectStore store) => s = store;
+    public EditorEngine(EditorProjectStore store) => _store = store;
 
-    public void Create(ProjectSnapshot project) => s.Create(project);
+    public void Create(ProjectSnapshot project) => _store.Create(project);
 
     public static void ValidateSnapshot(ProjectSnapshot project) => EditorReducer.Validate(project);
 
-    public CueBindingStatus[] EvaluateCueBindings() => s.Read(d => CueConstraints.Evaluate(d.Current));
+    public CueBindingStatus[] EvaluateCueBindings() => _store.Read(d => CueConstraints.Evaluate(d.Current));
 
     public CueTrimPlan PlanCueTrim(long baseRevision, CueTrimPlanRequest request)
-        => s.Read(d =>
+        => _store.Read(d =>
         {
             Revision(d, baseRevision);
             return CueTrimPlanner.Plan(EditorProjectStore.Clone(d.Current), request);
         });
 
-    public ProjectSnapshot Read() => s.Read(d => EditorProjectStore.Clone(d.Current));
+    public ProjectSnapshot Read() => _store.Read(d => EditorProjectStore.Clone(d.Current));
 
     public CommittedOperation[] ReadOperations(long afterRevision = 0)
-        => s.Read(d => EditorProjectStore.Clone(d.Operations.Where(o => o.Revision > afterRevision).ToArray()));
+        => _store.Read(d => EditorProjectStore.Clone(d.Operations.Where(o => o.Revision > afterRevision).ToArray()));
 
     public ChangePage Changes(long afterCursor)
-        => s.Read(d =>
+        => _store.Read(d =>
         {
             // The latest cursor is 0 for an empty feed, so 0 is the only valid starting point
             // then.
@@ -50,7 +50,7 @@ public sealed class EditorEngine
     {
         EditorOperation[] frozen = Freeze(operations);
         string hash = EditorProjectStore.Hash(new ManualRequest(baseRevision, actor, frozen));
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             CommitReceipt? previous = Existing(d, requestId, hash);
             if (previous != null) return previous;
@@ -64,7 +64,7 @@ public sealed class EditorEngine
         string rationale, string author = "Assistant", string? requestId = null)
     {
         EditorOperation[] frozen = Freeze(operations);
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             string proposalHash = EditorProjectStore.Hash(
                 new ProposalRequest(baseRevision, author, rationale, frozen));
@@ -101,7 +101,7 @@ public sealed class EditorEngine
     }
 
     public ProposalPreview PreviewProposal(Guid proposalId)
-        => s.Read(d =>
+        => _store.Read(d =>
         {
             EditProposal proposal = Proposal(d, proposalId).Proposal;
             Integrity(proposal);
@@ -116,14 +116,14 @@ public sealed class EditorEngine
         });
 
     public ProposalStatus[] ReadProposals()
-        => s.Read(d => d.Proposals.Select(p => new ProposalStatus(
+        => _store.Read(d => d.Proposals.Select(p => new ProposalStatus(
             EditorProjectStore.Clone(p.Proposal), p.Status, p.Approval, p.RejectionReason)).ToArray());
 
     public ApprovalReceipt ApproveProposal(Guid proposalId, string expectedHash, string humanActor)
     {
         if (string.IsNullOrWhiteSpace(humanActor))
             throw new EditorException("HUMAN_REQUIRED", "Record the person approving this proposal.");
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             ProposalRecord record = Proposal(d, proposalId);
             Integrity(record.Proposal);
@@ -147,7 +147,7 @@ public sealed class EditorEngine
     }
 
     public void RejectProposal(Guid proposalId, string reason = "Rejected by user")
-        => s.Update(d =>
+        => _store.Update(d =>
         {
             ProposalRecord record = Proposal(d, proposalId);
             // Applied proposals stay in history; rejecting also clears any approval so it can no
@@ -162,7 +162,7 @@ public sealed class EditorEngine
         });
 
     public CommitReceipt ApplyProposal(Guid proposalId, string requestId)
-        => s.Update(d =>
+        => _store.Update(d =>
         {
             ProposalRecord record = Proposal(d, proposalId);
             EditProposal proposal = record.Proposal;
@@ -196,14 +196,14 @@ public sealed class EditorEngine
 
     public CommitReceipt Redo(long baseRevision, string requestId) => History(baseRevision, requestId, true);
 
-    public NamedCheckpoint[] Checkpoints() => s.Read(d => EditorProjectStore.Clone(d.Checkpoints.ToArray()));
+    public NamedCheckpoint[] Checkpoints() => _store.Read(d => EditorProjectStore.Clone(d.Checkpoints.ToArray()));
 
     public NamedCheckpoint SaveCheckpoint(long baseRevision, string name, string requestId)
     {
         if (string.IsNullOrWhiteSpace(name))
             throw new EditorException("CHECKPOINT_NAME_REQUIRED", "Give this checkpoint a name.");
         string hash = EditorProjectStore.Hash(new CheckpointRequest(baseRevision, name));
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             CommitReceipt? previous = Existing(d, requestId, hash);
             // A replayed save returns the checkpoint created by the first call, found through the
@@ -226,7 +226,7 @@ public sealed class EditorEngine
     public CommitReceipt RestoreCheckpoint(long baseRevision, Guid checkpointId, string requestId)
     {
         string hash = EditorProjectStore.Hash(new RestoreCheckpointRequest(baseRevision, checkpointId));
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             CommitReceipt? previous = Existing(d, requestId, hash);
             if (previous != null) return previous;
@@ -268,7 +268,7 @@ public sealed class EditorEngine
     private CommitReceipt History(long baseRevision, string requestId, bool redo)
     {
         string hash = EditorProjectStore.Hash(new HistoryRequest(baseRevision, redo));
-        return s.Update(d =>
+        return _store.Update(d =>
         {
             CommitReceipt? previous = Existing(d, requestId, hash);
             if (previous != null) return previous;
@@ -362,10 +362,9 @@ public sealed class EditorEngine
 
     private static EditorOperation[] Freeze(IReadOnlyList<EditorOperation> operations)
     {
-        int count = operations.Count;
         // Batches hold 1 to 1,000 operations; an empty batch is refused rather than committed as a
         // no-op.
-        if (count is < 1 or > 1000)
+        if (operations.Count is < 1 or > 1000)
             throw new EditorException("INVALID_BATCH", "An edit batch must contain 1–1,000 operations.");
         // Operations are cloned so later changes by the caller cannot alter what was hashed and
         // committed.

@@ -257,12 +257,12 @@ internal static class EditorReducer
         // silently assigning the ambiguous frame, and reject cuts inside a
         // protected source interval so a child is never left as a standalone
         // unprotected excerpt that trim/remove checks would not see.
-        var sourceRatio = (decimal)(clip.SourceOutFrameExclusive - clip.SourceInFrame) * leftDuration / clip.TimelineDurationFrames;
+        var leftSourceFrames = (decimal)(clip.SourceOutFrameExclusive - clip.SourceInFrame) * leftDuration / clip.TimelineDurationFrames;
         // For example, 90 source frames over 60 timeline frames split 20 frames in maps to exactly
         // 30 source frames. A split 25 frames in maps to 37.5, which is refused.
-        if (sourceRatio != decimal.Truncate(sourceRatio)) Fail("SUBFRAME_SPLIT", "This speed maps that cut between source frames. Choose another frame.");
-        // The truncation changes nothing here, because the ratio has just been shown to be whole.
-        var boundary = clip.SourceInFrame + (long)sourceRatio;
+        if (leftSourceFrames != decimal.Truncate(leftSourceFrames)) Fail("SUBFRAME_SPLIT", "This speed maps that cut between source frames. Choose another frame.");
+        // The truncation changes nothing here, because the count has just been shown to be whole.
+        var boundary = clip.SourceInFrame + (long)leftSourceFrames;
         if (state.Protections.Any(p => p.SourceId == clip.SourceId && p.InFrame < boundary && p.OutFrameExclusive > boundary))
             Fail("PROTECTED_MOMENT", "Do not split inside a protected source interval.");
         var left = clip with { Id = operation.LeftId, SourceOutFrameExclusive = boundary, TimelineDurationFrames = leftDuration,
