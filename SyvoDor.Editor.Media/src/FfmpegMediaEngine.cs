@@ -143,17 +143,17 @@ public sealed class FfmpegMediaEngine : IDisposable
     {
         // A comparison is a durable pair of immutable revisions. Pin value snapshots before awaiting
         // rendering so a UI thread's undo/redo/mutation cannot change the pair halfway through.
-        var before1 = Clone(before);
-        var after1 = Clone(after);
-        if (before1.Id != after1.Id || before1.Settings != after1.Settings)
+        var pinnedBefore = Clone(before);
+        var pinnedAfter = Clone(after);
+        if (pinnedBefore.Id != pinnedAfter.Id || pinnedBefore.Settings != pinnedAfter.Settings)
             throw new MediaEngineException("COMPARISON_MISMATCH",
                 "Compare revisions of the same project and sequence settings.");
         // The window may run past the shorter revision; that revision renders black and silent
         // there instead of stretching its sources.
-        var end = Math.Max(before1.DurationFrames, after1.DurationFrames);
+        var end = Math.Max(pinnedBefore.DurationFrames, pinnedAfter.DurationFrames);
         // Context is limited to ten seconds' worth of frames at the sequence rate, for example 250
         // frames at 25 fps.
-        if (contextFrames < 0 || contextFrames > before1.Settings.FrameRate.Value * 10 || affectedRange.StartFrame < 0 ||
+        if (contextFrames < 0 || contextFrames > pinnedBefore.Settings.FrameRate.Value * 10 || affectedRange.StartFrame < 0 ||
             affectedRange.EndFrameExclusive <= affectedRange.StartFrame || affectedRange.EndFrameExclusive > end)
             throw new MediaEngineException("INVALID_PASSAGE",
                 "Choose an affected range inside the comparison and up to ten seconds of surrounding context.");
@@ -162,8 +162,8 @@ public sealed class FfmpegMediaEngine : IDisposable
             Math.Min(end, checked(affectedRange.EndFrameExclusive + contextFrames)));
         // The passages render one after another, and each takes its own render slot and its own
         // cache key.
-        var first = await RenderPassageAsync(before1, window, progress, cancellationToken).ConfigureAwait(false);
-        var second = await RenderPassageAsync(after1, window, progress, cancellationToken).ConfigureAwait(false);
+        var first = await RenderPassageAsync(pinnedBefore, window, progress, cancellationToken).ConfigureAwait(false);
+        var second = await RenderPassageAsync(pinnedAfter, window, progress, cancellationToken).ConfigureAwait(false);
         return new RenderedComparison(window, first, second);
     }
 
@@ -196,7 +196,7 @@ public sealed class FfmpegMediaEngine : IDisposable
         var renderClips = pinned.Clips.Where(c =>
             c.TimelineStartFrame < window.EndFrameExclusive && c.TimelineEndFrame > window.StartFrame).ToArray();
         var engine = await EngineVersionAsync(token).ConfigureAwait(false);
-        var rendererVersion = "ffmpeg-sdr-cfr-6-partial-audio-grid-tail | " + engine;
+        var rendererVersion = RenderGraph.Version + " | " + engine;
         // The cache key covers the renderer identity, FFmpeg's version line, the preset, the
         // window and the full pinned snapshot. Any edit, preset change or FFmpeg upgrade therefore
         // yields a new file name, and no stale preview is served.
@@ -675,7 +675,7 @@ public sealed class FfmpegMediaEngine : IDisposable
                 throw new MediaEngineException("INSUFFICIENT_SOURCE",
                     "The source does not contain this interval. No frames or sound will be invented.");
             var engine = await EngineVersionAsync(cancellationToken).ConfigureAwait(false);
-            var identity = "ffmpeg-sdr-cfr-6-partial-audio-grid-tail | " + engine;
+            var identity = RenderGraph.Version + " | " + engine;
             // The key hashes the renderer identity, the source, the rate and the whole request, so
             // a change in size or interval produces a separate artifact.
             var unique = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new

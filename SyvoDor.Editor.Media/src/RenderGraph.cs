@@ -4,30 +4,30 @@ internal sealed record CompiledGraph(string[] Arguments,int Width,int Height,boo
 internal static class RenderGraph{
  internal const string Version="ffmpeg-sdr-cfr-6-partial-audio-grid-tail";
  internal static string FormatDecimal(decimal value)=>value.ToString("0.################",CultureInfo.InvariantCulture);
- private static string D(double value)=>value.ToString("0.############",CultureInfo.InvariantCulture);
+ private static string FormatDouble(double value)=>value.ToString("0.############",CultureInfo.InvariantCulture);
  internal static CompiledGraph Compile(ProjectSnapshot project,ExportPreset preset,string target,string workDirectory,IReadOnlyDictionary<Guid,MediaProbe> probes,int threads,ProjectFrameRange window,bool ensureAudio){
   // Review exports cap the long side at 1280 and round both sides down to even numbers, since
   // yuv420p needs even sizes. For example, 1920x1080 becomes 1280x720.
   var fps=project.Settings.FrameRate.Reduced();int width=project.Settings.Width,height=project.Settings.Height;if(preset==ExportPreset.Review&&Math.Max(width,height)>1280){double scale=1280.0/Math.Max(width,height);width=Math.Max(2,(int)(width*scale/2)*2);height=Math.Max(2,(int)(height*scale/2)*2);}
   string fpsExpression=$"{fps.Numerator}/{fps.Denominator}",resetExpression=$"{fps.Denominator}/{fps.Numerator}";
-  string FormatSeconds(long frames)=>FormatDecimal(fps.FramesToSeconds(frames));string window_duration=FormatSeconds(window.FrameCount);
+  string FormatSeconds(long frames)=>FormatDecimal(fps.FramesToSeconds(frames));string windowDuration=FormatSeconds(window.FrameCount);
   long ToSampleCount(long frame)=>(long)decimal.Round(fps.FramesToSeconds(frame)*project.Settings.AudioSampleRate);
   var args=new List<string>{"-nostdin","-hide_banner","-v","error","-xerror","-max_alloc","268435456","-nostats","-progress","pipe:1","-stats_period","0.25","-filter_complex_threads",threads.ToString(CultureInfo.InvariantCulture)};
   // Sorting by track position sets the stacking order, so clips on later tracks are drawn on top.
-  var sources=project.Sources.ToDictionary(s=>s.Id);var tracks=project.Tracks.ToDictionary(t=>t.Id);var clips=project.Clips.Where(c=>c.TimelineStartFrame<window.EndFrameExclusive&&c.TimelineEndFrame>window.StartFrame).OrderBy(c=>Array.FindIndex(project.Tracks,t=>t.Id==c.TrackId)).ThenBy(c=>c.TimelineStartFrame).ToArray();var styled=new Dictionary<Guid,int>();
+  var sources=project.Sources.ToDictionary(s=>s.Id);var tracks=project.Tracks.ToDictionary(t=>t.Id);var clips=project.Clips.Where(c=>c.TimelineStartFrame<window.EndFrameExclusive&&c.TimelineEndFrame>window.StartFrame).OrderBy(c=>Array.FindIndex(project.Tracks,t=>t.Id==c.TrackId)).ThenBy(c=>c.TimelineStartFrame).ToArray();var inputIndexes=new Dictionary<Guid,int>();
   // The dictionary index is the input's position among the -i arguments. Titles take no input, so
   // they are skipped and don't shift later indexes. The per-input options must come before their
   // -i.
-  foreach(var source in clips.Select(c=>sources[c.SourceId]).DistinctBy(s=>s.Id)){if(source.Kind==SourceKind.Title)continue;int index=styled.Count;styled.Add(source.Id,index);args.AddRange(new[]{"-threads","1","-err_detect","explode","-protocol_whitelist","file,pipe","-format_whitelist","mov,mp4,m4a,3gp,3g2,mj2,matroska,webm,mpegts,avi,wav,mp3,flac,aac,png_pipe,jpeg_pipe,image2,bmp_pipe,webp_pipe"});
+  foreach(var source in clips.Select(c=>sources[c.SourceId]).DistinctBy(s=>s.Id)){if(source.Kind==SourceKind.Title)continue;int index=inputIndexes.Count;inputIndexes.Add(source.Id,index);args.AddRange(new[]{"-threads","1","-err_detect","explode","-protocol_whitelist","file,pipe","-format_whitelist","mov,mp4,m4a,3gp,3g2,mj2,matroska,webm,mpegts,avi,wav,mp3,flac,aac,png_pipe,jpeg_pipe,image2,bmp_pipe,webp_pipe"});
    if(source.Kind==SourceKind.Image)args.AddRange(new[]{"-loop","1","-framerate",fpsExpression});args.AddRange(new[]{"-i",source.LocalPath});}
   var filters=new List<string>{$"color=c=black:s={width}x{height}:r={fpsExpression},trim=end_frame={window.FrameCount},settb=expr={resetExpression}[base0]"};int baseIndex=0,segment=0;var audioLabels=new List<string>();
   bool anySolo=project.Tracks.Any(t=>t.Solo&&!t.Muted);var sourceAudioBus=project.Tracks.FirstOrDefault(t=>t.Kind==TrackKind.SourceAudio);
   bool ClipNeedsAudio(EditorClip clip){var track=tracks[clip.TrackId];var bus=track.Kind!=TrackKind.Video?track:sourceAudioBus??track;return !track.Muted&&!bus.Muted&&(!anySolo||track.Solo||bus.Solo)&&sources[clip.SourceId].HasAudio&&(track.Kind==TrackKind.Music||(clip.Audio??new ClipAudio(false,1,0,0)).Enabled&&track.Kind is TrackKind.Video or TrackKind.SourceAudio);}
   // Audio is checked over all project clips, not only those in the window, so a window without
   // sound still gets a silent track.
-  bool ensure=ensureAudio||project.Clips.Any(ClipNeedsAudio);
+  bool includeAudio=ensureAudio||project.Clips.Any(ClipNeedsAudio);
   var videoLabels=new Dictionary<Guid,string>();var audioDuplicateLabels=new Dictionary<Guid,string>();
-  foreach(var pair in styled){var visual=clips.Where(c=>c.SourceId==pair.Key&&tracks[c.TrackId].Kind==TrackKind.Video&&tracks[c.TrackId].Visible).ToArray();var audio=clips.Where(c=>c.SourceId==pair.Key&&ClipNeedsAudio(c)).ToArray();
+  foreach(var pair in inputIndexes){var visual=clips.Where(c=>c.SourceId==pair.Key&&tracks[c.TrackId].Kind==TrackKind.Video&&tracks[c.TrackId].Visible).ToArray();var audio=clips.Where(c=>c.SourceId==pair.Key&&ClipNeedsAudio(c)).ToArray();
     // A stream label can feed only one filter, so a source used by several clips is split into one
     // labelled copy per clip.
     if(visual.Length==1)videoLabels.Add(visual[0].Id,$"[{pair.Value}:v]");else if(visual.Length>1){string[] named=visual.Select((c,i)=>$"[input{pair.Value}v{i}]").ToArray();filters.Add($"[{pair.Value}:v]split={visual.Length}"+string.Join("",named));for(int i=0;i<visual.Length;i++)videoLabels.Add(visual[i].Id,named[i]);}
@@ -54,39 +54,39 @@ internal static class RenderGraph{
     if(source.Kind is SourceKind.Image or SourceKind.Title)visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",trim=end_frame={clip.TimelineDurationFrames},setpts=PTS-STARTPTS,settb=expr={resetExpression}";
     int targetWidth=Math.Max(2,(int)Math.Round(width*app.Scale/2.0)*2),targetHeight=Math.Max(2,(int)Math.Round(height*app.Scale/2.0)*2);
     visual+=app.Fit==FitMode.Fill?$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=increase,crop={targetWidth}:{targetHeight}":$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=decrease";visual+=",setsar=1,format=rgba";
-    if(app.RotationDegrees!=0){string radians=D(app.RotationDegrees*Math.PI/180.0);visual+=$",rotate={radians}:ow=rotw({radians}):oh=roth({radians}):c=none";}
-    if(app.Opacity<1)visual+=",colorchannelmixer=aa="+D(app.Opacity);
+    if(app.RotationDegrees!=0){string radians=FormatDouble(app.RotationDegrees*Math.PI/180.0);visual+=$",rotate={radians}:ow=rotw({radians}):oh=roth({radians}):c=none";}
+    if(app.Opacity<1)visual+=",colorchannelmixer=aa="+FormatDouble(app.Opacity);
     // A fade-in is applied only when there are no opacity keyframes, and it uses the longer of the
     // fade and the dissolve.
     long fadeIn=app.OpacityKeyframes.Length==0?Math.Max(app.FadeInFrames,app.DissolveInFrames):0;if(fadeIn>0)visual+=",fade=t=in:st=0:d="+FormatSeconds(fadeIn)+":alpha=1";if(app.FadeOutFrames>0)visual+=$",fade=t=out:st={FormatSeconds(clip.TimelineDurationFrames-app.FadeOutFrames)}:d={FormatSeconds(app.FadeOutFrames)}:alpha=1";
     // This clamps the clip to the part inside the window, in clip-relative frames.
-    long visible_start=Math.Max(0,window.StartFrame-clip.TimelineStartFrame),visible_end=Math.Min(clip.TimelineDurationFrames,window.EndFrameExclusive-clip.TimelineStartFrame);
+    long visibleStart=Math.Max(0,window.StartFrame-clip.TimelineStartFrame),visibleEnd=Math.Min(clip.TimelineDurationFrames,window.EndFrameExclusive-clip.TimelineStartFrame);
     // After settb the PTS counts frames, so adding the offset places the clip at its frame within
     // the window.
-    visual+=$",trim=start_frame={visible_start}:end_frame={visible_end},setpts=PTS-STARTPTS+{Math.Max(0,clip.TimelineStartFrame-window.StartFrame)}[v{id}]";filters.Add(visual);
+    visual+=$",trim=start_frame={visibleStart}:end_frame={visibleEnd},setpts=PTS-STARTPTS+{Math.Max(0,clip.TimelineStartFrame-window.StartFrame)}[v{id}]";filters.Add(visual);
     // The overlays chain base0, base1 and so on, in the order set by the track sort. The enable
     // window stops a clip from covering frames outside its own span.
-    filters.Add($"[base{baseIndex}][v{id}]overlay=x=(W-w)/2+{D(app.PositionX*width)}:y=(H-h)/2+{D(app.PositionY*height)}:eof_action=pass:repeatlast=0:enable='gte(t,{FormatSeconds(Math.Max(0,clip.TimelineStartFrame-window.StartFrame))})*lt(t,{FormatSeconds(clip.TimelineEndFrame-window.StartFrame)})'[base{++baseIndex}]");}
+    filters.Add($"[base{baseIndex}][v{id}]overlay=x=(W-w)/2+{FormatDouble(app.PositionX*width)}:y=(H-h)/2+{FormatDouble(app.PositionY*height)}:eof_action=pass:repeatlast=0:enable='gte(t,{FormatSeconds(Math.Max(0,clip.TimelineStartFrame-window.StartFrame))})*lt(t,{FormatSeconds(clip.TimelineEndFrame-window.StartFrame)})'[base{++baseIndex}]");}
    // One atempo stage only accepts 0.5 to 2, so larger ratios are chained. A ratio of 5 becomes
    // atempo=2, atempo=2, atempo=1.25.
-   if(ClipNeedsAudio(clip)){double ratio=(clip.SourceOutFrameExclusive-clip.SourceInFrame)/(double)clip.TimelineDurationFrames;string audioVisual=$"{audioDuplicateLabels[clip.Id]}asetpts=PTS-STARTPTS,atrim=start={FormatSeconds(clip.SourceInFrame)}:end={FormatSeconds(clip.SourceOutFrameExclusive)},asetpts=PTS-STARTPTS";while(ratio>2){audioVisual+=",atempo=2";ratio/=2;}while(ratio<.5){audioVisual+=",atempo=0.5";ratio/=.5;}if(Math.Abs(ratio-1)>1e-7)audioVisual+=",atempo="+D(ratio);audioVisual+=$",aresample={project.Settings.AudioSampleRate},aformat=channel_layouts=stereo,volume={D(audio.Gain)},atrim=duration={FormatSeconds(clip.TimelineDurationFrames)}";if(audio.FadeInFrames>0)audioVisual+=",afade=t=in:d="+FormatSeconds(audio.FadeInFrames);if(audio.FadeOutFrames>0)audioVisual+=",afade=t=out:st="+FormatSeconds(clip.TimelineDurationFrames-audio.FadeOutFrames)+":d="+FormatSeconds(audio.FadeOutFrames);
+   if(ClipNeedsAudio(clip)){double ratio=(clip.SourceOutFrameExclusive-clip.SourceInFrame)/(double)clip.TimelineDurationFrames;string audioFilter=$"{audioDuplicateLabels[clip.Id]}asetpts=PTS-STARTPTS,atrim=start={FormatSeconds(clip.SourceInFrame)}:end={FormatSeconds(clip.SourceOutFrameExclusive)},asetpts=PTS-STARTPTS";while(ratio>2){audioFilter+=",atempo=2";ratio/=2;}while(ratio<.5){audioFilter+=",atempo=0.5";ratio/=.5;}if(Math.Abs(ratio-1)>1e-7)audioFilter+=",atempo="+FormatDouble(ratio);audioFilter+=$",aresample={project.Settings.AudioSampleRate},aformat=channel_layouts=stereo,volume={FormatDouble(audio.Gain)},atrim=duration={FormatSeconds(clip.TimelineDurationFrames)}";if(audio.FadeInFrames>0)audioFilter+=",afade=t=in:d="+FormatSeconds(audio.FadeInFrames);if(audio.FadeOutFrames>0)audioFilter+=",afade=t=out:st="+FormatSeconds(clip.TimelineDurationFrames-audio.FadeOutFrames)+":d="+FormatSeconds(audio.FadeOutFrames);
     // Window trimming and delay are done in samples, rounded from frame times, so audio lines up
     // with the frame grid. For example, a clip starting 1 s after the window start at 48 kHz gets
     // adelay=48000S.
-    long sourceStartSamples=ToSampleCount(clip.TimelineStartFrame),visibleStartSamples=ToSampleCount(window.StartFrame);audioVisual+=$",atrim=start_sample={Math.Max(0,visibleStartSamples-sourceStartSamples)}:end_sample={Math.Min(ToSampleCount(clip.TimelineDurationFrames),ToSampleCount(window.EndFrameExclusive)-sourceStartSamples)},asetpts=PTS-STARTPTS";long delay=Math.Max(0,sourceStartSamples-visibleStartSamples);audioVisual+=$",adelay={delay}S:all=1[a{id}]";filters.Add(audioVisual);audioLabels.Add($"[a{id}]");}}
+    long sourceStartSamples=ToSampleCount(clip.TimelineStartFrame),visibleStartSamples=ToSampleCount(window.StartFrame);audioFilter+=$",atrim=start_sample={Math.Max(0,visibleStartSamples-sourceStartSamples)}:end_sample={Math.Min(ToSampleCount(clip.TimelineDurationFrames),ToSampleCount(window.EndFrameExclusive)-sourceStartSamples)},asetpts=PTS-STARTPTS";long delay=Math.Max(0,sourceStartSamples-visibleStartSamples);audioFilter+=$",adelay={delay}S:all=1[a{id}]";filters.Add(audioFilter);audioLabels.Add($"[a{id}]");}}
   filters.Add($"[base{baseIndex}]trim=end_frame={window.FrameCount},format=yuv420p[vout]");
-  if(ensure){filters.Add($"anullsrc=r={project.Settings.AudioSampleRate}:cl=stereo,atrim=duration={window_duration}[silence]");
+  if(includeAudio){filters.Add($"anullsrc=r={project.Settings.AudioSampleRate}:cl=stereo,atrim=duration={windowDuration}[silence]");
    // Silence goes first so that duration=first makes the mix last exactly the window. normalize=0
    // keeps each clip's gain as set.
-   filters.Add(audioLabels.Count==0?"[silence]anull[aout]":$"[silence]{string.Join("",audioLabels)}amix=inputs={audioLabels.Count+1}:duration=first:dropout_transition=0:normalize=0,atrim=duration={window_duration}[aout]");}
+   filters.Add(audioLabels.Count==0?"[silence]anull[aout]":$"[silence]{string.Join("",audioLabels)}amix=inputs={audioLabels.Count+1}:duration=first:dropout_transition=0:normalize=0,atrim=duration={windowDuration}[aout]");}
   // Putting the graph in a script file keeps it out of the argument length limit below.
   string graphFile=Path.Combine(workDirectory,"composition.ffgraph");File.WriteAllText(graphFile,string.Join(';',filters),new UTF8Encoding(false));
-  args.AddRange(new[]{"-filter_complex_script",graphFile,"-map","[vout]"});if(ensure)args.AddRange(new[]{"-map","[aout]","-c:a","aac","-b:a",preset==ExportPreset.HighQuality?"320k":"160k","-ar",project.Settings.AudioSampleRate.ToString(CultureInfo.InvariantCulture)});
+  args.AddRange(new[]{"-filter_complex_script",graphFile,"-map","[vout]"});if(includeAudio)args.AddRange(new[]{"-map","[aout]","-c:a","aac","-b:a",preset==ExportPreset.HighQuality?"320k":"160k","-ar",project.Settings.AudioSampleRate.ToString(CultureInfo.InvariantCulture)});
   args.AddRange(new[]{"-c:v","libx264","-threads",threads.ToString(CultureInfo.InvariantCulture),"-preset",preset==ExportPreset.HighQuality?"medium":"veryfast","-crf",preset==ExportPreset.HighQuality?"18":"24","-pix_fmt","yuv420p","-r",fpsExpression,"-fps_mode","cfr","-frames:v",window.FrameCount.ToString(CultureInfo.InvariantCulture),"-map_metadata","-1","-metadata:s:v:0","rotate=0","-movflags","+faststart","-f","mp4",target});
   // Each argument is counted with 3 extra characters for quotes and a separator. The check runs
   // before any process starts.
   if(args.Sum(a=>a.Length+3)>28_000)throw new MediaEngineException("PROJECT_PREPARATION_REQUIRED","This edit's source paths exceed the local engine's process argument limit. Relink sources through shorter local paths or prepare a smaller chapter; no partial output was published.",null);
-  return new CompiledGraph(args.ToArray(),width,height,ensure);
+  return new CompiledGraph(args.ToArray(),width,height,includeAudio);
  }
  /// <summary>
  /// Colons and quotes are escaped so the path parses inside a filter option.
@@ -97,5 +97,5 @@ internal static class RenderGraph{
  /// value, and after the last key it holds the last value. For keys (0, 0) and (10, 1), frame 5
  /// gives 0.5.
  /// </summary>
- private static string OpacityFilter(OpacityKeyframe[] keys,string frame){if(keys.Length==0)return"";string expression=D(keys[^1].Opacity);for(int i=keys.Length-2;i>=0;i--){var a=keys[i];var b=keys[i+1];string segment=$"{D(a.Opacity)}+({D(b.Opacity-a.Opacity)})*({frame}-{a.Frame})/{b.Frame-a.Frame}";expression=$"if(lt({frame},{b.Frame}),{segment},{expression})";}expression=$"if(lte({frame},{keys[0].Frame}),{D(keys[0].Opacity)},{expression})";return",format=rgba,geq=r='r(X,Y)':g='g(X,Y)':b='b(X,Y)':a='alpha(X,Y)*("+expression+")':interpolation=nearest";}
+ private static string OpacityFilter(OpacityKeyframe[] keys,string frame){if(keys.Length==0)return"";string expression=FormatDouble(keys[^1].Opacity);for(int i=keys.Length-2;i>=0;i--){var a=keys[i];var b=keys[i+1];string segment=$"{FormatDouble(a.Opacity)}+({FormatDouble(b.Opacity-a.Opacity)})*({frame}-{a.Frame})/{b.Frame-a.Frame}";expression=$"if(lt({frame},{b.Frame}),{segment},{expression})";}expression=$"if(lte({frame},{keys[0].Frame}),{FormatDouble(keys[0].Opacity)},{expression})";return",format=rgba,geq=r='r(X,Y)':g='g(X,Y)':b='b(X,Y)':a='alpha(X,Y)*("+expression+")':interpolation=nearest";}
 }
