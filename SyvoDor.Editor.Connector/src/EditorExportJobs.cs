@@ -129,11 +129,11 @@ public sealed partial class EditorExportJobs
                         || !manifest.OutputSha256.All(Uri.IsHexDigit))
                         throw new InvalidDataException();
 
-                    await using var output2 = new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.Read, 64 * 1024, FileOptions.Asynchronous);
+                    await using var outputStream = new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.Read, 64 * 1024, FileOptions.Asynchronous);
                     // The hash is computed from the bytes on disk, not taken from the manifest.
                     // Hex case is ignored when comparing, because the manifest may store lowercase
                     // hex.
-                    var actualHash = Convert.ToHexString(await SHA256.HashDataAsync(output2, cancellation).ConfigureAwait(false));
+                    var actualHash = Convert.ToHexString(await SHA256.HashDataAsync(outputStream, cancellation).ConfigureAwait(false));
                     if (!actualHash.Equals(manifest.OutputSha256, StringComparison.OrdinalIgnoreCase))
                         throw new InvalidDataException();
                     using var media = new FfmpegMediaEngine(MediaEngineConfiguration.ReadOptions(_root, Path.Combine(_root, "cache")));

@@ -127,9 +127,9 @@ public sealed partial class EditorPlanImporter
         // For "Show_Edit_Plan.json" the stem is "Show". The CSV "Show_Clip_Map.csv" sits beside
         // the JSON, and "Show_Editable.xml" sits one folder up.
         String stem = fileName[..^suffix.Length];
-        String direc = Path.GetDirectoryName(path)!;
-        String csvPath = Path.Combine(direc, stem + "_Clip_Map.csv");
-        String xmlPath = Path.Combine(Path.GetDirectoryName(direc)!, stem + "_Editable.xml");
+        String planDirectory = Path.GetDirectoryName(path)!;
+        String csvPath = Path.Combine(planDirectory, stem + "_Clip_Map.csv");
+        String xmlPath = Path.Combine(Path.GetDirectoryName(planDirectory)!, stem + "_Editable.xml");
         if (!File.Exists(csvPath) || !File.Exists(xmlPath))
             throw Legacy("The matching V58 Clip_Map.csv and parent-folder Editable.xml are required. No flattened movie reconstruction is attempted.");
         byte[] csvBytes = await BoundedRead(csvPath, token), xmlBytes = await BoundedRead(xmlPath, token);
@@ -412,7 +412,7 @@ public sealed partial class EditorPlanImporter
             interpretation = "full_edit_media conformed source; render_source_in_frame; render bounds; XML source-clock opacity; no second slowdown"
         });
         return new EditorImportManifest(
-            "syvodor-edit-plan", 1, "Vanishing Moments", "V58",
+            PlanFormat, 1, "Vanishing Moments", "V58",
             title.GetString(), settings,
             sources.ToArray(),
             [
