@@ -25,7 +25,7 @@ namespace SyvoDor;
 
 /// <summary>
 /// The library: the gallery of the library's items, the viewer for them and for a photo opened
-/// from outside the library, and the workspaces (People, and those their issues add). At start the
+/// from outside the library, and the workspaces (People, Screenshots, Paint, the video editor). At start the
 /// gallery shows the last startup snapshot at once, then what the library back end answers; each
 /// refresh saves a new snapshot.
 /// </summary>

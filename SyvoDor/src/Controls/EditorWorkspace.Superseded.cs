@@ -15,7 +15,7 @@ namespace SyvoDor.Controls;
 public sealed partial class EditorWorkspace
 {
 
-    // From EditorWorkspace.2.xaml.cs: replaced by AddTitleButton_Click (EditorWorkspace.11.xaml.cs): a title is a SourceKind.Title source plus its clip.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by AddTitleButton_Click (EditorWorkspace.ListItems.xaml.cs): a title is a SourceKind.Title source plus its clip.
     private async void TitleClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null) return;
@@ -58,7 +58,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by AddCue (EditorWorkspace.6.xaml.cs): a music cue is SetCue.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by AddCue (EditorWorkspace.AgentAccess.xaml.cs): a music cue is SetCue.
     private async void CueClicked(object sender, RoutedEventArgs args)
     {
         if (SelectedClip is null || _project is null) return;
@@ -83,7 +83,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by ProtectClip_Click (EditorWorkspace.9.xaml.cs): AddProtection/RemoveProtection.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by ProtectClip_Click (EditorWorkspace.MediaPreparation.xaml.cs): AddProtection/RemoveProtection.
     private async void ProtectClicked(object sender, RoutedEventArgs args)
     {
         var clip = SelectedClip; if (clip is null || _project is null) return;
@@ -104,7 +104,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by ConfigureLocalMedia (EditorWorkspace.7.xaml.cs).
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by ConfigureLocalMedia (EditorWorkspace.Export.xaml.cs).
     private async void MediaEngineClicked(object sender, RoutedEventArgs args)
     {
         try
@@ -118,7 +118,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { Diagnostics.Text = "FFmpeg detection failed: " + ex.Message; }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by DissolveSelectedMoments (EditorWorkspace.7.xaml.cs): SetClipStyle DissolveInFrames with the outgoing handle.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by DissolveSelectedMoments (EditorWorkspace.Export.xaml.cs): SetClipStyle DissolveInFrames with the outgoing handle.
     private async void DissolveClicked(object sender, RoutedEventArgs args)
     {
         if (SelectedClip is null || _project is null) return;
@@ -133,7 +133,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by CheckpointClicked of EditorWorkspace.6.xaml.cs (EditorEngine.SaveCheckpoint).
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by CheckpointClicked of EditorWorkspace.AgentAccess.xaml.cs (EditorEngine.SaveCheckpoint).
     private async void CheckpointClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null || _revisions is null) return;
@@ -151,7 +151,7 @@ public sealed partial class EditorWorkspace
         Notice(location);
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by EditBrief_Click (EditorWorkspace.5.xaml.cs): SetBrief.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by EditBrief_Click (EditorWorkspace.Dialogs.xaml.cs): SetBrief.
     private async void BriefClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null || _motionBrief is null) return;
@@ -161,7 +161,7 @@ public sealed partial class EditorWorkspace
         UpdateSelectedClipPlacement();
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by RemovedMomentsClicked (EditorWorkspace.7.cs): RestoreClip of a removed moment. (No library operation empties removed moments.)
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by RemovedMomentsClicked (EditorWorkspace.Support.cs): RestoreClip of a removed moment. (No library operation empties removed moments.)
     private async void RemovedClicked(object sender, RoutedEventArgs args)
     {
         if (_project is null || _removedClips is null) return;
@@ -175,7 +175,7 @@ public sealed partial class EditorWorkspace
         UpdateSelectedClipPlacement();
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by AnchorToCue_Click (EditorWorkspace.5.xaml.cs): SetCueBinding/RemoveCueBinding.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by AnchorToCue_Click (EditorWorkspace.Dialogs.xaml.cs): SetCueBinding/RemoveCueBinding.
     private async void BindCueClicked(object sender, RoutedEventArgs args)
     {
         if (SelectedClip is not { } clip || _project is null) return;
@@ -205,7 +205,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by ShowTrimWithCueDialog (EditorWorkspace.8.xaml.cs): EditorEngine.PlanCueTrim.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by ShowTrimWithCueDialog (EditorWorkspace.DirectPlayback.xaml.cs): EditorEngine.PlanCueTrim.
     private async void PlanCueExtensionClicked(object sender, RoutedEventArgs args)
     {
         // Only the first checked cue binding is planned.
@@ -222,7 +222,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.2.xaml.cs: replaced by ImportPlan (EditorWorkspace.7.xaml.cs): EditorPlanImporter.ReadAsync/CommitAsync.
+    // From EditorWorkspace.ClipEditing.xaml.cs: replaced by ImportPlan (EditorWorkspace.Export.xaml.cs): EditorPlanImporter.ReadAsync/CommitAsync.
     private async void ImportPlanClicked(object sender, RoutedEventArgs args)
     {
         if (_paths is null) return;
@@ -245,7 +245,7 @@ public sealed partial class EditorWorkspace
         catch (Exception ex) { ShowFailure(ex); }
     }
 
-    // From EditorWorkspace.cs: replaced by AdjustProposal_Click (EditorWorkspace.5.xaml.cs).
+    // From EditorWorkspace.cs: replaced by AdjustProposal_Click (EditorWorkspace.Dialogs.xaml.cs).
     private async void AdjustProposalClicked(object sender, RoutedEventArgs args)
     {
         bool disclosed = await EnsureAgentDisclosureAsync();
@@ -317,7 +317,7 @@ public sealed partial class EditorWorkspace
         }
     }
 
-    // From EditorWorkspace.3.cs: replaced by PrepareSourceMediaAsync (EditorWorkspace.9.xaml.cs): thumbnails and ReadWaveformAsync.
+    // From EditorWorkspace.Playback.cs: replaced by PrepareSourceMediaAsync (EditorWorkspace.MediaPreparation.xaml.cs): thumbnails and ReadWaveformAsync.
     private async Task PrepareProjectMediaAsync(ProjectSnapshot snapshot)
     {
         try
@@ -332,7 +332,7 @@ public sealed partial class EditorWorkspace
         }
     }
 
-    // From EditorWorkspace.3.cs: replaced by RefreshStillPreviewAsync (EditorWorkspace.8.xaml.cs): FfmpegMediaEngine.InspectSourceAsync.
+    // From EditorWorkspace.Playback.cs: replaced by RefreshStillPreviewAsync (EditorWorkspace.DirectPlayback.xaml.cs): FfmpegMediaEngine.InspectSourceAsync.
     private async Task PreparePausedFrameAsync(
         SourceReference source,
         ProjectSnapshot project,
@@ -405,7 +405,7 @@ public sealed partial class EditorWorkspace
         }
     }
 
-    // From EditorWorkspace.3.cs: replaced by the RenderPreviewAsync of EditorWorkspace.10.xaml.cs: FfmpegMediaEngine.RenderPreviewAsync/RenderPassageAsync.
+    // From EditorWorkspace.Playback.cs: replaced by the RenderPreviewAsync of EditorWorkspace.PreviewRender.xaml.cs: FfmpegMediaEngine.RenderPreviewAsync/RenderPassageAsync.
     private async Task<bool> RenderPreviewAsync(
         ProjectSnapshot snapshot, string label,
         ProjectFrameRange? passage = null, bool automatic = false)
@@ -460,7 +460,7 @@ public sealed partial class EditorWorkspace
         }
     }
 
-    // From EditorWorkspace.3.cs: replaced by ImportMedia_Click (EditorWorkspace.5.xaml.cs): FfmpegMediaEngine.RegisterSourceAsync.
+    // From EditorWorkspace.Playback.cs: replaced by ImportMedia_Click (EditorWorkspace.Dialogs.xaml.cs): FfmpegMediaEngine.RegisterSourceAsync.
     private async void SourceClicked(object sender, RoutedEventArgs args)
     {
         var picker = new FileOpenPicker();

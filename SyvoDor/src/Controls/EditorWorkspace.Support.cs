@@ -24,7 +24,7 @@ public enum PreviewState
 }
 
 /// <summary>
-/// The members the workspace's handlers call that no split file held: proposal and progress
+/// The members the workspace's handlers call beside those of its other files: proposal and progress
 /// refresh, checkpoint restore, recovery, relink, removed moments, and the small preview helpers.
 /// Each does its work through the editor libraries.
 /// </summary>
