@@ -292,13 +292,13 @@ public sealed partial class ProcessingStatusWindow : Window
         // The consent and filter states are read before the await so the retry matches what the
         // user saw when clicking.
         var includeUnconfirmed = IncludeUncertain.IsChecked == true;
-        var withFilter = ExcludeVideos.IsChecked == true;
+        var excludeVideos = ExcludeVideos.IsChecked == true;
         _busy = true;
         RefreshActions();
         ShowNotice($"Preparing retry for {targets.Length:N0} files…");
         try
         {
-            await _retry(targets, includeUnconfirmed, withFilter);
+            await _retry(targets, includeUnconfirmed, excludeVideos);
         }
         catch (Exception exception)
         {

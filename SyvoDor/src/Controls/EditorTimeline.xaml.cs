@@ -596,13 +596,13 @@ public sealed partial class EditorTimeline : UserControl
                 var geometry = new GeometryGroup();
                 // Each source position is turned into a share of the source length to index the
                 // peak array.
-                var sourceRate = Math.Max(1, _sources[clip.SourceId].DurationFrames);
+                var sourceLength = Math.Max(1, _sources[clip.SourceId].DurationFrames);
                 for (var sample = 0; sample < rendered; sample++)
                 {
                     // Samples run from the in point to the out point inclusive; rendered is at
                     // least 2 so the divisor is never zero.
                     var sourceFrame = clip.SourceInFrame + (double)(clip.SourceOutFrameExclusive - clip.SourceInFrame) * sample / (rendered - 1);
-                    var peak = peaks[Math.Clamp((int)(sourceFrame / sourceRate * peaks.Length), 0, peaks.Length - 1)];
+                    var peak = peaks[Math.Clamp((int)(sourceFrame / sourceLength * peaks.Length), 0, peaks.Length - 1)];
                     var x = (width - 16) * sample / (rendered - 1); var height = Math.Max(.5, peak * 7);
                     geometry.Children.Add(new LineGeometry { StartPoint = new(x, 8 - height), EndPoint = new(x, 8 + height) });
                 }
@@ -638,12 +638,12 @@ public sealed partial class EditorTimeline : UserControl
         {
             var visibleWidth = Math.Max(1, clip.TimelineDurationFrames * _pixelsPerFrame - 18);
             var rendered = Math.Clamp((int)Math.Min(128, visibleWidth / 3), 2, 128);
-            var sourceRate = _sources.GetValueOrDefault(clip.SourceId)?.DurationFrames ?? clip.SourceOutFrameExclusive;
+            var sourceLength = _sources.GetValueOrDefault(clip.SourceId)?.DurationFrames ?? clip.SourceOutFrameExclusive;
             var geometry = new GeometryGroup();
             for (var sample = 0; sample < rendered; sample++)
             {
                 var sourceFrame = clip.SourceInFrame + (double)(clip.SourceOutFrameExclusive - clip.SourceInFrame) * sample / (rendered - 1);
-                var peak = peaks[Math.Clamp((int)(sourceFrame / Math.Max(1, sourceRate) * peaks.Length), 0, peaks.Length - 1)];
+                var peak = peaks[Math.Clamp((int)(sourceFrame / Math.Max(1, sourceLength) * peaks.Length), 0, peaks.Length - 1)];
                 var x = visibleWidth * sample / (rendered - 1); var height = Math.Max(.5, peak * 8);
                 geometry.Children.Add(new LineGeometry { StartPoint = new(x, 9 - height), EndPoint = new(x, 9 + height) });
             }
@@ -659,7 +659,7 @@ public sealed partial class EditorTimeline : UserControl
             Grid.SetRowSpan(topImage, 2); Grid.SetColumn(title, 1); Grid.SetColumn(duration, 1);
             content.Children.Add(topImage);
         }
-        var surface = new Grid();
+        var body = new Grid();
         var inner = new Button
         {
             Content = content,
@@ -673,16 +673,16 @@ public sealed partial class EditorTimeline : UserControl
             MinHeight = 0,
             UseSystemFocusVisuals = true
         };
-        surface.Children.Add(inner);
+        body.Children.Add(inner);
         var trimming = !track.Locked;
         var head = new Thumb { Style = (Style)Resources["EditorTrimThumbStyle"], HorizontalAlignment = HorizontalAlignment.Left, IsTabStop = false, IsEnabled = trimming };
         var tail = new Thumb { Style = (Style)Resources["EditorTrimThumbStyle"], HorizontalAlignment = HorizontalAlignment.Right, IsTabStop = false, IsEnabled = trimming };
-        surface.Children.Add(head); surface.Children.Add(tail);
+        body.Children.Add(head); body.Children.Add(tail);
         // Video clips on the first lane use the video colour; other video lanes use the overlay
         // colour.
         var background = track.Kind != TrackKind.Video ? "EditorAudioClipBrush" : row == 0 ? "EditorVideoClipBrush" : "EditorOverlayClipBrush";
-        var body = new Border { Child = surface, Height = ClipHeight, CornerRadius = new(6), Background = ThemeBrush(background), Opacity = track.Muted || !track.Visible ? .55 : 1 };
-        var visual = new ClipVisual(clip, body, inner, head, tail, surface);
+        var surface = new Border { Child = body, Height = ClipHeight, CornerRadius = new(6), Background = ThemeBrush(background), Opacity = track.Muted || !track.Visible ? .55 : 1 };
+        var visual = new ClipVisual(clip, surface, inner, head, tail, body);
         AutomationProperties.SetName(inner, $"{title.Text}, {track.Name}, project frame {clip.TimelineStartFrame}, length {clip.TimelineDurationFrames} frames{(track.Locked ? ", locked" : "")}");
         AutomationProperties.SetHelpText(inner, "Select this occurrence. Drag the center to move; drag edges to trim. The source file is never changed.");
         ToolTipService.SetToolTip(inner, $"{title.Text}\nProject: {Format(clip.TimelineStartFrame)}–{Format(clip.TimelineEndFrame)}\nSource frames: {clip.SourceInFrame}–{clip.SourceOutFrameExclusive} (end exclusive)");

@@ -121,8 +121,8 @@ public sealed partial class EditorWorkspace
             // one-frame source still gets a valid range.
             SeekBar.Maximum = Math.Max(1, source.DurationFrames - 1);
             _seeking = false;
-            SourceReference together = await Media.RegisterSourceAsync(result.Path, project.Settings, null, token);
-            await PlayFileAsync(result.Path, 0, null, token, together);
+            SourceReference renderedSource = await Media.RegisterSourceAsync(result.Path, project.Settings, null, token);
+            await PlayFileAsync(result.Path, 0, null, token, renderedSource);
             await _pausedFrameTask;
             PreviewLabel.Text = "FULL SOURCE · " + source.DisplayName;
         }
@@ -288,16 +288,16 @@ public sealed partial class EditorWorkspace
         {
             if (_engine is null || _project is null) return;
             int failed = 0;
-            foreach (SyvoDor.Models.MediaItem itm in items.Take(512))
+            foreach (SyvoDor.Models.MediaItem item in items.Take(512))
             {
                 try
                 {
-                    Notice($"Reading {itm.Name} · Originals stay untouched. No AI calls.", InfoBarSeverity.Informational);
-                    string? path = itm.Paths.Prepend(itm.Path).FirstOrDefault(File.Exists)
+                    Notice($"Reading {item.Name} · Originals stay untouched. No AI calls.", InfoBarSeverity.Informational);
+                    string? path = item.Paths.Prepend(item.Path).FirstOrDefault(File.Exists)
                                    ?? throw new EditorException("SOURCE_MISSING", "This original is unavailable. Reconnect its drive or relink the source.");
                     SourceReference registered = await Media.RegisterSourceAsync(path, _project.Settings,
-                        string.IsNullOrWhiteSpace(itm.AssetId) ? itm.Hash.Length == 64 ? "sha256:" + itm.Hash : null : itm.AssetId);
-                    if (itm.Hash.Length == 64 && !string.Equals(itm.Hash, registered.Sha256, StringComparison.OrdinalIgnoreCase))
+                        string.IsNullOrWhiteSpace(item.AssetId) ? item.Hash.Length == 64 ? "sha256:" + item.Hash : null : item.AssetId);
+                    if (item.Hash.Length == 64 && !string.Equals(item.Hash, registered.Sha256, StringComparison.OrdinalIgnoreCase))
                         throw new EditorException("SOURCE_CHANGED", "The original has changed since it was indexed. Refresh its metadata before adding this version.");
                     SourceReference source = _project.Sources.FirstOrDefault(existing => existing.Kind == registered.Kind &&
                         existing.Sha256.Equals(registered.Sha256, StringComparison.OrdinalIgnoreCase)) ?? registered;

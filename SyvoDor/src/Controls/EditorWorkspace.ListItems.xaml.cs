@@ -63,7 +63,7 @@ public sealed record EditorBindingChoice(CueBinding Binding, string Label)
     /// Names the moment and the cue it is held to, with how it is held.
     /// </summary>
     public EditorBindingChoice(CueBinding binding, ProjectSnapshot project)
-        : this(binding, (project.Clips.FirstOrDefault(clip => clip.Id == binding.ClipId)?.Label is { Length: > 0 } clip ? clip : "Moment")
+        : this(binding, (project.Clips.FirstOrDefault(clip => clip.Id == binding.ClipId)?.Label is { Length: > 0 } label ? label : "Moment")
             + " → " + (project.Cues.FirstOrDefault(cue => cue.Id == binding.CueId)?.Label ?? "missing cue")
             + " · " + binding.Anchor + " · " + binding.Strength) { }
 

@@ -467,22 +467,22 @@ public sealed partial class PlatformLayoutEditor : UserControl
         var background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Rgb(c.BackgroundRgb));
         ArtboardCanvas.Background = background;
         PositionImage(PlacedImage, c, _displayScale, sourceX, sourceY);
-        bool guides = GuideCheck.IsChecked == true && _guide is { } gg && gg.IsValid;
+        bool guides = GuideCheck.IsChecked == true && _guide is { } guide && guide.IsValid;
         foreach (var shape in new[] { ShadeTop, ShadeBottom, ShadeLeft, ShadeRight, SafeOutline })
             shape.Visibility = guides ? Visibility.Visible : Visibility.Collapsed;
-        if (guides && _guide is { } gva)
+        if (guides && _guide is { } safeArea)
         {
             // Guide coordinates are in canvas pixels relative to the view's origin. The shades are
             // clamped to the artboard, while the outline may extend past it and is cut off by the
             // clip.
-            double left = gva.X * c.CanvasWidth - sourceX, top = gva.Y * c.CanvasHeight - sourceY;
-            double gw = gva.Width * c.CanvasWidth * _displayScale, gh = gva.Height * c.CanvasHeight * _displayScale;
+            double left = safeArea.X * c.CanvasWidth - sourceX, top = safeArea.Y * c.CanvasHeight - sourceY;
+            double guideWidth = safeArea.Width * c.CanvasWidth * _displayScale, guideHeight = safeArea.Height * c.CanvasHeight * _displayScale;
             double viewLeft = Math.Clamp(left * _displayScale, 0, artboardWidth);
-            double viewRight = Math.Clamp(left * _displayScale + gw, 0, artboardWidth);
+            double viewRight = Math.Clamp(left * _displayScale + guideWidth, 0, artboardWidth);
             double viewTop = Math.Clamp(top * _displayScale, 0, artboardHeight);
-            double viewBottom = Math.Clamp(top * _displayScale + gh, 0, artboardHeight);
+            double viewBottom = Math.Clamp(top * _displayScale + guideHeight, 0, artboardHeight);
             Place(SafeOutline, left * _displayScale, top * _displayScale,
-                gw, gh);
+                guideWidth, guideHeight);
             // The four shades cover everything outside the safe area: the top and bottom span the
             // full width, and the left and right fill only the band between them.
             Place(ShadeTop, 0, 0, artboardWidth, viewTop);
@@ -735,15 +735,15 @@ public sealed partial class PlatformLayoutEditor : UserControl
     private void CanvasWheel(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs args)
     {
         if (!CanEdit || _composition is not { } start) return;
-        var properties = args.GetCurrentPoint(ArtboardCanvas);
-        if (properties.Properties.IsHorizontalMouseWheel) return;
+        var point = args.GetCurrentPoint(ArtboardCanvas);
+        if (point.Properties.IsHorizontalMouseWheel) return;
         ReleasePointer();
         if (_displayScale <= 0) return;
         _presetRevision++;
         // Each 120-unit wheel notch scales by 1.12, and the step count is clamped to ±20 notches.
         // The zoom keeps the canvas point under the cursor fixed.
-        _composition = ZoomAt(start, start.Scale * Math.Pow(1.12, Math.Clamp(properties.Properties.MouseWheelDelta / 120.0, -20, 20)),
-            CanvasPoint(properties.Position, start));
+        _composition = ZoomAt(start, start.Scale * Math.Pow(1.12, Math.Clamp(point.Properties.MouseWheelDelta / 120.0, -20, 20)),
+            CanvasPoint(point.Position, start));
         SyncControls(); Render(); args.Handled = true;
     }
     private Point CanvasPoint(Point position, SyvoDor.Models.PlatformComposition c)

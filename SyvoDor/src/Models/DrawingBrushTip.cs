@@ -74,7 +74,7 @@ public sealed record DrawingBrushTip(
                 }
                 // The ring from radius to radius + 0.75 is white and the rest is dark, so the
                 // cursor shows on both light and dark images.
-                var cutter = distance <= radius
+                var pixelColor = distance <= radius
                     ? color
                     : distance <= radius + 0.75
                         ? 0xffffffffu
@@ -83,9 +83,9 @@ public sealed record DrawingBrushTip(
                 var offset = ((y * size) + x) * 4;
                 // The low byte of the color goes first, giving B, G, R, A order with every channel
                 // scaled by coverage.
-                pixels[offset] = (byte)((cutter & 0xff) * coverage / 255);
-                pixels[offset + 1] = (byte)((cutter >> 8 & 0xff) * coverage / 255);
-                pixels[offset + 2] = (byte)((cutter >> 16 & 0xff) * coverage / 255);
+                pixels[offset] = (byte)((pixelColor & 0xff) * coverage / 255);
+                pixels[offset + 1] = (byte)((pixelColor >> 8 & 0xff) * coverage / 255);
+                pixels[offset + 2] = (byte)((pixelColor >> 16 & 0xff) * coverage / 255);
                 pixels[offset + 3] = coverage;
             }
         }

@@ -211,23 +211,23 @@ public static class DrawingPaths
         if (!double.IsFinite(wanted) || wanted <= 0) return null;
         // The shaft base sits at 60% of the head length back from the tip.
         var setback = wanted * .6;
-        var scale = Along(path, setback, start);
-        var scaleLength = tip.Distance(scale);
+        var neck = Along(path, setback, start);
+        var neckDistance = tip.Distance(neck);
         // Halves the setback until its point differs from the tip.
-        while (scaleLength < .000001 && setback > .000001)
+        while (neckDistance < .000001 && setback > .000001)
         {
             setback /= 2;
-            scale = Along(path, setback, start);
-            scaleLength = tip.Distance(scale);
+            neck = Along(path, setback, start);
+            neckDistance = tip.Distance(neck);
         }
-        if (scaleLength < .000001) return null;
-        var ux = (tip.X - scale.X) / scaleLength;
-        var uy = (tip.Y - scale.Y) / scaleLength;
+        if (neckDistance < .000001) return null;
+        var ux = (tip.X - neck.X) / neckDistance;
+        var uy = (tip.Y - neck.Y) / neckDistance;
         // Head length is rebuilt from the measured chord so the wings match the actual base. Each
         // wing sits 0.45 of that length to either side.
-        var full = scaleLength / .6;
+        var full = neckDistance / .6;
         return new(tip, new(tip.X - ux * full - uy * full * .45, tip.Y - uy * full + ux * full * .45),
-            new(tip.X - ux * full + uy * full * .45, tip.Y - uy * full - ux * full * .45), scale, setback);
+            new(tip.X - ux * full + uy * full * .45, tip.Y - uy * full - ux * full * .45), neck, setback);
     }
 
     /// <summary>

@@ -45,21 +45,21 @@ public sealed record PhotoAdjustments(
 
         // A lookup table over the 256 byte levels is built once per call, so the pixel loop only
         // indexes it.
-        var linear = new double[256];
+        var levels = new double[256];
         var exposure = Math.Pow(2, Exposure);
-        for (var index = 0; index < linear.Length; index++)
+        for (var index = 0; index < levels.Length; index++)
         {
             var value = index / 255.0;
             // Exposure is scaled in linear light and re-encoded as sRGB. For example, Exposure 1
             // doubles linear light: level 128 (about 0.216 linear) becomes about 0.431, which is
             // about 174/255.
-            var srgb = value <= 0.04045 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
-            srgb *= exposure;
-            linear[index] = Exposure == 0
+            var linearLight = value <= 0.04045 ? value / 12.92 : Math.Pow((value + 0.055) / 1.055, 2.4);
+            linearLight *= exposure;
+            levels[index] = Exposure == 0
                 ? value
-                : srgb <= 0.0031308
-                    ? srgb * 12.92
-                    : 1.055 * Math.Pow(srgb, 1 / 2.4) - 0.055;
+                : linearLight <= 0.0031308
+                    ? linearLight * 12.92
+                    : 1.055 * Math.Pow(linearLight, 1 / 2.4) - 0.055;
         }
 
         var contrast = Math.Pow(2, Contrast);
@@ -68,9 +68,9 @@ public sealed record PhotoAdjustments(
             // Cancellation is checked every 65536 bytes, that is every 16384 pixels, to keep the
             // check out of the per-pixel cost.
             if ((offset & 0xffff) == 0) cancellation.ThrowIfCancellationRequested();
-            var blue = linear[original[offset]];
-            var green = linear[original[offset + 1]];
-            var red = linear[original[offset + 2]];
+            var blue = levels[original[offset]];
+            var green = levels[original[offset + 1]];
+            var red = levels[original[offset + 2]];
             var luminance = 0.2126 * red + 0.7152 * green + 0.0722 * blue;
             var toneOffset = Brightness * 0.25
                 + Shadows * 0.4 * Math.Pow(1 - luminance, 2)

@@ -200,21 +200,21 @@ internal static class PhotoDrawingRenderer
         CanvasStrokeStyle stroke,
         CanvasStrokeStyle outline)
     {
-        DrawingArrowHead? reversedHead = DrawingPaths.ArrowHead(mark, start: false);
+        DrawingArrowHead? endHead = DrawingPaths.ArrowHead(mark, start: false);
         // The head helper returns null for arrows it cannot draw, and then nothing is drawn at
         // all.
-        if (reversedHead is null) return; // also guards a zero-length arrow
+        if (endHead is null) return; // also guards a zero-length arrow
 
-        DrawingArrowHead? forwardHead = DrawingPaths.ArrowHead(mark, start: true);
+        DrawingArrowHead? startHead = DrawingPaths.ArrowHead(mark, start: true);
         DrawingPoint[] shaft = DrawingPaths.ArrowShaft(mark);
         // Shaft ends that meet an arrowhead get flat caps; a start without a head
         // keeps a round cap.
         stroke.EndCap = outline.EndCap = CanvasCapStyle.Flat;
-        stroke.StartCap = outline.StartCap = forwardHead is null ? CanvasCapStyle.Round : CanvasCapStyle.Flat;
+        stroke.StartCap = outline.StartCap = startHead is null ? CanvasCapStyle.Round : CanvasCapStyle.Flat;
 
         using CanvasGeometry shaftGeometry = Path(ds, shaft);
-        using CanvasGeometry headGeometry = Head(ds, reversedHead.Value);
-        using CanvasGeometry? forwardHeadGeometry = forwardHead is { } head ? Head(ds, head) : null;
+        using CanvasGeometry headGeometry = Head(ds, endHead.Value);
+        using CanvasGeometry? startHeadGeometry = startHead is { } head ? Head(ds, head) : null;
         // The halo is drawn first so the inner shaft and heads paint over its center.
         if (mark.Style.BorderWidth > 0)
         {
@@ -230,10 +230,10 @@ internal static class PhotoDrawingRenderer
             }
             ds.DrawGeometry(shaftGeometry, border, outlineWidth, outline);
             DrawHeadBorder(headGeometry);
-            if (forwardHeadGeometry is not null) DrawHeadBorder(forwardHeadGeometry);
+            if (startHeadGeometry is not null) DrawHeadBorder(startHeadGeometry);
         }
         ds.DrawGeometry(shaftGeometry, color, width, stroke);
         ds.FillGeometry(headGeometry, color);
-        if (forwardHeadGeometry is not null) ds.FillGeometry(forwardHeadGeometry, color);
+        if (startHeadGeometry is not null) ds.FillGeometry(startHeadGeometry, color);
     }
 }
