@@ -83,8 +83,8 @@ internal sealed class ScreenshotSelectionWindow : Window
         // Finds the merged dictionary whose "Default" theme holds MomentsAccentBrush, then picks
         // its HighContrast or Default sub-dictionary. First throws if no merged dictionary
         // matches, so app resources must define it before this window is built.
-        var resources = (ResourceDictionary)((IDictionary<object, object>)Application.Current.Resources.MergedDictionaries.First(dictionary => dictionary.ThemeDictionaries.TryGetValue("Default", out var themed) && themed is ResourceDictionary themedDictionary && themedDictionary.ContainsKey("MomentsAccentBrush")).ThemeDictionaries)[new Windows.UI.ViewManagement.AccessibilitySettings().HighContrast ? "HighContrast" : "Default"];
-        var guideBrush = (Brush)(object)resources["MomentsCaptureGuideBrush"]; _hintText.Foreground = (Brush)(object)resources["MomentsTextBrush"]; _outline.Stroke = guideBrush;
+        var resources = (ResourceDictionary)Application.Current.Resources.MergedDictionaries.First(dictionary => dictionary.ThemeDictionaries.TryGetValue("Default", out var themed) && themed is ResourceDictionary themedDictionary && themedDictionary.ContainsKey("MomentsAccentBrush")).ThemeDictionaries[new Windows.UI.ViewManagement.AccessibilitySettings().HighContrast ? "HighContrast" : "Default"];
+        var guideBrush = (Brush)resources["MomentsCaptureGuideBrush"]; _hintText.Foreground = (Brush)resources["MomentsTextBrush"]; _outline.Stroke = guideBrush;
         foreach (var line in _aim.Skip(2)) line.Stroke = guideBrush;
         _frame = frame; Title = "Select screenshot area · Escape cancels";
         var image = new WriteableBitmap(frame.Width, frame.Height);
@@ -102,7 +102,7 @@ internal sealed class ScreenshotSelectionWindow : Window
         foreach (var line in _aim) { line.Visibility = windowCapture ? Visibility.Collapsed : Visibility.Visible; _selection.Children.Add(line); }
         _selection.Children.Add(_outlineShadow); _selection.Children.Add(_outline); _root.Children.Add(_selection);
         _hintText.Text = windowCapture ? "Capturing window… · Esc cancels" : "Drag to select an area · Esc cancels";
-        _hint = new Border { Background = (Brush)(object)resources["MomentsSurfaceBrush"], BorderBrush = guideBrush, BorderThickness = new(.5), CornerRadius = new(6), Padding = new(12, 8, 12, 8), IsHitTestVisible = false, Child = _hintText, MaxWidth = 320 };
+        _hint = new Border { Background = (Brush)resources["MomentsSurfaceBrush"], BorderBrush = guideBrush, BorderThickness = new(.5), CornerRadius = new(6), Padding = new(12, 8, 12, 8), IsHitTestVisible = false, Child = _hintText, MaxWidth = 320 };
         _selection.Children.Add(_hint);
         _cancel = new Button { Content = "Cancel (Esc)", HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top, Margin = new(16) };
         _cancel.Click += (_, _) => Cancel();

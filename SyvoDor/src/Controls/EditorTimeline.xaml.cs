@@ -493,7 +493,7 @@ public sealed partial class EditorTimeline : UserControl
     }
     private Brush ThemeBrush(string key)
     {
-        var resources = (ResourceDictionary)Resources.MergedDictionaries[0];
+        var resources = Resources.MergedDictionaries[0];
         // The theme is picked by hand because the brushes are built in code, not bound through
         // ThemeResource.
         var theme = _accessibility.HighContrast ? "HighContrast" : ActualTheme == ElementTheme.Light ? "Light" : "Default";

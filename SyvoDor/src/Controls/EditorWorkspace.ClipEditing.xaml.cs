@@ -240,7 +240,7 @@ public sealed partial class EditorWorkspace : UserControl
     {
         // Builds the real report control and checks its layout: exactly two expanders and one open
         // InfoBar. Single throws if there is not exactly one InfoBar.
-        var panel = ((ContentControl)BuildImportReport(report)).Content as StackPanel;
+        var panel = BuildImportReport(report).Content as StackPanel;
         return panel is not null && panel.Children.OfType<Expander>().Count() == 2 && panel.Children.OfType<InfoBar>().Single().IsOpen;
     }
 

@@ -43,7 +43,7 @@ public sealed partial class EditorWorkspace : UserControl
         var boundary = new ComboBox { Header = "Entrance that must stay fixed", ItemsSource = choices,
             SelectedIndex = 0, HorizontalAlignment = HorizontalAlignment.Stretch };
         var amount = new NumberBox { Header = "Extend the tail by (timeline frames)", Minimum = 1,
-            Value = (double)project.Settings.FrameRate.SecondsToFrames(1m), Maximum = 1000000,
+            Value = project.Settings.FrameRate.SecondsToFrames(1m), Maximum = 1000000,
             SpinButtonPlacementMode = NumberBoxSpinButtonPlacementMode.Compact };
         var donors = new ListView { SelectionMode = ListViewSelectionMode.Multiple, MaxHeight = 190,
             DisplayMemberPath = nameof(EditorDonorChoice.Label) };
@@ -212,9 +212,8 @@ public sealed partial class EditorWorkspace : UserControl
             if (!immediate) await Task.Delay(60, cancellation.Token);
             var inspection = await Media.InspectSourceAsync(source, project.Settings,
                 new InspectionRequest(InspectionKind.Frame, frame, frame + 1, 1280), cancellation.Token);
-            var media = inspection;
             cancellation.Token.ThrowIfCancellationRequested();
-            var file = await StorageFile.GetFileFromPathAsync(media.Path);
+            var file = await StorageFile.GetFileFromPathAsync(inspection.Path);
             using var stream = await file.OpenReadAsync();
             var image = new BitmapImage();
             await image.SetSourceAsync(stream);

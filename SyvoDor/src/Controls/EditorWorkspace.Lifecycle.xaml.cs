@@ -170,7 +170,7 @@ public sealed partial class EditorWorkspace : UserControl
         Inspector = InspectorSplit.ActualHeight, Viewport = (Microsoft.UI.Xaml.Media.VisualTreeHelper.GetParent(SourceImage) as FrameworkElement)?.ActualHeight,
         SourceBox = SourceImage.ActualHeight, SourceBoxWidth = SourceImage.ActualWidth,
         SourceBottom = SourceImagePreviewBounds.Bottom, SourceTop = SourceImagePreviewBounds.Top,
-        TimelinePanel = ((FrameworkElement)Timeline).ActualHeight, TimelineViewport = Timeline.ScrollForVerification.ViewportHeight, TimelineWidth = Timeline.ScrollForVerification.ViewportWidth,
+        TimelinePanel = Timeline.ActualHeight, TimelineViewport = Timeline.ScrollForVerification.ViewportHeight, TimelineWidth = Timeline.ScrollForVerification.ViewportWidth,
         Stretch = SourceImage.Stretch.ToString()
     };
     public Func<Task>? LibraryRequested { get; set; }

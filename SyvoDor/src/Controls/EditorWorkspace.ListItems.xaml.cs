@@ -28,7 +28,7 @@ public sealed partial class EditorWorkspace
         var track = _project.Tracks.Where(item => item.Kind is TrackKind.Video).Last();
         // Source and clip are committed together so the clip never refers to a source that was not
         // added.
-        await CommitAsync(new EditorOperation[] { new AddSource(source), new AddClip(new EditorClip(Guid.NewGuid(), source.Id, track.Id, 0, 1, Timeline.PlayheadFrame, _project.Settings.FrameRate.SecondsToFrames((decimal)3), "Title", null, new ClipAudio(false, 1, 0, 0), null)) }, null);
+        await CommitAsync(new EditorOperation[] { new AddSource(source), new AddClip(new EditorClip(Guid.NewGuid(), source.Id, track.Id, 0, 1, Timeline.PlayheadFrame, _project.Settings.FrameRate.SecondsToFrames(3m), "Title", null, new ClipAudio(false, 1, 0, 0), null)) }, null);
     }
 }
 

@@ -379,11 +379,11 @@ public sealed partial class EditorWorkspace
             PreviewLabel.Text = CutDisplayName(directClip);
             _previewStartFrame = directClip.TimelineStartFrame;
             _previewEndFrame = directClip.TimelineEndFrame;
-            ((UIElement)ProjectPlayer).Visibility = Visibility.Collapsed;
-            ((UIElement)SourceImage).Visibility = Visibility.Visible;
+            ProjectPlayer.Visibility = Visibility.Collapsed;
+            SourceImage.Visibility = Visibility.Visible;
             SourceImage.Source = new BitmapImage(ToUri(SourceOf(directClip).LocalPath));
         }
-        ((Control)PlayButton).IsEnabled = true;
+        PlayButton.IsEnabled = true;
         _player.PlaybackSession.NaturalDurationChanged += (_, _) => SetPreviewState(_player?.PlaybackSession.NaturalDuration > TimeSpan.Zero ? PreviewState.Ready : PreviewState.Empty);
         // seek is a project frame: a rendered passage starts at _previewStartFrame, so the player
         // seeks within the passage.
@@ -488,7 +488,7 @@ public sealed partial class EditorWorkspace
         }
         _playerSource?.Dispose();
         _playerSource = null;
-        ((Control)PlayButton).IsEnabled = false;
+        PlayButton.IsEnabled = false;
         PlayButton.Icon = new SymbolIcon(Symbol.Play);
     }
 
@@ -502,9 +502,9 @@ public sealed partial class EditorWorkspace
         _renderedRevision = -1;
         _previewStartFrame = _previewEndFrame = 0;
         SourceImage.Source = null;
-        ((UIElement)SourceImage).Visibility = Visibility.Collapsed;
-        ((UIElement)ProjectPlayer).Visibility = Visibility.Visible;
-        ((UIElement)PreviewEmpty).Visibility = Visibility.Visible;
+        SourceImage.Visibility = Visibility.Collapsed;
+        ProjectPlayer.Visibility = Visibility.Visible;
+        PreviewEmpty.Visibility = Visibility.Visible;
         PreviewEmptyTitle.Text = "Start with a moment.";
         PreviewEmptyHint.Text = "Choose a video or photo from your library. Its preview opens automatically.";
         PreviewLabel.Text = "PROJECT PREVIEW";
@@ -549,8 +549,8 @@ public sealed partial class EditorWorkspace
         else
         {
             CancelPausedFrame();
-            ((UIElement)ProjectPlayer).Visibility = Visibility.Visible;
-            ((UIElement)SourceImage).Visibility = Visibility.Collapsed;
+            ProjectPlayer.Visibility = Visibility.Visible;
+            SourceImage.Visibility = Visibility.Collapsed;
             _player.Play();
         }
     }

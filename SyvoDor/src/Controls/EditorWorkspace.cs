@@ -92,7 +92,6 @@ public sealed partial class EditorWorkspace
         // Half-width of the window: four seconds of frames, at least 1. At 30 fps this is 120, so
         // the playhead scope spans up to 240 frames.
         long baseSpan = Math.Max(1, rate.SecondsToFrames(4m));
-        ProjectFrameRange range;
         if (ComparisonScope.SelectedIndex == 1)
         {
             long start = Math.Max(0, Timeline.PlayheadFrame - baseSpan);
@@ -162,8 +161,7 @@ public sealed partial class EditorWorkspace
         second = Math.Min(projectSpan, second + margin);
         first = Math.Clamp(first, 0, Math.Max(0, projectSpan - 1));
         second = Math.Clamp(second, first + 1, Math.Max(first + 1, projectSpan));
-        range = new ProjectFrameRange(first, second);
-        return _comparisonWindows[key] = range;
+        return _comparisonWindows[key] = new ProjectFrameRange(first, second);
     }
 
     private async Task CompareProposalAsync(bool after)

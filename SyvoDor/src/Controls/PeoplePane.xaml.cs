@@ -582,8 +582,7 @@ public sealed partial class PeoplePane : UserControl, IDisposable
     {
         // The focused face wins; otherwise exactly one selected face is used, and none when
         // several are selected.
-        var face = _faces.FirstOrDefault(item => item.Id == _focusedFaceId) ?? (SelectedFaces is [var selected] ? selected : null);
-        return face;
+        return _faces.FirstOrDefault(item => item.Id == _focusedFaceId) ?? (SelectedFaces is [var selected] ? selected : null);
     }
 
     private PeopleFace FaceFromElement(DependencyObject element)

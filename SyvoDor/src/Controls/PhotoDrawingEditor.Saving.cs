@@ -90,9 +90,8 @@ public sealed partial class PhotoDrawingEditor
             {
                 // The path check catches the same name with different case; the handle identity
                 // check also catches links or other paths that reach the same file.
-                string? original = OriginalProtectedFromExport;
-                if (original is not null
-                    && string.Equals(Path.GetFullPath(destination), Path.GetFullPath(original), StringComparison.OrdinalIgnoreCase))
+                if (protectedOriginal is not null
+                    && string.Equals(Path.GetFullPath(destination), Path.GetFullPath(protectedOriginal), StringComparison.OrdinalIgnoreCase))
                     throw new IOException("Choose a different file. Paint keeps the opened original untouched.");
                 if (protectedSource is not null)
                     PhotoCropService.EnsureDifferentFile(PhotoCropService.Identity(protectedSource), destination, "Choose a different file. Paint keeps the opened original untouched.");

@@ -497,7 +497,7 @@ public sealed partial class PhotoDrawingEditor
             // Ink and Pure blue. The check is by preset name, so renaming a preset drops its
             // backdrop.
             if (preset.Name is "White" or "Yellow" or "Ink" or "Pure blue")
-                frame.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Services.PhotoDrawingRenderer.Color(preset.Name is "White" or "Yellow" ? (uint)0xFF354957 : 0xFFF4F8FB));
+                frame.Background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Services.PhotoDrawingRenderer.Color(preset.Name is "White" or "Yellow" ? 0xFF354957 : 0xFFF4F8FB));
             var content = new Microsoft.UI.Xaml.Controls.StackPanel { Spacing = 3, HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Center };
             content.Children.Add(frame);
             content.Children.Add(new Microsoft.UI.Xaml.Controls.TextBlock { Text = preset.Name, FontSize = 11, HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Center });

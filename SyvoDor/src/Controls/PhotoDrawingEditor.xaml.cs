@@ -228,11 +228,10 @@ public sealed partial class PhotoDrawingEditor
     private void FitView()
     {
         if (_history == null) return;
-        var widthScale = _entryScale;
         // The fit scale is the smaller of _entryScale and the scale that fits the crop inside a
         // 16-pixel margin on each side, times _zoom. For a 2000×1000 crop on a 1032×532 canvas,
         // both ratios are 0.5. The 0.00001 floor keeps later divisions by _scale finite.
-        _scale = Math.Max(0.00001, Math.Min(widthScale, Math.Min(Math.Max(1, DrawingCanvas.ActualWidth - 32) / _crop.Width, Math.Max(1, DrawingCanvas.ActualHeight - 32) / _crop.Height)) * _zoom);
+        _scale = Math.Max(0.00001, Math.Min(_entryScale, Math.Min(Math.Max(1, DrawingCanvas.ActualWidth - 32) / _crop.Width, Math.Max(1, DrawingCanvas.ActualHeight - 32) / _crop.Height)) * _zoom);
         // Panning is allowed only as far as the scaled crop overflows the canvas, plus 24 pixels.
         // Without overflow the limit is 0, so the crop stays centred.
         var panX = Math.Max(0, (_crop.Width * _scale - DrawingCanvas.ActualWidth) / 2 + 24);

@@ -36,16 +36,12 @@ internal static class PhotoClipboardService
             if (value is IRandomAccessStream stream)
                 input = stream.CloneStream();
             else if (value is RandomAccessStreamReference reference)
-            {
-                IRandomAccessStreamWithContentType clipboardStream = await reference.OpenReadAsync();
-                input = clipboardStream;
-            }
+                input = await reference.OpenReadAsync();
         }
         if (input is null && data.Contains(StandardDataFormats.Bitmap))
         {
             RandomAccessStreamReference bitmap = await data.GetBitmapAsync();
-            IRandomAccessStreamWithContentType clipboardStream = await bitmap.OpenReadAsync();
-            input = clipboardStream;
+            input = await bitmap.OpenReadAsync();
         }
         if (input is null)
             throw new InvalidOperationException("The clipboard does not contain an image. Copy an image first, then paste again.");

@@ -56,8 +56,7 @@ internal static class PhotoDrawingService
             // were placed on different pixels.
             if (beforeProperties.Size != stamp.Size || beforeProperties.DateModified != stamp.Modified)
                 throw new IOException("The original photo changed. Reopen Draw to use the updated image.");
-            IRandomAccessStreamWithContentType input = await source.OpenReadAsync();
-            using (IRandomAccessStreamWithContentType disposableInput = input)
+            using (IRandomAccessStreamWithContentType input = await source.OpenReadAsync())
             {
         BitmapDecoder decoder = await BitmapDecoder.CreateAsync(input);
         PhotoCropService.ValidateSourceDimensions(decoder.OrientedPixelWidth, decoder.OrientedPixelHeight);
