@@ -81,8 +81,8 @@ public sealed partial class EditorWorkspace
     async Task OpenCompatibleSourceAsync(SourceReference source, CancellationToken token)
     {
         ProjectSnapshot project = _project!;
-        // The track is picked by the numeric kind: 1 for audio sources and 0 for everything else.
-        EditorTrack track = project.Tracks.First(t => (int)t.Kind == (source.Kind == SourceKind.Audio ? 1 : 0));
+        // The track is picked by kind: music for audio sources and video for everything else.
+        EditorTrack track = project.Tracks.First(t => t.Kind == (source.Kind == SourceKind.Audio ? TrackKind.Music : TrackKind.Video));
         // The preview clip id is derived from the source id, not random: the first 16 bytes of the
         // SHA-256 of "id:source-preview" make a Guid, so the same source always gets the same
         // preview clip id.

@@ -221,7 +221,7 @@ public sealed partial class PhotoDrawingEditor
             // The first 56 presets fill rows 0 to 6; from the 57th on, one row is skipped to step
             // over the spacer. For example, count 60 gives row 60/8+1 = 8 and column 4. Presets
             // past 64 would land in rows with no definition.
-            Microsoft.UI.Xaml.Controls.Grid.SetRow(button, _paletteSquares.Count / 8 + (_paletteSquares.Count >= 56 ? 1 : 0));
+            Microsoft.UI.Xaml.Controls.Grid.SetRow(button, _paletteSquares.Count / 8 + (_paletteSquares.Count >= Models.DrawingPalette.VividStartIndex ? 1 : 0));
             Microsoft.UI.Xaml.Controls.Grid.SetColumn(button, _paletteSquares.Count % 8);
             PaintPalette.Children.Add(button);
             _paletteSquares.Add((button, mark, preset));

@@ -637,9 +637,9 @@ public sealed partial class PlatformLayoutEditor : UserControl
             // million pixels. Each margin must be 0 to under 100, and opposing margins must add up
             // to under 100 so the guide keeps a positive size.
             _valid &= values.All(double.IsFinite) && values[0] == Math.Round(values[0]) &&
-                values[1] == Math.Round(values[1]) && values[0] is >= 1 and <= 8192 &&
-                values[1] is >= 1 and <= 8192 &&
-                values[0] * values[1] <= 32_000_000 &&
+                values[1] == Math.Round(values[1]) && values[0] is >= 1 and <= SyvoDor.Models.PlatformComposition.MaxCanvasDimension &&
+                values[1] is >= 1 and <= SyvoDor.Models.PlatformComposition.MaxCanvasDimension &&
+                values[0] * values[1] <= SyvoDor.Models.PlatformComposition.MaxCanvasPixels &&
                 values.Skip(2).All(v => v is >= 0 and < 100) && values[2] + values[4] < 100 && values[3] + values[5] < 100;
             if (_valid)
             {

@@ -83,7 +83,7 @@ public sealed record PhotoDrawing(int Width, int Height, DrawingMark[] Marks)
 	{
 		// Structural and size limits are checked before any mark is read, so the loop below never
 		// sees null members; the long cast keeps Width * Height from overflowing.
-		if (Width <= 0 || Height <= 0 || (long)Width * Height > 64_000_000 || Marks == null ||
+		if (Width <= 0 || Height <= 0 || (long)Width * Height > PlatformComposition.MaxSourcePixels || Marks == null ||
 			Marks.Length > 256 || Marks.Any(mark => mark == null || mark.Points == null ||
 			mark.Style == null || mark.Text == null) || Marks.Sum(mark => mark.Points.Length) > 100_000)
 			throw new ArgumentException("The drawing exceeds the safe image or annotation limit.");

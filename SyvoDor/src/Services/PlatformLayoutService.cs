@@ -219,7 +219,7 @@ public static partial class PlatformLayoutService
         uint height = decoder.OrientedPixelHeight;
         // The int range and the ulong product are tested before the casts below, so neither
         // overflows.
-        if (width == 0 || height == 0 || width > int.MaxValue || height > int.MaxValue || (ulong)width * height > 64_000_000UL)
+        if (width == 0 || height == 0 || width > int.MaxValue || height > int.MaxValue || (ulong)width * height > PhotoCropService.MaxSourcePixels)
         {
             throw new NotSupportedException("This photo is too large to compose safely. The current limit is 64 megapixels.");
         }
