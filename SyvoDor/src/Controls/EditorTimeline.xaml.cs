@@ -334,8 +334,8 @@ public sealed partial class EditorTimeline : UserControl
             var sourceDuration = _sources.GetValueOrDefault(original.SourceId)?.DurationFrames ?? original.SourceOutFrameExclusive;
             // Extending the tail is limited by the source frames left after the out point,
             // converted to timeline frames through speed.
-            var maximumEx = Math.Max(0, (long)Math.Floor((sourceDuration - original.SourceOutFrameExclusive) / speed));
-            var offset = Math.Clamp(edge - original.TimelineEndFrame, 1 - original.TimelineDurationFrames, maximumEx);
+            var maximumExtension = Math.Max(0, (long)Math.Floor((sourceDuration - original.SourceOutFrameExclusive) / speed));
+            var offset = Math.Clamp(edge - original.TimelineEndFrame, 1 - original.TimelineDurationFrames, maximumExtension);
             // The out point is kept after the in point and no further than the source length, or
             // the current out if that is larger.
             g.Out = Math.Clamp(original.SourceOutFrameExclusive + (long)Math.Round(offset * speed), original.SourceInFrame + 1, Math.Max(original.SourceOutFrameExclusive, sourceDuration));
@@ -709,7 +709,7 @@ public sealed partial class EditorTimeline : UserControl
         visual.Surface.Width = Math.Max(1, duration * _pixelsPerFrame);
         Canvas.SetLeft(visual.Surface, start * _pixelsPerFrame); Canvas.SetTop(visual.Surface, RulerHeight + row * LaneHeight + 6);
         // Trim handles are hidden under 28 pixels so the clip body can still be grabbed.
-        var tiny = visual.Surface.Width < 28 ? Visibility.Collapsed : Visibility.Visible; visual.Head.Visibility = visual.Tail.Visibility = tiny;
+        var handleVisibility = visual.Surface.Width < 28 ? Visibility.Collapsed : Visibility.Visible; visual.Head.Visibility = visual.Tail.Visibility = handleVisibility;
     }
     private void UpdateSelection(ClipVisual visual)
     {

@@ -91,17 +91,17 @@ public sealed partial class EditorWorkspace : UserControl
     // cannot change the delivered file.
     private async Task ExportProjectAsync(ProjectSnapshot snapshot, string path, ExportPreset preset)
     {
-        var stateCancellation = new CancellationTokenSource();
+        var exportCancellation = new CancellationTokenSource();
         // The render can be cancelled through _renderCancellation. The finally block clears it
         // before the source is disposed.
-        _renderCancellation = stateCancellation; _exporting = true;
+        _renderCancellation = exportCancellation; _exporting = true;
         ExportButton.IsEnabled = false;
         RenderOverlay.Visibility = Visibility.Visible;
         // The engine reports a fraction and a named stage, not frame counts.
         var overlayProgress = new Progress<SyvoDor.Editor.Media.RenderProgress>(p => { RenderProgressBar.IsIndeterminate = false; RenderProgressBar.Value = p.Fraction * 100; RenderStatus.Text = $"{p.Stage} · {p.Fraction:P0}"; });
         try
         {
-            var result = await Media.ExportAsync(snapshot, path, preset, overlayProgress, stateCancellation.Token);
+            var result = await Media.ExportAsync(snapshot, path, preset, overlayProgress, exportCancellation.Token);
             Notice($"Export complete · Revision {result.Revision} · {Path.GetFileName(result.Path)}. Your newer edits, if any, were not included in this pinned render.", InfoBarSeverity.Informational);
         }
         catch (OperationCanceledException)
@@ -115,7 +115,7 @@ public sealed partial class EditorWorkspace : UserControl
         finally
         {
             _exporting = false; _renderCancellation = null;
-            stateCancellation.Dispose();
+            exportCancellation.Dispose();
             RenderOverlay.Visibility = Visibility.Collapsed;
             // Export stays disabled when no project is open or the project has no clips.
             ExportButton.IsEnabled = _project is { Clips.Length: > 0 };

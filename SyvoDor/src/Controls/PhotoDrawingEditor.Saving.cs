@@ -18,25 +18,25 @@ public sealed partial class PhotoDrawingEditor
         {
             int openedSession = _session;
             ContentDialog dialog = CreateDoneDialog();
-            ContentDialogResult verified = DoneDecisionForVerification is { } decide
+            ContentDialogResult choice = DoneDecisionForVerification is { } decide
                 ? await decide(dialog)
                 : await dialog.ShowAsync();
             // The session is captured before the dialog because the editor can be closed or
             // reopened on another photo while it awaits; a stale or dismissed dialog must not save
             // anything.
-            if (!IsActive || openedSession != _session || verified == ContentDialogResult.None)
+            if (!IsActive || openedSession != _session || choice == ContentDialogResult.None)
                 return false;
             // Only an explicit accepted replacement mutates the opened original.
-            bool requestedOutcome;
-            if (verified == ContentDialogResult.Primary)
-                requestedOutcome = await SaveOriginalAsync();
+            bool saved;
+            if (choice == ContentDialogResult.Primary)
+                saved = await SaveOriginalAsync();
             else
-                requestedOutcome = await SaveAsync(chooseDestination: true);
-            if (!requestedOutcome || !IsActive || openedSession != _session)
+                saved = await SaveAsync(chooseDestination: true);
+            if (!saved || !IsActive || openedSession != _session)
                 return false;
             // Only the copy path reports a saved file for exit, and only when this save set
             // _savedCopyPath.
-            if (verified == ContentDialogResult.Secondary && _savedCopyPath is { } savedCopy)
+            if (choice == ContentDialogResult.Secondary && _savedCopyPath is { } savedCopy)
                 CopySavedForExit?.Invoke(savedCopy);
             Close();
             return true;

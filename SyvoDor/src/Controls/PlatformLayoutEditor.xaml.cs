@@ -457,7 +457,7 @@ public sealed partial class PlatformLayoutEditor : UserControl
         // the canvas, scaled to fit the remaining space.
         double width = Math.Max(0, CanvasHost.ActualWidth - 24), height = Math.Max(0, CanvasHost.ActualHeight - 24);
         var view = _selectedPreview.Bounds;
-        double sourceX = c.CanvasWidth * view.X, sourceY = c.CanvasHeight * view.Y;
+        double viewX = c.CanvasWidth * view.X, viewY = c.CanvasHeight * view.Y;
         _displayScale = Math.Min(width / (c.CanvasWidth * view.Width), height / (c.CanvasHeight * view.Height));
         double artboardWidth = c.CanvasWidth * view.Width * _displayScale;
         double artboardHeight = c.CanvasHeight * view.Height * _displayScale;
@@ -466,7 +466,7 @@ public sealed partial class PlatformLayoutEditor : UserControl
         { Rect = new(0, 0, artboardWidth, artboardHeight) };
         var background = new Microsoft.UI.Xaml.Media.SolidColorBrush(Rgb(c.BackgroundRgb));
         ArtboardCanvas.Background = background;
-        PositionImage(PlacedImage, c, _displayScale, sourceX, sourceY);
+        PositionImage(PlacedImage, c, _displayScale, viewX, viewY);
         bool guides = GuideCheck.IsChecked == true && _guide is { } guide && guide.IsValid;
         foreach (var shape in new[] { ShadeTop, ShadeBottom, ShadeLeft, ShadeRight, SafeOutline })
             shape.Visibility = guides ? Visibility.Visible : Visibility.Collapsed;
@@ -475,7 +475,7 @@ public sealed partial class PlatformLayoutEditor : UserControl
             // Guide coordinates are in canvas pixels relative to the view's origin. The shades are
             // clamped to the artboard, while the outline may extend past it and is cut off by the
             // clip.
-            double left = safeArea.X * c.CanvasWidth - sourceX, top = safeArea.Y * c.CanvasHeight - sourceY;
+            double left = safeArea.X * c.CanvasWidth - viewX, top = safeArea.Y * c.CanvasHeight - viewY;
             double guideWidth = safeArea.Width * c.CanvasWidth * _displayScale, guideHeight = safeArea.Height * c.CanvasHeight * _displayScale;
             double viewLeft = Math.Clamp(left * _displayScale, 0, artboardWidth);
             double viewRight = Math.Clamp(left * _displayScale + guideWidth, 0, artboardWidth);

@@ -14,16 +14,16 @@ public static class ViewingPolicy
         }
         // Smaller axis wins. E.g. 4000x3000 into 800x600 at 1.5 gives min(0.3, 0.3) = 0.3 and
         // width 4000*0.3/1.5 = 800 DIPs.
-        double dpi = Math.Min(canvasWidth * rasterScale / pixelWidth,
+        double scale = Math.Min(canvasWidth * rasterScale / pixelWidth,
             canvasHeight * rasterScale / pixelHeight);
         if (!allowUpscale)
         {
             // Caps at one device pixel per source pixel.
-            dpi = Math.Min(1, dpi);
+            scale = Math.Min(1, scale);
         }
         return new ImageFit(
-            pixelWidth * dpi / rasterScale,
-            pixelHeight * dpi / rasterScale, dpi);
+            pixelWidth * scale / rasterScale,
+            pixelHeight * scale / rasterScale, scale);
     }
 
     public static double ThumbnailWidth(double value)
