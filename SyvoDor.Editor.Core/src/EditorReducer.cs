@@ -182,10 +182,10 @@ internal static class EditorReducer
         // becomes a project error rather than escaping to the assistant layer.
         try
         {
-            using var reference = new FileStream(operation.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            using var stream = new FileStream(operation.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             // Convert.ToHexString returns uppercase, so the comparison ignores case to accept
             // fingerprints stored in lowercase.
-            if (!string.Equals(Convert.ToHexString(SHA256.HashData(reference)), source.Sha256, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(Convert.ToHexString(SHA256.HashData(stream)), source.Sha256, StringComparison.OrdinalIgnoreCase))
                 Fail("SOURCE_CHANGED", "The selected file has different content. It cannot replace this source without changing its identity.");
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

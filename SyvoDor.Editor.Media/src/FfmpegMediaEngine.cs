@@ -729,9 +729,9 @@ public sealed class FfmpegMediaEngine : IDisposable
             {
                 // Frame boundaries are converted to 48 kHz sample indices. For example, at 25 fps
                 // frame 25 maps to sample 48000.
-                long AudioFrame(long frame) => (long)decimal.Round(rate.FramesToSeconds(frame) * 48000);
-                var startSample = AudioFrame(request.SourceInFrame);
-                var endSample = AudioFrame(request.SourceOutFrameExclusive);
+                long SampleIndex(long frame) => (long)decimal.Round(rate.FramesToSeconds(frame) * 48000);
+                var startSample = SampleIndex(request.SourceInFrame);
+                var endSample = SampleIndex(request.SourceOutFrameExclusive);
                 var sampleCount = endSample - startSample;
                 arguments.AddRange([
                     "-vn", "-af",

@@ -9,7 +9,7 @@ internal static class RenderGraph{
   // Review exports cap the long side at 1280 and round both sides down to even numbers, since
   // yuv420p needs even sizes. For example, 1920x1080 becomes 1280x720.
   var fps=project.Settings.FrameRate.Reduced();int width=project.Settings.Width,height=project.Settings.Height;if(preset==ExportPreset.Review&&Math.Max(width,height)>1280){double scale=1280.0/Math.Max(width,height);width=Math.Max(2,(int)(width*scale/2)*2);height=Math.Max(2,(int)(height*scale/2)*2);}
-  string fpsExpression=$"{fps.Numerator}/{fps.Denominator}",resetExpression=$"{fps.Denominator}/{fps.Numerator}";
+  string fpsExpression=$"{fps.Numerator}/{fps.Denominator}",timeBaseExpression=$"{fps.Denominator}/{fps.Numerator}";
   string FormatSeconds(long frames)=>FormatDecimal(fps.FramesToSeconds(frames));string windowDuration=FormatSeconds(window.FrameCount);
   long ToSampleCount(long frame)=>(long)decimal.Round(fps.FramesToSeconds(frame)*project.Settings.AudioSampleRate);
   var args=new List<string>{"-nostdin","-hide_banner","-v","error","-xerror","-max_alloc","268435456","-nostats","-progress","pipe:1","-stats_period","0.25","-filter_complex_threads",threads.ToString(CultureInfo.InvariantCulture)};
@@ -20,7 +20,7 @@ internal static class RenderGraph{
   // -i.
   foreach(var source in clips.Select(c=>sources[c.SourceId]).DistinctBy(s=>s.Id)){if(source.Kind==SourceKind.Title)continue;int index=inputIndexes.Count;inputIndexes.Add(source.Id,index);args.AddRange(new[]{"-threads","1","-err_detect","explode","-protocol_whitelist","file,pipe","-format_whitelist","mov,mp4,m4a,3gp,3g2,mj2,matroska,webm,mpegts,avi,wav,mp3,flac,aac,png_pipe,jpeg_pipe,image2,bmp_pipe,webp_pipe"});
    if(source.Kind==SourceKind.Image)args.AddRange(new[]{"-loop","1","-framerate",fpsExpression});args.AddRange(new[]{"-i",source.LocalPath});}
-  var filters=new List<string>{$"color=c=black:s={width}x{height}:r={fpsExpression},trim=end_frame={window.FrameCount},settb=expr={resetExpression}[base0]"};int baseIndex=0,segment=0;var audioLabels=new List<string>();
+  var filters=new List<string>{$"color=c=black:s={width}x{height}:r={fpsExpression},trim=end_frame={window.FrameCount},settb=expr={timeBaseExpression}[base0]"};int baseIndex=0,segment=0;var audioLabels=new List<string>();
   bool anySolo=project.Tracks.Any(t=>t.Solo&&!t.Muted);var sourceAudioBus=project.Tracks.FirstOrDefault(t=>t.Kind==TrackKind.SourceAudio);
   bool ClipNeedsAudio(EditorClip clip){var track=tracks[clip.TrackId];var bus=track.Kind!=TrackKind.Video?track:sourceAudioBus??track;return !track.Muted&&!bus.Muted&&(!anySolo||track.Solo||bus.Solo)&&sources[clip.SourceId].HasAudio&&(track.Kind==TrackKind.Music||(clip.Audio??new ClipAudio(false,1,0,0)).Enabled&&track.Kind is TrackKind.Video or TrackKind.SourceAudio);}
   // Audio is checked over all project clips, not only those in the window, so a window without
@@ -51,7 +51,7 @@ internal static class RenderGraph{
         // speed.
         if(source.Kind!=SourceKind.Image){visual+=$",trim=start_frame={clip.SourceInFrame}:end_frame={clip.SourceOutFrameExclusive},setpts=PTS-STARTPTS";visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",setpts=PTS*{clip.TimelineDurationFrames}/{clip.SourceOutFrameExclusive-clip.SourceInFrame},fps=fps={fpsExpression}:round=near:start_time=0";}
     }
-    if(source.Kind is SourceKind.Image or SourceKind.Title)visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",trim=end_frame={clip.TimelineDurationFrames},setpts=PTS-STARTPTS,settb=expr={resetExpression}";
+    if(source.Kind is SourceKind.Image or SourceKind.Title)visual+=OpacityFilter(app.OpacityKeyframes,$"(N+{clip.SourceInFrame})");visual+=$",trim=end_frame={clip.TimelineDurationFrames},setpts=PTS-STARTPTS,settb=expr={timeBaseExpression}";
     int targetWidth=Math.Max(2,(int)Math.Round(width*app.Scale/2.0)*2),targetHeight=Math.Max(2,(int)Math.Round(height*app.Scale/2.0)*2);
     visual+=app.Fit==FitMode.Fill?$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=increase,crop={targetWidth}:{targetHeight}":$",scale={targetWidth}:{targetHeight}:force_original_aspect_ratio=decrease";visual+=",setsar=1,format=rgba";
     if(app.RotationDegrees!=0){string radians=FormatDouble(app.RotationDegrees*Math.PI/180.0);visual+=$",rotate={radians}:ow=rotw({radians}):oh=roth({radians}):c=none";}
@@ -73,7 +73,7 @@ internal static class RenderGraph{
     // Window trimming and delay are done in samples, rounded from frame times, so audio lines up
     // with the frame grid. For example, a clip starting 1 s after the window start at 48 kHz gets
     // adelay=48000S.
-    long sourceStartSamples=ToSampleCount(clip.TimelineStartFrame),visibleStartSamples=ToSampleCount(window.StartFrame);audioFilter+=$",atrim=start_sample={Math.Max(0,visibleStartSamples-sourceStartSamples)}:end_sample={Math.Min(ToSampleCount(clip.TimelineDurationFrames),ToSampleCount(window.EndFrameExclusive)-sourceStartSamples)},asetpts=PTS-STARTPTS";long delay=Math.Max(0,sourceStartSamples-visibleStartSamples);audioFilter+=$",adelay={delay}S:all=1[a{id}]";filters.Add(audioFilter);audioLabels.Add($"[a{id}]");}}
+    long clipStartSamples=ToSampleCount(clip.TimelineStartFrame),visibleStartSamples=ToSampleCount(window.StartFrame);audioFilter+=$",atrim=start_sample={Math.Max(0,visibleStartSamples-clipStartSamples)}:end_sample={Math.Min(ToSampleCount(clip.TimelineDurationFrames),ToSampleCount(window.EndFrameExclusive)-clipStartSamples)},asetpts=PTS-STARTPTS";long delay=Math.Max(0,clipStartSamples-visibleStartSamples);audioFilter+=$",adelay={delay}S:all=1[a{id}]";filters.Add(audioFilter);audioLabels.Add($"[a{id}]");}}
   filters.Add($"[base{baseIndex}]trim=end_frame={window.FrameCount},format=yuv420p[vout]");
   if(includeAudio){filters.Add($"anullsrc=r={project.Settings.AudioSampleRate}:cl=stereo,atrim=duration={windowDuration}[silence]");
    // Silence goes first so that duration=first makes the mix last exactly the window. normalize=0
