@@ -72,7 +72,7 @@ public sealed class EditorInspectionArtifacts
         var source = project.Sources.SingleOrDefault(s => s.Id == artifact.SourceId);
         // Every stored field is checked again against the current project, because the .json on
         // disk may have been altered or the project may have changed since publishing.
-        if (artifact.ArtifactId != artifactId || artifact.ProjectId != _projectId || artifact.ExpiresUtc <= DateTimeOffset.UtcNow || source is null || source.Kind == SourceKind.Image || source.Sha256 != artifact.SourceSha256 ||
+        if (artifact.ArtifactId != artifactId || artifact.ProjectId != _projectId || artifact.ExpiresUtc <= DateTimeOffset.UtcNow || source is null || source.Kind == SourceKind.Title || source.Sha256 != artifact.SourceSha256 ||
             artifact.ByteLength <= 0 || artifact.ByteLength > MaximumArtifactBytes || artifact.SourceInFrame < 0 || artifact.SourceOutFrameExclusive <= artifact.SourceInFrame || artifact.SourceOutFrameExclusive > source.DurationFrames ||
             !Enum.IsDefined(artifact.Kind) || artifact.MimeType != artifact.Kind switch { InspectionKind.Frame => "image/png", InspectionKind.Video => "video/mp4", _ => "audio/wav" }) throw Invalid();
         await using var original = new FileStream(source.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read);

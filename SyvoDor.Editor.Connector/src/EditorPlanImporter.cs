@@ -58,7 +58,7 @@ public sealed partial class EditorPlanImporter
 
             foreach (SourceReference source in current.Snapshot.Sources)
             {
-                if (source.Kind is SourceKind.Audio or SourceKind.Title) continue;
+                if (source.Kind is SourceKind.Title) continue;
                 FileStream frozen = new(source.LocalPath, FileMode.Open,
                     FileAccess.Read, FileShare.Read);
                 frozenFiles.Add(frozen);

@@ -89,9 +89,11 @@ internal static class RenderGraph{
   return new CompiledGraph(args.ToArray(),width,height,includeAudio);
  }
  /// <summary>
- /// Colons and quotes are escaped so the path parses inside a filter option.
+ /// Colons and quotes are escaped so the path parses inside a quoted filter option: FFmpeg reads
+ /// it twice (the graph, then the filter's options), so a quote is escaped for the options and the
+ /// quoted graph text is then closed around it.
  /// </summary>
- private static string FilterPath(string path)=>path.Replace('\\','/').Replace(":","\\:").Replace("'","'\\''");
+ private static string FilterPath(string path)=>path.Replace('\\','/').Replace(":","\\:").Replace("'","\\'\\''");
  /// <summary>
  /// This builds a piecewise-linear alpha multiplier. Before the first key it holds that key's
  /// value, and after the last key it holds the last value. For keys (0, 0) and (10, 1), frame 5

@@ -170,8 +170,9 @@ public sealed partial class ProcessingWindow : Window
         catch (Exception exception)
         {
             if (_closed) return;
+            // A warning, as MainPage shows it: the next read clears only a read error.
             Notice.Message = "Reading new files stopped. " + exception.Message;
-            Notice.Severity = InfoBarSeverity.Error;
+            Notice.Severity = InfoBarSeverity.Warning;
             Notice.IsOpen = true;
         }
         finally

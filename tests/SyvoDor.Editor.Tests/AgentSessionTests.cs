@@ -17,6 +17,7 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
     private readonly ProjectSnapshot _project = ProjectSnapshot.Create("Agent", MediaFixture.Settings);
     private readonly EditorEngine _engine;
     private readonly SourceReference _source;
+    private readonly SourceReference _still;
     private readonly EditorClip _clip;
 
     public AgentSessionTests(MediaFixture media)
@@ -24,8 +25,9 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
         _engine = new(new EditorProjectStore(EditorConnectionAccess.ProjectPath(_root, _project.Id)));
         _engine.Create(_project);
         _source = EditorEngine.RegisterLocalSource(media.Video, SourceKind.Video, 50, hasAudio: true);
+        _still = EditorEngine.RegisterLocalSource(media.Still, SourceKind.Image, 1);
         _clip = new(Guid.NewGuid(), _source.Id, _project.Tracks[0].Id, 0, 50, 0, 50, "Whole", Audio: new ClipAudio(true));
-        _engine.CommitManual(0, "timeline", [new AddSource(_source), new AddClip(_clip)]);
+        _engine.CommitManual(0, "timeline", [new AddSource(_source), new AddSource(_still), new AddClip(_clip)]);
     }
 
     public void Dispose() => Directory.Delete(_root, true);
@@ -102,12 +104,16 @@ public sealed class AgentSessionTests : IClassFixture<MediaFixture>, IDisposable
     public async Task InspectsASourceThenDeliversTheArtifact()
     {
         var session = Session(EditorPermissions.InspectMedia | EditorPermissions.DeliverMedia);
-        var artifact = await Run<EditorInspectionArtifact>(session, Ask("inspect") with
+        // A frame of the video and the still's only frame are both delivered back.
+        foreach (var (source, frame) in new[] { (_source, 10L), (_still, 0L) })
         {
-            SourceId = _source.Id, InFrame = 10, OutFrameExclusive = 11, InspectionKind = "frame", MaxDimension = 160,
-        });
-        var content = await Run<EditorArtifactContent>(session, Ask("read-artifact") with { ArtifactId = artifact.ArtifactId });
-        Assert.Equal(("image/png", artifact.ByteLength), (content.Artifact.MimeType, (long)Convert.FromBase64String(content.Data).Length));
+            var artifact = await Run<EditorInspectionArtifact>(session, Ask("inspect") with
+            {
+                SourceId = source.Id, InFrame = frame, OutFrameExclusive = frame + 1, InspectionKind = "frame", MaxDimension = 160,
+            });
+            var content = await Run<EditorArtifactContent>(session, Ask("read-artifact") with { ArtifactId = artifact.ArtifactId });
+            Assert.Equal(("image/png", artifact.ByteLength), (content.Artifact.MimeType, (long)Convert.FromBase64String(content.Data).Length));
+        }
         Assert.Equal("INSPECTION_ARTIFACT_UNAVAILABLE", (await session.ServeAsync(Ask("read-artifact") with { ArtifactId = new string('0', 64) })).Code);
     }
 

@@ -76,7 +76,8 @@ public sealed class MediaTests(MediaFixture media) : IClassFixture<MediaFixture>
     [Fact]
     public async Task ExportsATitleAStillImageAndAMusicTrackIntoOneMovie()
     {
-        using var engine = media.Engine(Path.Combine(_work, "cache"));
+        // The cache's name holds an apostrophe, which the title's file path carries into the filter.
+        using var engine = media.Engine(Path.Combine(_work, "O'Brien cache"));
         var music = Path.Combine(_work, "music.wav");
         MediaFixture.Ffmpeg("-f", "lavfi", "-i", "sine=frequency=220:duration=2:sample_rate=48000", "-ac", "2", music);
         var still = await engine.RegisterSourceAsync(media.Still, MediaFixture.Settings);

@@ -14,10 +14,13 @@ public sealed class DrawingTests
     [Fact]
     public void Geometry_constrains_resizes_and_hits_within_the_image()
     {
-        // Arrows snap to 45 degrees and stop at the image edge; shapes become squares.
-        var end = DrawingGeometry.Constrain(new(50, 50), new(200, 60), DrawingTool.Arrow, 100, 100);
-        Assert.Equal(100, end.X, 6);
-        Assert.Equal(50, end.Y, 6);
+        // Lines and arrows snap to 45 degrees and stop at the image edge; shapes become squares.
+        foreach (var tool in new[] { DrawingTool.Arrow, DrawingTool.Line })
+        {
+            var end = DrawingGeometry.Constrain(new(50, 50), new(200, 60), tool, 100, 100);
+            Assert.Equal(100, end.X, 6);
+            Assert.Equal(50, end.Y, 6);
+        }
         Assert.Equal(new DrawingPoint(70, 70), DrawingGeometry.Constrain(new(50, 50), new(60, 70), DrawingTool.Rectangle, 100, 100));
         Assert.Equal(new DrawingPoint(100, 0), DrawingGeometry.Clamp(new(500, double.NaN), 100, 80));
         // A dragged corner never passes the opposite corner; with constrain the shape keeps its ratio.

@@ -23,12 +23,13 @@ public sealed partial class EditorWorkspace
             RenderStatus.Text = "Opening your media…";
             RenderProgressBar.IsIndeterminate = true;
             // Preview target order: the selected clip, then the clip under the playhead, then the
-            // earliest clip.
+            // earliest clip; with no clips, the selected source, then the first, skipping titles,
+            // which have no file.
             EditorClip? chosen = project.Clips.FirstOrDefault(c => c.Id == _selectedClip)
                                                       ?? project.Clips.FirstOrDefault(c => c.TimelineStartFrame <= Timeline.PlayheadFrame && c.TimelineEndFrame > Timeline.PlayheadFrame)
                                                       ?? project.Clips.OrderBy(c => c.TimelineStartFrame).FirstOrDefault();
             SourceReference? source = chosen is null
-                ? SourceList.SelectedItem as SourceReference ?? project.Sources.FirstOrDefault()
+                ? SourceList.SelectedItem as SourceReference is { Kind: not SourceKind.Title } selected ? selected : project.Sources.FirstOrDefault(s => s.Kind != SourceKind.Title)
                 : project.Sources.First(s => s.Id == chosen.SourceId);
             if (source is null) { ResetPreview(); return; }
             EditorClip? nativeClip = NativePreviewClip(project);

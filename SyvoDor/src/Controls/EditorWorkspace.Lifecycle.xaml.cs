@@ -190,7 +190,8 @@ public sealed partial class EditorWorkspace : UserControl
     /// show up in the editor.
     /// </summary>
     private readonly DispatcherTimer _poll = new() { Interval = TimeSpan.FromSeconds(2) };
-    private string _proposalSignature = "";
+    // Null after a project opens, so the next refresh rebuilds the list even when it is empty.
+    private string? _proposalSignature;
     public EditorWorkspace()
     {
         InitializeComponent();
@@ -292,7 +293,7 @@ public sealed partial class EditorWorkspace : UserControl
             _engine = engine;
             _projectPath = path;
             _selectedClip = null;
-            _proposalSignature = "";
+            _proposalSignature = null;
             _beforeComparisons.Clear();
             _afterComparisons.Clear();
             _comparisonWindows.Clear();
@@ -334,7 +335,7 @@ public sealed partial class EditorWorkspace : UserControl
         // the previous project's revision.
         _project = null;
         _selectedClip = null;
-        _proposalSignature = "";
+        _proposalSignature = null;
         _beforeComparisons.Clear();
         _afterComparisons.Clear();
         _comparisonWindows.Clear();

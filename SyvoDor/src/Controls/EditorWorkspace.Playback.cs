@@ -349,8 +349,8 @@ public sealed partial class EditorWorkspace
         _displayedStillFrame = -1;
         var file = await StorageFile.GetFileFromPathAsync(path);
         cancellationToken.ThrowIfCancellationRequested();
-        _frameSource = frameSource;
         DisposePlayer();
+        _frameSource = frameSource;
         // Announced once the old player is gone, so the playhead doesn't follow it any more.
         _renderedState = PreviewState.Ready;
         SetPreviewState(PreviewState.Ready);

@@ -83,9 +83,9 @@ public sealed partial class EditorWorkspace : UserControl
             // proposal as outdated, so its result is not credited to the newly selected one.
             _comparisonGeneration++;
 
-            // An export is left running on a selection change; only a preview render for the old
-            // proposal is cancelled.
-            if (_previewRendering && !_exporting)
+            // An export and the automatic timeline preview are left running on a selection change;
+            // only a preview render for the old proposal is cancelled.
+            if (_previewRendering && !_exporting && !_automaticRender)
             {
                 _renderCancellation?.Cancel();
             }

@@ -117,6 +117,8 @@ public sealed partial class PlatformLayoutEditor : UserControl
                 bitmap.DecodePixelWidth = (int)Math.Min(1600u, decoder.PixelWidth);
             else
                 bitmap.DecodePixelHeight = (int)Math.Min(1600u, decoder.PixelHeight);
+            // The decoder has read from the stream, so the picture reads it again from the start.
+            stream.Seek(0);
             await bitmap.SetSourceAsync(stream).AsTask(token);
             var after = await source.GetBasicPropertiesAsync().AsTask(token);
             // A newer OpenAsync or a Close bumps _session and cancels the old token, so a stale

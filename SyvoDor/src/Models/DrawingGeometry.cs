@@ -46,9 +46,9 @@ public static class DrawingGeometry
     {
         double dx = end.X - start.X;
         double dy = end.Y - start.Y;
-        if (tool is DrawingTool.Arrow or DrawingTool.ArrowHead)
+        if (tool is DrawingTool.Arrow or DrawingTool.ArrowHead or DrawingTool.Line)
         {
-            // Arrow angles snap to multiples of 45 degrees.
+            // Line and arrow angles snap to multiples of 45 degrees.
             double angle = Math.Round(Math.Atan2(dy, dx) / (Math.PI / 4)) * (Math.PI / 4);
             double ux = Math.Cos(angle), uy = Math.Sin(angle);
             double maximum = start.Distance(end);
