@@ -546,13 +546,16 @@ public sealed partial class EditorWorkspace
         if (!_sourcePlayback && Timeline.PlayheadFrame >= _previewEndFrame - 1)
             SeekFrame(_previewStartFrame);
         if (_player.PlaybackSession.PlaybackState == MediaPlaybackState.Playing) _player.Pause();
-        else
-        {
-            CancelPausedFrame();
-            ProjectPlayer.Visibility = Visibility.Visible;
-            SourceImage.Visibility = Visibility.Collapsed;
-            _player.Play();
-        }
+        else ShowPlayerAndPlay();
+    }
+
+    /// <summary>The poster or a still may cover the player, so it is shown before it plays.</summary>
+    private void ShowPlayerAndPlay()
+    {
+        CancelPausedFrame();
+        ProjectPlayer.Visibility = Visibility.Visible;
+        SourceImage.Visibility = Visibility.Collapsed;
+        _player?.Play();
     }
 
     private void PlayClicked(object sender, RoutedEventArgs args) => TogglePlay();

@@ -186,11 +186,7 @@ public sealed partial class EditorWorkspace
                 && ReferenceEquals(engine, _engine) && generation == _comparisonGeneration)
             {
                 (after ? _afterComparisons : _beforeComparisons).Add(preview.Proposal.Hash);
-                // The poster or a still may cover the player, so it is shown before it plays.
-                CancelPausedFrame();
-                ProjectPlayer.Visibility = Visibility.Visible;
-                SourceImage.Visibility = Visibility.Collapsed;
-                _player?.Play();
+                ShowPlayerAndPlay();
             }
             UpdateProposalDetails();
         }
