@@ -528,9 +528,9 @@ public sealed partial class EditorWorkspace
         if (_directStill && _directClip is not null)
         {
             if (_stillPlaying) { Pause(); return; }
-            // Playing from the last clip frame restarts the still at frame 0.
+            // Playing from the last clip frame restarts the still at the clip's first frame.
             _stillStartFrame = Timeline.PlayheadFrame >= _directClip.TimelineEndFrame - 1
-                ? 0 : Timeline.PlayheadFrame;
+                ? _directClip.TimelineStartFrame : Timeline.PlayheadFrame;
             _stillPlaying = true;
             _stillClock.Restart();
             EnsurePlaybackClock(); _playbackClock!.Start();

@@ -124,9 +124,8 @@ public sealed partial class EditorWorkspace
         if (SelectedClip is null || _project is null) return;
         try
         {
-            // The inner Min caps the value at 1 frame, so the result is 0 for clips shorter than 4
-            // frames and 1 frame otherwise (the quarter-second term can only lower it further).
-            long duration = Math.Min(_project.Settings.FrameRate.SecondsToFrames(.25m), Math.Min(SelectedClip.TimelineDurationFrames / 4, 1));
+            // A quarter second, at most a quarter of the clip, and at least 1 frame.
+            long duration = Math.Min(_project.Settings.FrameRate.SecondsToFrames(.25m), Math.Max(SelectedClip.TimelineDurationFrames / 4, 1));
             // The same clip is passed as both sides of the dissolve.
             await CommitAsync([new AddDissolve(Guid.NewGuid(), SelectedClip.Id, SelectedClip.Id, duration)]);
         }
